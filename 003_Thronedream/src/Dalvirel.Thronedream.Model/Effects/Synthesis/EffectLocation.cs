@@ -1,0 +1,47 @@
+namespace Telmetra.Thronedream.Model.Effects.Synthesis
+{
+    enum EffectLocation
+    {
+        Threat_Unit,
+        Threat_Action,
+
+        Threat_ConditionLocal_Ongoing,
+        Threat_ConditionLocal_Ongoing_Removable,
+        Threat_ConditionLocal_OnTimer,
+        Threat_ConditionLocal_Removal,
+
+        Threat_ConditionGlobal_Ongoing,
+        Threat_ConditionGlobal_Ongoing_Removable,
+        Threat_ConditionGlobal_OnTimer,
+        Threat_ConditionGlobal_Removal,
+
+        Planning_Unit,
+        Planning_Location,
+        Planning_Location_Secondary,
+        Planning_Character,
+        Planning_Character_Loyalty,
+        Planning_Action,
+
+        Planning_ConditionLocal,
+        Planning_ConditionGlobal,
+
+        Event_LoyaltyEffect,
+        Event_Positive,
+        Event_Negative,
+        Event_PositiveAndNegative,
+
+        Event_Positive_Pivotal,
+        Event_Negative_Pivotal,
+        Event_PositiveAndNegative_Pivotal,
+    }
+
+    static class EffectLocation_Extensions
+    {
+        public static bool IsPivotalEvent( this EffectLocation location )
+        {
+            return location == EffectLocation.Event_Positive_Pivotal
+                || location == EffectLocation.Event_Negative_Pivotal
+                || location == EffectLocation.Event_PositiveAndNegative_Pivotal;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+namespace Telmetra.Thronedream.Model
+{
+    public enum GameStep
+    {
+        InitialPositionGeneration,
+        StartTurn,
+        EffectsCountdown,
+        ThreatMovement,
+        ThreatCombatDamageDistribution,
+        ThreatCombatComplete,
+        PostThreatCombatChecks,
+        ThreatCasting,
+        ResourceGeneration,
+        DraftGeneration,
+        PlayerDraftSelection,
+        EventGeneration,
+        PlayerEventOutcomeSelection,
+        PlayerActionPhase,
+        PlayerCombatDamageDistributionAndEndTurnChecks,
+        PlayerTargetSelection,
+        WonGameEventGeneration,
+        LostGameEventGeneration,
+        GameEnded,
+        WonMinorGame,
+        Autosave,
+        InitialHandGeneration,
+        IntroGeneration,
+        IntroDetailsGeneration,
+        ActGeneration,
+        ActDetailsGeneration,
+        TurnEndTransition,
+        ThreatGeneration,
+        PlayerMovementChecks
+    }
+}

@@ -1,0 +1,12 @@
+namespace Telmetra.Thronedream.Model.Effects.Synthesis;
+
+using AllValues = (double MinNext, double MaxNext);
+
+internal class NonSkewedCardValueRangeRule : IEffectValueRangeRule
+{
+    public AllValues CalculateValueRangeOfNextEffect(EffectValueParameters parameters)
+    {
+        return (MinNext: parameters.MinValue - parameters.AccruedValue,
+            MaxNext: parameters.MaxValue - parameters.AccruedValue);
+    }
+}

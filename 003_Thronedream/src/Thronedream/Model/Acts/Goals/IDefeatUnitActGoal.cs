@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Acts.Goals;
+
+internal interface IDefeatUnitActGoal : IActGoal
+{
+    int UnitCardID { get; }
+}

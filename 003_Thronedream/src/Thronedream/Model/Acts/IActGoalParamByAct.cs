@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Acts;
+
+internal interface IActGoalParamByAct : IActGoalParam
+{
+    int ActNumber { get; }
+}

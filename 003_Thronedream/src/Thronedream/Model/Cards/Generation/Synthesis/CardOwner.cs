@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis;
+
+public enum CardOwner
+{
+    Player,
+    Threat
+}

@@ -1,0 +1,13 @@
+using System.Collections.Immutable;
+using Telmetra.Thronedream.Core.Operations;
+using Telmetra.Thronedream.Model.Events;
+
+namespace Telmetra.Thronedream.Model.Characters;
+
+internal interface IStoryCharacterService
+{
+    Task<ImmutableArray<StoryCharacter>> ToStoryCharactersAsync(IReadOnlyList<StoryCharacterDetails> newCharacters);
+    IVisibleStoryElement? GetVisibleStoryCharacter(GameState state, string name, IReadOnlyList<StoryCharacter> newCharacters);
+    GameState IncorporateNewCharacters(GameState state, IReadOnlyList<IVisibleStoryElement> characters, double anticipatedSalienceIncreaseMultiplier, double anticipatedSalienceDecreaseMultiplier);
+    GameState UpdateSaliency(GameState state, IReadOnlyList<IVisibleStoryElement> characters, double increaseMultiplier, double decreaseMultiplier);
+}

@@ -1,0 +1,9 @@
+namespace Telmetra.Thronedream.ViewModel.StateChanges.Views
+{
+    public enum FloatingMarkerConcept
+	{
+		None,
+		Turns,
+		PercentageRoll,
+    }
+}

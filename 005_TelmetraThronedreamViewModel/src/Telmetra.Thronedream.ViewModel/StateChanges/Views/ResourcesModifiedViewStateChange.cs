@@ -1,0 +1,14 @@
+using Telmetra.Thronedream.Core;
+
+namespace Telmetra.Thronedream.ViewModel.StateChanges.Views
+{
+    public class ResourcesModifiedViewStateChange : ViewStateChange
+    {
+        public readonly ResourceAmount ResourceAmount;
+
+        public ResourcesModifiedViewStateChange(ResourceAmount resourceAmount)
+        {
+            ResourceAmount = resourceAmount;
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Immutable;
+using Telmetra.Thronedream.Core;
+using Telmetra.Thronedream.Model;
+using Telmetra.Thronedream.Model.Cards;
+using Telmetra.Thronedream.Model.Effects;
+using Telmetra.Thronedream.Model.Locations;
+using Telmetra.Thronedream.Model.Locations.Effects;
+using Telmetra.Thronedream.Model.Units.Effects;
+using Telmetra.Thronedream.Model.Zones.Board;
+using Telmetra.Thronedream.ViewModel.Effects;
+using Telmetra.Thronedream.ViewModel.LocationEffects.Effects;
+using Telmetra.Thronedream.ViewModel.Assets.Code.Scripts.ViewModel.LocationEffects.Effects;
+
+namespace Telmetra.Thronedream.ViewModel.LocationEffects
+{
+    class LocationEffectService : ILocationEffectService
+    {
+
+        private readonly IEffectService EffectService;
+        private readonly ILocationService LocationService;
+        private readonly ILocationPillagedDeterminer LocationPillagedDeterminer;
+
+        private readonly ImmutableArray<ILocationEffectFactory> LocationEffectFactories;
+
+        public LocationEffectService(IServiceProvider serviceProvider,
+            IEffectService effectService,
+            ILocationService locationService,
+            ILocationPillagedDeterminer locationPillagedDeterminer)
+        {
+            EffectService = effectService;
+            LocationService = locationService;
+            LocationPillagedDeterminer = locationPillagedDeterminer;
+
+            LocationEffectFactories = new ILocationEffectFactory[]
+            {
+                new EntryPointLocationEffectFactory(),
+                new Effects.ResourcePerTurnLocationEffectFactory(serviceProvider, Resource.VP),
+                new Effects.ResourcePerTurnLocationEffectFactory(serviceProvider, Resource.Gold),
+                new Effects.ResourcePerTurnLocationEffectFactory(serviceProvider, Resource.Mana),
+                new Effects.ResourcePerTurnIfCharacterLocationEffectFactory(serviceProvider, Resource.VP),
+                new Effects.ResourcePerTurnIfCharacterLocationEffectFactory(serviceProvider, Resource.Gold),
+                new Effects.ResourcePerTurnIfCharacterLocationEffectFactory(serviceProvider, Resource.Mana),
+                new Effects.ResourcePerTurnIfUnitLocationEffectFactory(serviceProvider, Resource.VP),
+                new Effects.ResourcePerTurnIfUnitLocationEffectFactory(serviceProvider, Resource.Gold),
+                new Effects.ResourcePerTurnIfUnitLocationEffectFactory(serviceProvider, Resource.Mana),
+                new ColocatedUnitsDealLessDamageLocationEffectFactory(true),
+                new ColocatedUnitsDealLessDamageLocationEffectFactory(false),
+                new ColocatedUnitsDealModifiedDamageLocationEffectFactory(false),
+                new AtEndOfTurnColocatedUnitsHealLocationEffectFactory(),
+                new AtEOTColocatedUnitsTakeDamageLocationEffectFactory(),
+                new ColocatedCharactersGetLoyaltyIncrementFirstTimeLocationEffectFactory(serviceProvider),
+                new ColocatedCharactersGetLoyaltyModifierAtEndOfTurnLocationEffectFactory(),
+                new AtEndOfTurnModifyLocationDamageLocationEffectFactory(serviceProvider),
+                new DealDamageToAdjacentUnitAbilityLocationEffectFactory(),
+                new HealResidentUnitDamageAbilityLocationEffectFactory(),
+                new UnitsCannotMoveThroughLocationLocationEffectFactory()
+            }.ToImmutableArray();
+        }
+    }
+}

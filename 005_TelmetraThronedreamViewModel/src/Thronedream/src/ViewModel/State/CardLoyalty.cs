@@ -1,0 +1,13 @@
+namespace Telmetra.Thronedream.ViewModel.State
+{
+    public enum CardLoyalty
+    {
+        None,
+
+        Disloyal,
+
+        Intermediate,
+
+        Loyal,
+    }
+}

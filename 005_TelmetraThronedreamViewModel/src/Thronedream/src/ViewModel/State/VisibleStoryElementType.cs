@@ -1,0 +1,19 @@
+namespace Telmetra.Thronedream.ViewModel.State
+{
+    public enum VisibleStoryElementType
+    {
+        Intro,
+
+        Event,
+
+        PlayerCard,
+
+        Threat,
+
+        Combat,
+        
+        BoardChange,
+
+        Effect,
+    }
+}

@@ -1,0 +1,16 @@
+using Telmetra.Thronedream.ViewModel.State;
+using System.Collections.Generic;
+
+namespace Telmetra.Thronedream.ViewModel.StateChanges
+{
+    public interface IViewStateChange
+    {
+        bool PauseAfterShowingChange { get; }
+
+        IReadOnlyList<string> AddedImageFilePaths { get; }
+
+		IReadOnlyList<(CardView Card, CardView TargetCell)> AddedOrUpdatedCells { get; }
+
+		IReadOnlyList<CardView> AddedOrUpdatedTokens { get; }
+	}
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Text;
+using Telmetra.Thronedream.Model;
+using Telmetra.Thronedream.Model.Cards;
+using Telmetra.Thronedream.Model.Units.Effects;
+
+namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
+{
+    class AtEOTColocatedUnitsTakeDamageLocationEffectFactory :
+        LocationEffectFactory<AtEOTColocatedUnitsTakeDamageEffect>
+    {
+        protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
+            IReadOnlyList<(Card, AtEOTColocatedUnitsTakeDamageEffect)> cardEffects)
+        {
+            int amount = 0;
+            StringBuilder sb = null;
+            for (int index = 0; index < cardEffects.Count; ++index)
+            {
+                (Card sourceCard, AtEOTColocatedUnitsTakeDamageEffect effect) = cardEffects[index];
+                amount += effect.Amount;
+                
+                sb ??= new StringBuilder();
+                sb.Append($"\n- {sourceCard.Name}: Deal {effect.Amount} damage");
+            }
+
+            if (amount == 0)
+                return null;
+            
+            sb.Insert(0, $"At the end of the turn, player units in this location take {amount} damage each.\n\nSources:");
+            return new LocationEffectView(
+                CreateTextAndIcons(amount.ToString(), "resource:Icons/le-eot-unit-damage"),
+                sb.ToString()
+            );
+        }
+    }
+}
