@@ -1,0 +1,4 @@
+namespace Telmetra.Thronedream.Core.ActGoals {
+    public class ExpandDomainActGoalCore : IActGoalCore {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Telmetra.Thronedream.Core {
+    [Flags]
+    public enum AccessDirectionFlags {
+        None = 0,
+        North = 1,
+        Up = North,
+        East = 2,
+        Right = East,
+        South = 4,
+        Down = South,
+        West = 8,
+        Left = West
+    }
+}

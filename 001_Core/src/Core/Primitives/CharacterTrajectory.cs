@@ -1,0 +1,9 @@
+namespace Telmetra.Thronedream.Core {
+    public enum CharacterTrajectory {
+        NoTrajectory,
+        Maintaining,
+        Stubborn,
+        Corruptible,
+        Devoted
+    }
+}

@@ -1,0 +1,4 @@
+namespace Telmetra.Thronedream.Core {
+    public interface IHistoricalElement {
+    }
+}

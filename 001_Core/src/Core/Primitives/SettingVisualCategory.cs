@@ -1,0 +1,5 @@
+namespace Telmetra.Thronedream.Core {
+    public enum SettingVisualCategory {
+        AncientMedieval
+    }
+}
