@@ -59,7 +59,7 @@ public readonly struct ImmutableRandom
             randomValue = 0;
             return this;
         }
-        randomValue = Next(out var random) % maxValue;
+        randomValue = Next(out ImmutableRandom random) % maxValue;
         return random;
     }
 
