@@ -140,7 +140,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
         bool IDependencyDefiningEffect.AreCompatible(Card source, CardType targetCardType,
             ImmutableArray<IEffect> effects, IServiceProvider serviceProvider)
         {
-            return targetCardType != CardType.THRONEDREAM || effects.Length > 1;
+            return targetCardType != CardType.Action || effects.Length > 1;
         }
 
         (ImmutableArray<(int CardID, ImmutableArray<IEffect> Effects)> Dependencies, ImmutableRandom Random)
@@ -148,7 +148,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
                 CardType cardType,
                 ImmutableArray<IEffect> effects, IServiceProvider serviceProvider)
         {
-            if (cardType == CardType.THRONEDREAM && effects.Length == 1)
+            if (cardType == CardType.Action && effects.Length == 1)
             {
                 List<(int CardID, ImmutableArray<IEffect> Effects)> dependencies = null;
                 var zoneService = serviceProvider.GetRequiredService<IZoneService>();

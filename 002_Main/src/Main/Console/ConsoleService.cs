@@ -43,9 +43,9 @@ namespace Telmetra.Thronedream.Main.Console
 			AddCommand(new Console.Commands.PrepareIconsCommand(serviceProvider));
 			AddCommand(new Console.Commands.PrepareConceptsCommand(serviceProvider));
 			AddCommand(new Console.Commands.ReloadSavePregenGamesCommand(serviceProvider));
-			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Energy));
-			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Wood));
-			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Kingdom));
+			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Gold));
+			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Supplies));
+			AddCommand(new Console.Commands.AddResourceCommand(serviceProvider, Core.Resource.Influence));
 			AddCommand(new Console.Commands.AddStrengthToAllFriendlyCommand(serviceProvider));
 			AddCommand(new Console.Commands.DiscardRandomlyCommand(serviceProvider));
 			AddCommand(new Console.Commands.GenerateDemoCardsCommand(serviceProvider));

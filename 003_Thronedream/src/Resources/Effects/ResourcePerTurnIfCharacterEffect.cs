@@ -67,7 +67,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
 
         bool IAntiAggressivelyThemedEffect.IsAntiAggressivelyThemed()
         {
-            return Resource != Resource.Defense;
+            return Resource != Resource.Supplies;
         }
     }
 }

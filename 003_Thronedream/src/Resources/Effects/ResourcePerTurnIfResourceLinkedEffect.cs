@@ -82,7 +82,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
 
         bool IAntiAggressivelyThemedEffect.IsAntiAggressivelyThemed()
         {
-            return Resource != Resource.Defense;
+            return Resource != Resource.Supplies;
         }
 
         private IResourceGeneratingEffect? GetEffectThatGeneratesFromActiveLocation(IBoardService boardService, GameState state, Card location)
@@ -95,7 +95,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
 
             foreach (Card resident in boardService.GetResidentCards(state, location.BoardPosition))
             {
-                if (resident.IsOwnedByPlayer && resident.CardType == CardType.Building)
+                if (resident.IsOwnedByPlayer && resident.CardType == CardType.LocalCondition)
                 {
                     effectThatGenerates = GetEffectIfCardGeneratesResource(resident);
 

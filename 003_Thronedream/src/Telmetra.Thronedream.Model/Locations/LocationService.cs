@@ -181,7 +181,7 @@ namespace Telmetra.Thronedream.Model.Locations
 
         public ResourceAmount GetRepairCost(Card location)
         {
-            return new ResourceAmount(Resource.Dominion, location.Damage);
+            return new ResourceAmount(Resource.Gold, location.Damage);
         }
 
         public GameState RepairLocation(GameState state, Card location)

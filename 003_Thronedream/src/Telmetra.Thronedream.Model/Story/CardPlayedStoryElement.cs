@@ -67,11 +67,11 @@ namespace Telmetra.Thronedream.Model.Story
             {
                 text = card.CardType switch
                 {
-                    CardType.PlayerCharacter => card.PrecipitatingEvent!,
-                    CardType.PlayerBuilding => card.PrecipitatingEvent!,
-                    CardType.BuildingUpgrade => card.PrecipitatingEvent!,
-                    CardType.PlayerUnit => card.PrecipitatingEvent!,
-                    CardType.PlayerAction => $"{state.PCName} acquired {card.Name}, near {destinationCard!.Name}: {card.FlavourText}",
+                    CardType.Action => card.PrecipitatingEvent!,
+                    CardType.GlobalCondition => card.PrecipitatingEvent!,
+                    CardType.LocalCondition => card.PrecipitatingEvent!,
+                    CardType.Unit => card.PrecipitatingEvent!,
+                    CardType.Location => $"{state.PCName} acquired {card.Name}, near {destinationCard!.Name}: {card.FlavourText}",
                     _ => throw new Exception($"Unexpected card type: {card.CardType}")
                 };
             }
@@ -81,7 +81,7 @@ namespace Telmetra.Thronedream.Model.Story
                 if (card.DependencyID >= 0)
                 {
                     dependency = cardService.GetCard(state, card.DependencyID);
-                    if (dependency.CardType != CardType.NameCharacter)
+                    if (dependency.CardType != CardType.Character)
                     {
                         dependency = null;
                     }
@@ -91,12 +91,12 @@ namespace Telmetra.Thronedream.Model.Story
                 {
                     text = card.CardType switch
                     {
-                        CardType.PlayerCharacter => $"{state.PCName} took the following action: {card.Name}. {card.FlavourText}",
-                        CardType.NameCharacter => $"{card.Name} has entered {state.PCName}'s inner circle. {card.FlavourText}",
-                        CardType.PlayerBuilding => $"{state.PCName} established {card.Name}. {card.FlavourText}",
-                        CardType.BuildingUpgrade => $"{state.PCName} established {card.Name} at {destinationCard!.Name}. {card.FlavourText}",
-                        CardType.PlayerAction => $"{state.PCName} acquired {card.Name}, near {destinationCard!.Name}. {card.FlavourText}",
-                        CardType.PlayerUnit => $"{state.PCName} assembled {card.Name.the()} at {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Action => $"{state.PCName} took the following action: {card.Name}. {card.FlavourText}",
+                        CardType.Character => $"{card.Name} has entered {state.PCName}'s inner circle. {card.FlavourText}",
+                        CardType.GlobalCondition => $"{state.PCName} established {card.Name}. {card.FlavourText}",
+                        CardType.LocalCondition => $"{state.PCName} established {card.Name} at {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Location => $"{state.PCName} acquired {card.Name}, near {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Unit => $"{state.PCName} assembled {card.Name.the()} at {destinationCard!.Name}. {card.FlavourText}",
                         _ => throw new Exception($"Unexpected card type: {card.CardType}")
                     };
                 }
@@ -104,12 +104,12 @@ namespace Telmetra.Thronedream.Model.Story
                 {
                     text = card.CardType switch
                     {
-                        CardType.PlayerCharacter => $"{dependency.Name} and {state.PCName} took the following action: {card.Name}. {card.FlavourText}",
-                        CardType.NameCharacter => $"{dependency.Name} brought {card.Name} into {state.PCName}'s inner circle. {card.FlavourText}",
-                        CardType.PlayerBuilding => $"With the help of {dependency.Name}, {state.PCName} established {card.Name}. {card.FlavourText}",
-                        CardType.BuildingUpgrade => $"With the help of {dependency.Name}, {state.PCName} established {card.Name} at {destinationCard!.Name}. {card.FlavourText}",
-                        CardType.PlayerAction => $"With the help of {dependency.Name}, {state.PCName} acquired {card.Name}, near {destinationCard!.Name}. {card.FlavourText}",
-                        CardType.PlayerUnit => $"With the help of {dependency.Name}, {state.PCName} assembled {card.Name.the()} at {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Action => $"{dependency.Name} and {state.PCName} took the following action: {card.Name}. {card.FlavourText}",
+                        CardType.Character => $"{dependency.Name} brought {card.Name} into {state.PCName}'s inner circle. {card.FlavourText}",
+                        CardType.GlobalCondition => $"With the help of {dependency.Name}, {state.PCName} established {card.Name}. {card.FlavourText}",
+                        CardType.LocalCondition => $"With the help of {dependency.Name}, {state.PCName} established {card.Name} at {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Location => $"With the help of {dependency.Name}, {state.PCName} acquired {card.Name}, near {destinationCard!.Name}. {card.FlavourText}",
+                        CardType.Unit => $"With the help of {dependency.Name}, {state.PCName} assembled {card.Name.the()} at {destinationCard!.Name}. {card.FlavourText}",
                         _ => throw new Exception($"Unexpected card type: {card.CardType}")
                     };
                 }

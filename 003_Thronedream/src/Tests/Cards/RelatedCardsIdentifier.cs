@@ -104,8 +104,8 @@ namespace Telmetra.Thronedream.Model.Cards
                     continue;
                 }
 
-                if ((card.CardType == CardType.Asset && relatedCard.CardType == CardType.Ending)
-                    || (card.CardType == CardType.Ending && relatedCard.CardType == CardType.Asset))
+                if ((card.CardType == CardType.Location && relatedCard.CardType == CardType.LocalCondition)
+                    || (card.CardType == CardType.LocalCondition && relatedCard.CardType == CardType.Location))
                 {
                     if (card.BoardPosition == relatedCard.BoardPosition)
                     {

@@ -100,7 +100,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 }
             }
 
-            if (card.CardType == CardType.Event)
+            if (card.CardType == CardType.Action)
             {
                 for (int i = 0; i < card.Effects.Length; i++)
                 {
@@ -117,7 +117,7 @@ namespace Telmetra.Thronedream.Model.Cards
             if (card.DependencyID >= 0)
             {
                 var dependency = this.CardService.GetCard(state, card.DependencyID);
-                if (dependency.CardType == CardType.Conspiracy)
+                if (dependency.CardType == CardType.LocalCondition)
                 {
                     var dependencyLocation = this.BoardService.GetLocationCard(state, dependency.BoardPosition);
                     if (dependencyLocation == null || (dependencyLocation.CardSource == CardSource.Enemy && this.LocationPillagedDeterminer.IsLocationPillaged(dependencyLocation)))
@@ -155,7 +155,7 @@ namespace Telmetra.Thronedream.Model.Cards
         /// <returns>Whether or not the given card is positioned on play.</returns>
         public bool IsCardPositionedOnPlay(Card card)
         {
-            return card.CardType != CardType.Event && card.CardType != CardType.Protocol;
+            return card.CardType != CardType.Action && card.CardType != CardType.GlobalCondition;
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Telmetra.Thronedream.Model.Cards
         /// <returns>Whether or not the card is removed from play after being played.</returns>
         public bool IsCardMovedOutOfPlayOnPlay(Card card)
         {
-            return card.CardType == CardType.Event;
+            return card.CardType == CardType.Action;
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace Telmetra.Thronedream.Model.Cards
             {
                 (state, card) = this.ZoneChangingService.MoveCardToBoardAtPosition(state, card, position!.Value);
             }
-            else if (card.CardType == CardType.Event)
+            else if (card.CardType == CardType.Action)
             {
                 (state, card) = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, permanently: true);
             }
@@ -276,7 +276,7 @@ namespace Telmetra.Thronedream.Model.Cards
 
             if (card.IsOwnedByPlayer)
             {
-                if (card.CardType == CardType.Character || card.CardType == CardType.Plot)
+                if (card.CardType == CardType.Character || card.CardType == CardType.Unit)
                 {
                     (state, card) = this.CardService.ExertCard(state, card);
                 }
@@ -371,7 +371,7 @@ namespace Telmetra.Thronedream.Model.Cards
                     ImmutableArray<Card> residentCards = this.BoardService.GetResidentCards(state, boardPosition);
                     for (int i = 0; i < residentCards.Length; i++)
                     {
-                        if (residentCards[i].CardType == CardType.Plot && !residentCards[i].IsOwnedByPlayer)
+                        if (residentCards[i].CardType == CardType.Unit && !residentCards[i].IsOwnedByPlayer)
                         {
                             return ValidityExplanation.InvalidObvious;
                         }
@@ -403,7 +403,7 @@ namespace Telmetra.Thronedream.Model.Cards
                     }
                 }
             }
-            else if (card.CardType == CardType.Plot || card.CardType == CardType.Character)
+            else if (card.CardType == CardType.Unit || card.CardType == CardType.Character)
             {
                 if (card.IsOwnedByPlayer)
                 {
@@ -432,7 +432,7 @@ namespace Telmetra.Thronedream.Model.Cards
                     bool hasFriendlyCharacter = false;
                     for (int i = 0; i < residentCards.Length; i++)
                     {
-                        if (residentCards[i].CardType == CardType.Plot)
+                        if (residentCards[i].CardType == CardType.Unit)
                         {
                             if (residentCards[i].IsOwnedByPlayer)
                             {
@@ -452,7 +452,7 @@ namespace Telmetra.Thronedream.Model.Cards
 
                 return ValidityExplanation.Valid;
             }
-            else if (card.CardType == CardType.Conspiracy)
+            else if (card.CardType == CardType.LocalCondition)
             {
                 if (locationCard != null && (locationCard.IsOwnedByPlayer || !card.IsOwnedByPlayer))
                 {
@@ -485,11 +485,11 @@ namespace Telmetra.Thronedream.Model.Cards
         private GameState AddCardPlayedHistoricalElement(GameState state, Card card, BoardPos? position, SmallEvent smallEvent)
         {
             Card? location = null;
-            if (card.CardType == CardType.Conspiracy)
+            if (card.CardType == CardType.LocalCondition)
             {
                 location = this.BoardService.GetLocationCard(state, position!.Value);
             }
-            else if (card.CardType == CardType.Plot)
+            else if (card.CardType == CardType.Unit)
             {
                 if (card.IsOwnedByPlayer)
                 {

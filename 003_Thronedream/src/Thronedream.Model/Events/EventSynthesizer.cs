@@ -268,7 +268,7 @@ namespace Telmetra.Thronedream.Model.Events
                 bool anyChoiceEffectRelatesToCard = choice1Effects.Any(e =>
                 {
                     var specificCardEffect = e as ISpecificCardEffect;
-                    return specificCardEffect != null && this.CardService.GetCard(state, specificCardEffect.SpecificCardID).CardType == CardType.Legend;
+                    return specificCardEffect != null && this.CardService.GetCard(state, specificCardEffect.SpecificCardID).CardType == CardType.Character;
                 });
                 if (!anyChoiceEffectRelatesToCard)
                 {
@@ -278,7 +278,7 @@ namespace Telmetra.Thronedream.Model.Events
                 anyChoiceEffectRelatesToCard = choice2Effects.Any(e =>
                 {
                     var specificCardEffect = e as ISpecificCardEffect;
-                    return specificCardEffect != null && this.CardService.GetCard(state, specificCardEffect.SpecificCardID).CardType == CardType.Legend;
+                    return specificCardEffect != null && this.CardService.GetCard(state, specificCardEffect.SpecificCardID).CardType == CardType.Character;
                 });
                 if (!anyChoiceEffectRelatesToCard)
                 {

@@ -81,7 +81,7 @@ namespace Telmetra.Thronedream.Model.Threat
                 state = state.WithNumResourceCostingEffectsInAllThreats(newResources);
             }
     
-            if (threatCard.Card.CardType == CardType.Curse)
+            if (threatCard.Card.CardType == CardType.GlobalCondition)
             {
                 // Don't allow the card if it's no longer possible to cast.
                 var effects = threatCard.Card.Effects;

@@ -311,7 +311,7 @@ namespace Telmetra.Thronedream.ViewModel
 
                     imageFilePaths.Add(dependencyImagePath);
 
-                    if (dependentCard.Zone == CardZone.Void)
+                    if (dependentCard.Zone == CardZone.OutOfPlay)
                     {
                         dependencyColor = Color.gray;
                     }

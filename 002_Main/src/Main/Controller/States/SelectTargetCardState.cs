@@ -42,7 +42,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 				Card card = this.CandidateCards[i].Item1;
 				if (card.CardType == Core.CardType.Location)
 					this.ViewService.HighlightCellLocation(card.BoardPosition, Color.yellow);
-				else if (card.CardType == Core.CardType.Condition)
+				else if (card.CardType == Core.CardType.LocalCondition)
 					this.ViewService.HighlightCellCondition(card.BoardPosition, Color.yellow);
 				else
 					this.ViewService.HighlightCellToken(card.BoardPosition, card.ID, Color.yellow);
@@ -59,7 +59,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 			{
 				if (card.CardType == Core.CardType.Location)
 					this.ViewService.HighlightCellLocation(card.BoardPosition, Color.white);
-				else if (card.CardType == Core.CardType.Condition)
+				else if (card.CardType == Core.CardType.LocalCondition)
 					this.ViewService.HighlightCellCondition(card.BoardPosition, Color.white);
 				else
 					this.ViewService.HighlightCellToken(card.BoardPosition, card.ID, Color.white);
@@ -90,7 +90,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 			{
 				if (card.CardType == Core.CardType.Location)
 					this.ViewService.HighlightCellLocation(card.BoardPosition, Color.yellow);
-				else if (card.CardType == Core.CardType.Condition)
+				else if (card.CardType == Core.CardType.LocalCondition)
 					this.ViewService.HighlightCellCondition(card.BoardPosition, Color.yellow);
 				else
 					this.ViewService.HighlightCellToken(card.BoardPosition, card.ID, Color.yellow);

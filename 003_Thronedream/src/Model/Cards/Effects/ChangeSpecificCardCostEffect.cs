@@ -59,7 +59,7 @@ namespace Telmetra.Thronedream.Model.Cards.Effects
         override public IEffectCore ToEffectCore(EffectContext context)
         {
             var effectCard = context.Card;
-            if (effectCard == null || (effectCard.CardType == CardType.Proposal && !effectCard.IsOwnedByPlayer))
+            if (effectCard == null || (effectCard.CardType == CardType.GlobalCondition && !effectCard.IsOwnedByPlayer))
             {
                 return new ChangeSpecificCardCostEffectCore(TargetID, Amount, Resource);
             }

@@ -21,7 +21,7 @@ namespace Telmetra.Thronedream.Model.Cards.Effects
         override public string GetDescription(EffectContext context)
         {
             var targetCard = context.ServiceProvider.GetRequiredService<ICardService>().GetCard(context.State, SpecificCardID);
-            if (context.Card.CardType == CardType.Upgrade && targetCard.CardType == CardType.Location)
+            if (context.Card.CardType == CardType.LocalCondition && targetCard.CardType == CardType.Location)
             {
                 return "Upgrades " + targetCard.Name;
             }

@@ -16,7 +16,7 @@ internal class PlanningLocationCardFirstEffectOfMultipleValueRangeRule : IEffect
     
     public PlanningLocationCardFirstEffectOfMultipleValueRangeRule(IGameParameters gameParameters)
     {
-        MaxResourceGenEffectCost = gameParameters.ResourceGenerationUnitValue[Resource.Food];
+        MaxResourceGenEffectCost = gameParameters.ResourceGenerationUnitValue[Resource.Supplies];
     }
     
     public AllValues CalculateValueRangeOfNextEffect(

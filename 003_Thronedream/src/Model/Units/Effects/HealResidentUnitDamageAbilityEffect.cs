@@ -83,7 +83,7 @@ public class HealResidentUnitDamageAbilityEffect
 		return context.Card.CardType switch
 		{
 			CardType.Location => _PlayerExplanations_ThisLocation,
-			CardType.Spell => _PlayerExplanations_ThisLocation,
+			CardType.LocalCondition => _PlayerExplanations_ThisLocation,
 			_ => _PlayerExplanations_SameLocation,
 		};
 	}

@@ -39,7 +39,7 @@ internal class PayToRemoveFromPlayEffect : AbilityEffectBase
 
     public override GameState OnTrigger(GameState state, Card card, IServiceProvider serviceProvider)
     {
-        state = AddHistoryText(state, card, serviceProvider, $" ['{card.Name}' {(card.CardType == CardType.Threat || card.CardType == CardType.Twist ? "ended" : "was destroyed")}]");
+        state = AddHistoryText(state, card, serviceProvider, $" ['{card.Name}' {(card.CardType == CardType.LocalCondition || card.CardType == CardType.GlobalCondition ? "ended" : "was destroyed")}]");
         var zoneChangingService = serviceProvider.GetRequiredService<IZoneChangingService>();
         (state, _) = zoneChangingService.MoveCardToOutOfPlay(state, card, triggerDestroyedEvent: false);
         return state;

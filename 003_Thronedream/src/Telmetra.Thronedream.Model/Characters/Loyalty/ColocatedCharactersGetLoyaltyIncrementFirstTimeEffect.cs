@@ -29,7 +29,7 @@ public class ColocatedCharactersGetLoyaltyIncrementFirstTimeEffect : EffectBase,
 
 	public override string GetDescription(EffectContext context)
 	{
-		if (context.Card.CardType == CardType.ThreatUnit)
+		if (context.Card.CardType == CardType.Unit)
 			return "Corrupting";
 		return "Appealing";
 	}
@@ -60,7 +60,7 @@ public class ColocatedCharactersGetLoyaltyIncrementFirstTimeEffect : EffectBase,
 				return _PlayerExplanations_LocalCondition;
 			case CardType.Character:
 				return _PlayerExplanations_Character;
-			case CardType.ThreatUnit:
+			case CardType.Unit:
 				return _PlayerExplanations_ThreatUnit;
 		}
 		throw new NotImplementedException();
@@ -137,7 +137,7 @@ public class ColocatedCharactersGetLoyaltyIncrementFirstTimeEffect : EffectBase,
 
 	public int GetLoyaltyChangeAmount(Card card)
 	{
-		if (card.CardType == Core.CardType.ThreatUnit)
+		if (card.CardType == Core.CardType.Unit)
 			return -1;
 		else
 			return +1;

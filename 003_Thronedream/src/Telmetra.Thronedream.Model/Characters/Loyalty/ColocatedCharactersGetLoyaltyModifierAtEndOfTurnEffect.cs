@@ -34,7 +34,7 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
         {
             switch (context.Card.CardType)
             {
-                case CardType.Monument:
+                case CardType.LocalCondition:
                 case CardType.Unit:
                     return _PlayerExplanations_NonCharacter;
                 case CardType.Character:

@@ -41,7 +41,7 @@ internal class OnPlaySpecificCharacterGetsLoyaltyModifierEffectFactory : IEffect
 
         int peerEffectsCount = effectContext.PeerEffects.Count;
         if (peerEffectsCount == 0
-            && effectContext.BaseCard.CardType != CardType.IndependentCharacter
+            && effectContext.BaseCard.CardType != CardType.Action
             && effectContext.BaseCard.CardType != CardType.Character)
             return effects;
 

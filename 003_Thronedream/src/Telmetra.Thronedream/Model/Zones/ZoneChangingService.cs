@@ -95,8 +95,8 @@ namespace Telmetra.Thronedream.Model.Zones
         public bool CanMoveCardToBoard(GameState state, Card card)
         {
             return card.Zone != CardZone.OutOfPlay &&
-                card.CardType != CardType.Event &&
-                card.CardType != CardType.Condition;
+                card.CardType != CardType.Action &&
+                card.CardType != CardType.GlobalCondition;
         }
 
         public bool CanMoveCardToBoardAtPosition(GameState state, Card card, BoardPos boardPosition)
@@ -113,7 +113,7 @@ namespace Telmetra.Thronedream.Model.Zones
 
             switch (card.CardType)
             {
-                case CardType.Creature:
+                case CardType.Unit:
                     // Creatures can be moved to a cell on the board
                     return true;
 
@@ -190,7 +190,7 @@ namespace Telmetra.Thronedream.Model.Zones
                 state = IncrementAdjacentLocationCard(state, boardPosition, 0, 1);
             }
 
-            if (card.CardType == CardType.Creature)
+            if (card.CardType == CardType.Unit)
             {
                 // Next, the player takes their choice of who owns that location:
                 // If there is no Location card at the position, then this will do nothing
@@ -231,7 +231,7 @@ namespace Telmetra.Thronedream.Model.Zones
         public bool CanMoveCardToActiveConditions(GameState state, Card card)
         {
             return (card.Zone == CardZone.Deck || card.Zone == CardZone.Casting || card.Zone == CardZone.Hand) &&
-                card.CardType == CardType.Condition;
+                card.CardType == CardType.GlobalCondition;
         }
 
         public (GameState State, Card Card) MoveCardToActiveConditions(GameState state, Card card)

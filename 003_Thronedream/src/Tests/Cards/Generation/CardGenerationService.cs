@@ -159,7 +159,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation
             for (int i = 0; i < numTriples; i++)
             {
                 int domainModifier = (int)Math.Round((i / (numTriples + 1.0)) * (GameParameters.WinGameThreshold - 1) + 1)
-                    - modifiedState.CardList.Count(c => c.CardType == CardType.Asset && c.IsOwnedByPlayer && c.Zone == CardZone.Domain);
+                    - modifiedState.CardList.Count(c => c.CardType == CardType.Location && c.IsOwnedByPlayer && c.Zone == CardZone.Domain);
                 GameState tmpState = modifiedState.WithPlayerDomainSizeModifier(domainModifier);
 
                 // Pretend we need more resource generation than we really do to avoid drawing threat cards

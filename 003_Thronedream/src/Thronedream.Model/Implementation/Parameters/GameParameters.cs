@@ -240,35 +240,35 @@ namespace Telmetra.Thronedream.Model
         private static readonly FrozenDictionary<(CardSource, CardType), ImmutableArray<double>> _NumEffectWeightsByCardSourceAndType_Early = new Dictionary<(CardSource, CardType), ImmutableArray<double>>()
         {
             // Starting hand
-            { (CardSource.StartingHand, CardType.CharacterCard), ImmutableArray.ToImmutableArray([1.0]) },
-            { (CardSource.StartingHand, CardType.ActionCard), ImmutableArray.ToImmutableArray([0.0, 2.0, 1.0]) },
-            { (CardSource.StartingHand, CardType.ConditionLocalCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
-            { (CardSource.StartingHand, CardType.ConditionGlobalCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.StartingHand, CardType.Character), ImmutableArray.ToImmutableArray([1.0]) },
+            { (CardSource.StartingHand, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 2.0, 1.0]) },
+            { (CardSource.StartingHand, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.StartingHand, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
 
             // Reward
-            { (CardSource.Reward, CardType.CharacterCard), ImmutableArray.ToImmutableArray([_LoyaltyEffectMinValueRatioMultiplier, _ChangeSpecificCardCost_Value_AmountMultiplier]) },
-            { (CardSource.Reward, CardType.MilitaryUnitCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
-            { (CardSource.Reward, CardType.LocationCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
-            { (CardSource.Reward, CardType.ActionCard), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.ConditionLocalCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
-            { (CardSource.Reward, CardType.ConditionGlobalCard), ImmutableArray.ToImmutableArray([0.0, 1.0]) }
+            { (CardSource.Reward, CardType.Character), ImmutableArray.ToImmutableArray([_LoyaltyEffectMinValueRatioMultiplier, _ChangeSpecificCardCost_Value_AmountMultiplier]) },
+            { (CardSource.Reward, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Reward, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Reward, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
+            { (CardSource.Reward, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<(CardSource, CardType), ImmutableArray<double>> _NumEffectWeightsByCardSourceAndType = new Dictionary<(CardSource, CardType), ImmutableArray<double>>()
         {
             // Starting hand
-            { (CardSource.StartingHand, CardType.CharacterCard), ImmutableArray.ToImmutableArray([2.0, 5.0, 3.0]) },
-            { (CardSource.StartingHand, CardType.ActionCard), ImmutableArray.ToImmutableArray([0.0, 2.0, 7.0, 1.0]) },
-            { (CardSource.StartingHand, CardType.ConditionLocalCard), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
-            { (CardSource.StartingHand, CardType.ConditionGlobalCard), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
+            { (CardSource.StartingHand, CardType.Character), ImmutableArray.ToImmutableArray([2.0, 5.0, 3.0]) },
+            { (CardSource.StartingHand, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 2.0, 7.0, 1.0]) },
+            { (CardSource.StartingHand, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
+            { (CardSource.StartingHand, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
 
             // Reward
-            { (CardSource.Reward, CardType.CharacterCard), ImmutableArray.ToImmutableArray([2.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.MilitaryUnitCard), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.LocationCard), ImmutableArray.ToImmutableArray([0.0, 5.0, 5.0]) },
-            { (CardSource.Reward, CardType.ActionCard), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.ConditionLocalCard), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.ConditionGlobalCard), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0, 2.0]) }
+            { (CardSource.Reward, CardType.Character), ImmutableArray.ToImmutableArray([2.0, 5.0, 3.0]) },
+            { (CardSource.Reward, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
+            { (CardSource.Reward, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 5.0, 5.0]) },
+            { (CardSource.Reward, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
+            { (CardSource.Reward, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
+            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0, 2.0]) }
         }.ToFrozenDictionary();
 
         // Threat
@@ -281,24 +281,24 @@ namespace Telmetra.Thronedream.Model
         // Card generation
         private static readonly FrozenDictionary<CardType, double[]> _ThreadDuplicateWeightsByCardType = new Dictionary<CardType, double[]>()
         {
-            { CardType.CharacterCard, [5.0, 3.0, 2.0] },
-            { CardType.ConditionLocalCard, [5.0, 5.0] }
+            { CardType.Character, [5.0, 3.0, 2.0] },
+            { CardType.LocalCondition, [5.0, 5.0] }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<CardSource, ImmutableArray<Weighted<CardType>>> _CardTypeWeightsBySource = new Dictionary<CardSource, ImmutableArray<Weighted<CardType>>>()
         {
             { CardSource.StartingHand, ImmutableArray.ToImmutableArray([
-                new Weighted<CardType>(CardType.CharacterCard, 3.0),
-                new Weighted<CardType>(CardType.ActionCard, 1.0),
-                new Weighted<CardType>(CardType.ConditionLocalCard, 1.0),
-                new Weighted<CardType>(CardType.ConditionGlobalCard, 1.0)]) },
+                new Weighted<CardType>(CardType.Character, 3.0),
+                new Weighted<CardType>(CardType.Action, 1.0),
+                new Weighted<CardType>(CardType.LocalCondition, 1.0),
+                new Weighted<CardType>(CardType.GlobalCondition, 1.0)]) },
             { CardSource.Reward, ImmutableArray.ToImmutableArray([
-                new Weighted<CardType>(CardType.CharacterCard, 10.0),
-                new Weighted<CardType>(CardType.MilitaryUnitCard, 10.0),
-                new Weighted<CardType>(CardType.LocationCard, 5.0),
-                new Weighted<CardType>(CardType.ActionCard, 3.0),
-                new Weighted<CardType>(CardType.ConditionLocalCard, 2.0),
-                new Weighted<CardType>(CardType.ConditionGlobalCard, 2.0)]) },
+                new Weighted<CardType>(CardType.Character, 10.0),
+                new Weighted<CardType>(CardType.Unit, 10.0),
+                new Weighted<CardType>(CardType.Location, 5.0),
+                new Weighted<CardType>(CardType.Action, 3.0),
+                new Weighted<CardType>(CardType.LocalCondition, 2.0),
+                new Weighted<CardType>(CardType.GlobalCondition, 2.0)]) },
         }.ToFrozenDictionary();
 
         private const double _CardCostValue_HalfRangeMultiplier = 0.0;
@@ -310,15 +310,15 @@ namespace Telmetra.Thronedream.Model
         private static readonly FrozenDictionary<Resource, double> _ResourceUnitValueBeforeScaling = new Dictionary<Resource, double>()
         {
             { Resource.Gold, 1.0 },
-            { Resource.Blue, 1.25 },
-            { Resource.Red, 1.25 }
+            { Resource.Supplies, 1.25 },
+            { Resource.Influence, 1.25 }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<Resource, double> _ResourceGenerationUnitValue = new Dictionary<Resource, double>()
         {
             { Resource.Gold, 7.2 },
-            { Resource.Blue, 9.0 },
-            { Resource.Red, 9.0 }
+            { Resource.Supplies, 9.0 },
+            { Resource.Influence, 9.0 }
         }.ToFrozenDictionary();
 
         private const double _ResourceGenerationNegativeValueMultiplier = 1.25;
@@ -326,22 +326,22 @@ namespace Telmetra.Thronedream.Model
         private static readonly FrozenDictionary<Resource, double> _ResourceGenerationIfCharacterUnitValue = new Dictionary<Resource, double>()
         {
             { Resource.Gold, 4.0 },
-            { Resource.Blue, 5.0 },
-            { Resource.Red, 5.0 }
+            { Resource.Supplies, 5.0 },
+            { Resource.Influence, 5.0 }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<Resource, double> _ResourceGenerationIfUnitUnitValue = new Dictionary<Resource, double>()
         {
             { Resource.Gold, 5.6 },
-            { Resource.Blue, 7.0 },
-            { Resource.Red, 7.0 }
+            { Resource.Supplies, 7.0 },
+            { Resource.Influence, 7.0 }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<Resource, double> _ResourceGenerationIfResourceLinked = new Dictionary<Resource, double>()
         {
             { Resource.Gold, 5.6 },
-            { Resource.Blue, 7.0 },
-            { Resource.Red, 7.0 }
+            { Resource.Supplies, 7.0 },
+            { Resource.Influence, 7.0 }
         }.ToFrozenDictionary();
 
         private const double _EntryPointValue = 3.0;
@@ -354,16 +354,16 @@ namespace Telmetra.Thronedream.Model
 
         private static readonly FrozenDictionary<CardType, double> _AtEndOfTurnColocatedUnitsHeal_Value_AmountMultiplier = new Dictionary<CardType, double>()
         {
-            { CardType.MilitaryUnitCard, 4.25 },
-            { CardType.ConditionLocalCard, 4.25 },
-            { CardType.LocationCard, 6.0 }
+            { CardType.Unit, 4.25 },
+            { CardType.LocalCondition, 4.25 },
+            { CardType.Location, 6.0 }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<CardType, double> _HealResidentUnitDamageValueMultiplier = new Dictionary<CardType, double>()
         {
-            { CardType.MilitaryUnitCard, 3.0 },
-            { CardType.ConditionLocalCard, 3.0 },
-            { CardType.LocationCard, 4.25 }
+            { CardType.Unit, 3.0 },
+            { CardType.LocalCondition, 3.0 },
+            { CardType.Location, 4.25 }
         }.ToFrozenDictionary();
 
         private const double _ColocatedUnitsDealLessDamageAmountPower = 1.30;
@@ -402,8 +402,8 @@ namespace Telmetra.Thronedream.Model
 
         private static readonly ImmutableArray<Weighted<Resource>> _LocationCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.80),
-            new Weighted<Resource>(Resource.Blue, 0.10),
-            new Weighted<Resource>(Resource.Red, 0.10)]);
+            new Weighted<Resource>(Resource.Supplies, 0.10),
+            new Weighted<Resource>(Resource.Influence, 0.10)]);
 
         private static readonly ImmutableArray<int> _LocationCard_EffectGenerationModeThresholds = ImmutableArray.ToImmutableArray([0, 6, 8, 10]);
 
@@ -413,31 +413,31 @@ namespace Telmetra.Thronedream.Model
 
         private static readonly ImmutableArray<Weighted<Resource>> _MilitaryUnitCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.10),
-            new Weighted<Resource>(Resource.Blue, 0.80),
-            new Weighted<Resource>(Resource.Red, 0.10)]);
+            new Weighted<Resource>(Resource.Supplies, 0.80),
+            new Weighted<Resource>(Resource.Influence, 0.10)]);
 
         private const double _LoyaltyEffectMinValueRatioMultiplier = 0.25;
         private const double _LoyaltyEffectMaxValueRatioMultiplier = 0.5;
 
         private static readonly ImmutableArray<Weighted<Resource>> _CharacterCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.10),
-            new Weighted<Resource>(Resource.Blue, 0.10),
-            new Weighted<Resource>(Resource.Red, 0.80)]);
+            new Weighted<Resource>(Resource.Supplies, 0.10),
+            new Weighted<Resource>(Resource.Influence, 0.80)]);
 
         private static readonly ImmutableArray<Weighted<Resource>> _ActionCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.33),
-            new Weighted<Resource>(Resource.Blue, 0.33),
-            new Weighted<Resource>(Resource.Red, 0.33)]);
+            new Weighted<Resource>(Resource.Supplies, 0.33),
+            new Weighted<Resource>(Resource.Influence, 0.33)]);
 
         private static readonly ImmutableArray<Weighted<Resource>> _ConditionLocalCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.33),
-            new Weighted<Resource>(Resource.Blue, 0.33),
-            new Weighted<Resource>(Resource.Red, 0.33)]);
+            new Weighted<Resource>(Resource.Supplies, 0.33),
+            new Weighted<Resource>(Resource.Influence, 0.33)]);
 
         private static readonly ImmutableArray<Weighted<Resource>> _ConditionGlobalCard_BaseResourceWeights = ImmutableArray.ToImmutableArray([
             new Weighted<Resource>(Resource.Gold, 0.33),
-            new Weighted<Resource>(Resource.Blue, 0.33),
-            new Weighted<Resource>(Resource.Red, 0.33)]);
+            new Weighted<Resource>(Resource.Supplies, 0.33),
+            new Weighted<Resource>(Resource.Influence, 0.33)]);
 
         private const double _ThreatUnitInitialPositionBaseWeight = 1.0;
         private const double _ThreatUnitInitialPositionNextToPlayerLocationWeight = 2.0;

@@ -75,7 +75,7 @@ namespace Telmetra.Thronedream.View.Animation.ChangeHandlers
                 Rect sourceRect;
 
                 if (boardChange.IsOwnedByPlayer &&
-                    (boardChange.CardType == Core.CardType.Location || boardChange.CardType == Core.CardType.Combat))
+                    (boardChange.CardType == Core.CardType.Location || boardChange.CardType == Core.CardType.LocalCondition))
                 {
                     sourceRect = BoardController.GetLocationXZQuad(boardChange.RelatedBoardPosition, false);
                 }

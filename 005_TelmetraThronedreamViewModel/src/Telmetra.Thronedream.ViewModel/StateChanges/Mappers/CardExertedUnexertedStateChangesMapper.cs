@@ -29,9 +29,9 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
                 
                 switch (card.CardType)
                 {
-                    case Core.CardType.Legend:
+                    case Core.CardType.Location:
                         return new LocationBecomesExertedStateChange(card.BoardPosition);
-                    case Core.CardType.ActiveCondition:
+                    case Core.CardType.LocalCondition:
                         return new ConditionBecomesExertedStateChange(card.BoardPosition);
                     case Core.CardType.GlobalCondition:
                         return new GlobalConditionBecomesExertedStateChange(card.ID);
@@ -54,10 +54,10 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
 
                     switch (card.CardType)
                     {
-                        case Core.CardType.Legend:
+                        case Core.CardType.Location:
                             locations.Add(card.BoardPosition);
                             break;
-                        case Core.CardType.ActiveCondition:
+                        case Core.CardType.LocalCondition:
                             conditions.Add(card.BoardPosition);
                             break;
                         case Core.CardType.GlobalCondition:

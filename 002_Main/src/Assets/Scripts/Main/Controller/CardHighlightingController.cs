@@ -92,7 +92,7 @@ namespace Telmetra.Thronedream.Main.Controller
                         {
                             if (card.CardType == CardType.Location)
                                 ViewService.UpdateCellLocationMaterialColor(card.BoardPosition, HighlightColorBrighter);
-                            else if (card.CardType == CardType.Condition)
+                            else if (card.CardType == CardType.LocalCondition)
                                 ViewService.UpdateCellConditionMaterialColor(card.BoardPosition, HighlightColorBrighter);
                             else
                                 ViewService.UpdateCellTokenMaterialColor(card.BoardPosition, card.ID, HighlightColorBrighter);
@@ -148,7 +148,7 @@ namespace Telmetra.Thronedream.Main.Controller
                     {
                         if (hoveredCardLink.CardType == CardType.Location)
                             ViewService.UpdateCellLocationMaterialColor(hoveredCardLink.BoardPosition, HighlightColorBrighter);
-                        else if (hoveredCardLink.CardType == CardType.Condition)
+                        else if (hoveredCardLink.CardType == CardType.LocalCondition)
                             ViewService.UpdateCellConditionMaterialColor(hoveredCardLink.BoardPosition, HighlightColorBrighter);
                         else
                             ViewService.UpdateCellTokenMaterialColor(hoveredCardLink.BoardPosition, hoveredCardLink.ID, HighlightColorBrighter);

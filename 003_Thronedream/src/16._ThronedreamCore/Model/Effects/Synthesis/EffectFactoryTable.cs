@@ -195,7 +195,7 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
                 new Weighted<IEffectFactory>(new CharacterMovementModifierEffectFactory(gameParameters), 1),
                 new Weighted<IEffectFactory>(new CharacterInitialLoyaltyModifierEffectFactory(gameParameters, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new ColocatedUnitsDealLessDamageEffectFactory(gameParameters, unitService, zoneService, consoleVariables), 3),
-                new Weighted<IEffectFactory>(new ResourcePerTurnEffectFactory(gameParameters, consoleVariables, Resource.Construction), 2),
+                new Weighted<IEffectFactory>(new ResourcePerTurnEffectFactory(gameParameters, consoleVariables, Resource.Influence), 2),
                 useTargetedHeal ?
                 new Weighted<IEffectFactory>(new HealResidentUnitDamageAbilityEffectFactory(consoleVariables, gameParameters, unitService, ResourceAmount.Free), 2 * characterTargetedHealMultiplier) :
                 new Weighted<IEffectFactory>(new AtEndOfTurnColocatedUnitsHealEffectFactory(gameParameters, unitService), 2),
@@ -212,7 +212,7 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
                 new Weighted<IEffectFactory>(new AtEndOfTurnLocationRepairsDamageEffectFactory(gameParameters, unitService, consoleVariables), 3),
                 new Weighted<IEffectFactory>(new CharacterMovementModifierEffectFactory(gameParameters), 1),
                 new Weighted<IEffectFactory>(new ColocatedUnitsDealLessDamageEffectFactory(gameParameters, unitService, zoneService, consoleVariables), 2),
-                new Weighted<IEffectFactory>(new ResourcePerTurnEffectFactory(gameParameters, consoleVariables, Resource.Construction), 1),
+                new Weighted<IEffectFactory>(new ResourcePerTurnEffectFactory(gameParameters, consoleVariables, Resource.Influence), 1),
                 new Weighted<IEffectFactory>(new AtEndOfTurnColocatedUnitsHealEffectFactory(gameParameters, unitService), useTargetedHeal ? 0 : 3),
                 new Weighted<IEffectFactory>(new ColocatedCharactersGetLoyaltyDecrementAtEndOfTurnEffectFactory(gameParameters, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new ColocatedCharactersGetLoyaltyIncrementFirstTimeEffectFactory(gameParameters, consoleVariables), 1),

@@ -65,7 +65,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
         }
 
         bool IAntiAggressivelyThemedEffect.IsAntiAggressivelyThemed()
-            => Resource != Resource.Piety;
+            => Resource != Resource.Supplies;
     }
 
     internal class ResourcePerTurnIfUnitEffectFactory : ResourcePerTurnEffectFactoryBase
@@ -96,7 +96,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
 
             foreach (Resource resource in Enum.GetValues(typeof(Resource)).Cast<Resource>())
             {
-                if (resource != Resource.Piety
+                if (resource != Resource.Supplies
                     && effectContext.PeerEffects.Any(e =>  IAggressivelyThemedEffect.IsAggressivelyThemed(e)))
                 {
                     continue;

@@ -40,7 +40,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
             var cardType = context.Card.CardType;
             switch(cardType)
             {
-                case CardType.THREAT:
+                case CardType.LocalCondition:
                 case CardType.Location:
                     return $"Heals {Amount}";
                 default:
@@ -58,7 +58,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
             var cardType = context.Card.CardType;
             switch(cardType)
             {
-                case CardType.THREAT:
+                case CardType.LocalCondition:
                 case CardType.Location:
                     return _PlayerExplanations_ThisLocation;
                 default:

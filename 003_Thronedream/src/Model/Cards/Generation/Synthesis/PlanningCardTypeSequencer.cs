@@ -92,42 +92,42 @@ internal class PlanningCardTypeSequencer(
                 sequence,
                 fromIndex,
                 6,
-                CardType.ResourceGeneration) > 3
+                CardType.Location) > 3
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 6,
-                CardType.ResourceExpenditure) > 3
+                CardType.Unit) > 3
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 6,
-                CardType.ResourceNeutral) > 2
+                CardType.Action) > 2
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 3,
-                CardType.ResourceGeneration) > 2
+                CardType.Location) > 2
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 3,
-                CardType.ResourceExpenditure) > 2
+                CardType.Unit) > 2
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 3,
-                CardType.SurfaceCharacter) > 1
+                CardType.Character) > 1
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 3,
-                CardType.LocationExploration) > 1
+                CardType.Location) > 1
             || CountNumCardTypesReverse(
                 sequence,
                 fromIndex,
                 3,
-                CardType.Battle) > 1)
+                CardType.Unit) > 1)
         {
             return true;
         }
@@ -144,9 +144,9 @@ internal class PlanningCardTypeSequencer(
         // The first two cards must not be resource neutral, and one of them
         // must be a resource expenditure card.
         if (fromIndex >= 1
-            && (sequence[0] == CardType.ResourceNeutral
-            || sequence[1] == CardType.ResourceNeutral
-            || (sequence[0] != CardType.ResourceExpenditure && sequence[1] != CardType.ResourceExpenditure)))
+            && (sequence[0] == CardType.Action
+            || sequence[1] == CardType.Action
+            || (sequence[0] != CardType.Unit && sequence[1] != CardType.Unit)))
         {
             return true;
         }
@@ -157,12 +157,12 @@ internal class PlanningCardTypeSequencer(
                     sequence,
                 fromIndex,
                     6,
-                    CardType.ResourceGeneration) == 0
+                    CardType.Location) == 0
             || CountNumCardTypesReverse(
                     sequence,
                 fromIndex,
                 6,
-                    CardType.ResourceExpenditure) == 0))
+                    CardType.Unit) == 0))
         {
             return true;
         }
@@ -172,7 +172,7 @@ internal class PlanningCardTypeSequencer(
                 sequence,
                 fromIndex,
                 12,
-                CardType.ResourceNeutral) == 0)
+                CardType.Action) == 0)
         {
             return true;
         }

@@ -109,7 +109,7 @@ internal class ThreatCardTypeSequencer
                 sequence,
                 fromIndex,
                 3,
-                CardType.ResourceExpenditure) == 0)
+                CardType.LocalCondition) == 0)
         {
             return true;
         }
@@ -119,12 +119,12 @@ internal class ThreatCardTypeSequencer
             int turn = turnOfIndexZero + iSeq;
 
             if (PivotalTurnsIdentifier.IsPivotalThreatTurn(turn)
-                && sequence[iSeq] == CardType.Battle)
+                && sequence[iSeq] == CardType.Unit)
             {
                 return true;
             }
             else if (turn == 2
-                && sequence[iSeq] != CardType.ResourceExpenditure)
+                && sequence[iSeq] != CardType.LocalCondition)
             {
                 return true;
             }

@@ -52,7 +52,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
             var baseCard = new Card(
                 Id: -1,
                 Source: CardSource.Unknown,
-                Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                Type: isLocal ? CardType.LocalCondition : CardType.GlobalCondition,
                 IsBonus: false,
                 Cost: ResourceAmount.Free,
                 Effects: ImmutableArray<IEffect>.Empty);
@@ -119,7 +119,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 new Card(
                     Id: -1,
                     Source: CardSource.Unknown,
-                    Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                    Type: isLocal ? CardType.LocalCondition : CardType.GlobalCondition,
                     IsBonus: false,
                     Cost: ResourceAmount.Free,
                     Effects: effects));
@@ -164,7 +164,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 new Card(
                     Id: -1,
                     Source: CardSource.Unknown,
-                    Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                    Type: isLocal ? CardType.LocalCondition : CardType.GlobalCondition,
                     IsBonus: false,
                     Cost: ResourceAmount.Free,
                     Effects: ongoingEffects));
@@ -210,7 +210,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                         // Build and return the card
                         LastThreatCardValueStat.SetValue($"{(isLocal ? "Local" : "Global")} Condition, Triggered: {totalValue}, Removal: {removalEffect.Value}");
 
-                        var type = isLocal ? CardType.LocalThreat : CardType.GlobalThreat;
+                        var type = isLocal ? CardType.LocalCondition : CardType.GlobalCondition;
                         var card = new Card(-1, CardSource.Unknown, type, false, ResourceAmount.Free, ImmutableArray<IEffect>.Empty.Add(inNTurnsToTriggerProbability).Add(removalEffect));
 
                         return (state, card);

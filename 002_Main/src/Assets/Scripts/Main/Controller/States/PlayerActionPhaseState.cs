@@ -133,11 +133,11 @@ namespace Telmetra.Thronedream.Main.Controller.States
 					{
 						this.ViewService.HighlightCellLocation(card.BoardPosition, Color.cyan);
 					}
-					else if (card.CardType == CardType.Condition && card.IsOwnedByPlayer)
+					else if (card.CardType == CardType.LocalCondition && card.IsOwnedByPlayer)
 					{
 						this.ViewService.HighlightCellCondition(card.BoardPosition, Color.cyan);
 					}
-					else if (card.CardType == CardType.Instant)
+					else if (card.CardType == CardType.GlobalCondition)
 					{
 						this.ViewService.HighlightCardInActiveConditions(card.ID, Color.cyan);
 					}
@@ -252,7 +252,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 				{
 					this.ViewService.HighlightCellLocation(card.BoardPosition, Color.white);
 				}
-				else if (card.CardType == CardType.Condition && card.IsOwnedByPlayer)
+				else if (card.CardType == CardType.LocalCondition && card.IsOwnedByPlayer)
 				{
 					this.ViewService.HighlightCellCondition(card.BoardPosition, Color.white);
 				}
@@ -297,7 +297,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 				{
 					this.ViewService.HighlightCellLocation(card.BoardPosition, Color.cyan);
 				}
-				else if (card.CardType == CardType.Condition && card.IsOwnedByPlayer)
+				else if (card.CardType == CardType.LocalCondition && card.IsOwnedByPlayer)
 				{
 					this.ViewService.HighlightCellCondition(card.BoardPosition, Color.cyan);
 				}

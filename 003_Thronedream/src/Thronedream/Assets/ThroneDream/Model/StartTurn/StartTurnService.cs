@@ -40,7 +40,7 @@ namespace Telmetra.Thronedream.Model.StartTurn
                 {
                     (state, card) = inNTurnsEffect.Tick(state, card, this.ServiceProvider);
 
-                    state = state.WithStep(GameStep.EffectsCountdown).WithStepIteration(i + (card.Zone == CardZone.Planning ? 0 : 1));
+                    state = state.WithStep(GameStep.EffectsCountdown).WithStepIteration(i + (card.Zone == CardZone.OutOfPlay ? 0 : 1));
                     return (false, state);
                 }
 
@@ -97,7 +97,7 @@ namespace Telmetra.Thronedream.Model.StartTurn
                         state = state.AddStateChange(stateChange);
                     }
 
-                    state = state.WithRandom(newRandom).WithStep(GameStep.EffectsCountdown).WithStepIteration(i + (card.Zone == CardZone.Planning ? 0 : 1));
+                    state = state.WithRandom(newRandom).WithStep(GameStep.EffectsCountdown).WithStepIteration(i + (card.Zone == CardZone.OutOfPlay ? 0 : 1));
                     return (false, state);
                 }
 

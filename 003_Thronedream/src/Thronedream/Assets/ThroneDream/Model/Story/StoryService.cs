@@ -124,10 +124,10 @@ namespace Telmetra.Thronedream.Model.Story
 
             string text = card.CardType switch
             {
-                CardType.Adventure => card.PrecipitatingEvent,
+                CardType.LocalCondition => card.PrecipitatingEvent,
                 CardType.Character => card.PrecipitatingEvent,
                 CardType.Location => card.PrecipitatingEvent,
-                CardType.Threat => card.PrecipitatingEvent,
+                CardType.Unit => card.PrecipitatingEvent,
                 _ => throw new Exception($"Unexpected card type: {card.CardType}")
             };
             string imageFileName = Path.Combine(userDataParameters.ImageCacheFolder, card.ImageID);

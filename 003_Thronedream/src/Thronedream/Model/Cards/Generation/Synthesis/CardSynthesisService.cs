@@ -241,9 +241,9 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                          /* 3 */ (AccessDirectionFlags.North | AccessDirectionFlags.East | AccessDirectionFlags.South);
 
             var effects = ImmutableArray.ToImmutableArray(new IEffect[] {
-                new ResourcePerTurnEffect(Resource.Abundance, GameParameters.StartingResourceGeneration.GetAmount(Resource.Abundance), 0),
-                new ResourcePerTurnEffect(Resource.Strife, GameParameters.StartingResourceGeneration.GetAmount(Resource.Strife), 0),
-                new ResourcePerTurnEffect(Resource.Sorcery, GameParameters.StartingResourceGeneration.GetAmount(Resource.Sorcery), 0),
+                new ResourcePerTurnEffect(Resource.Gold, GameParameters.StartingResourceGeneration.GetAmount(Resource.Gold), 0),
+                new ResourcePerTurnEffect(Resource.Supplies, GameParameters.StartingResourceGeneration.GetAmount(Resource.Supplies), 0),
+                new ResourcePerTurnEffect(Resource.Influence, GameParameters.StartingResourceGeneration.GetAmount(Resource.Influence), 0),
                 new EntryPointEffect(true, 0),
             });
 
@@ -252,7 +252,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 source: CardSource.Player,
                 cardType: Location,
                 isPlayerCard: true,
-                cost: new ResourceAmount(Resource.Abundance, 12),
+                cost: new ResourceAmount(Resource.Gold, 12),
                 effects: effects,
                 accessDirection: accessDirection)
                 .WithName("Home");
@@ -335,7 +335,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
 
         private (Card? card, ImmutableRandom random) SynthesizePotentiallyDuplicateThreatCard(GameState state, ImmutableRandom random, CardType cardType, double minValue, double maxValue)
         {
-            if (cardType == CardType.Unit || cardType == CardType.Condition_Local)
+            if (cardType == CardType.Unit || cardType == CardType.LocalCondition)
             {
                 var weights = ThreatDuplicateWeightsLookupTable.GetWeights(cardType, state.NumTurn).ToList();
                 var numCopies = Enumerable.Range(1, weights.Count).ToList();
@@ -346,7 +346,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                     var selectedNumCopies = numCopies[weightedOutcomeIndex];
 
                     var hasRoomForCopies = true;
-                    if (cardType == CardType.Condition_Local)
+                    if (cardType == CardType.LocalCondition)
                     {
                         var playerLocationCount = ZoneService.GetCards(state, CardType.Location, CardZone.CardsInPlay, CardOwnershipQuery.Player).Length;
                         if (selectedNumCopies > playerLocationCount)
@@ -455,7 +455,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                         return (card, random);
                     }
                 }
-                else if (cardType == CardType.Condition_Local)
+                else if (cardType == CardType.LocalCondition)
                 {
                     (card, random) = SynthesizeConditionLocalCard(state, random, source, selectedNumEffects, minValue, maxValue);
                     if (card != null)
@@ -463,7 +463,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                         return (card, random);
                     }
                 }
-                else if (cardType == CardType.Condition_Global)
+                else if (cardType == CardType.GlobalCondition)
                 {
                     (card, random) = SynthesizeConditionGlobalCard(state, random, source, selectedNumEffects, minValue, maxValue);
                     if (card != null)
@@ -664,7 +664,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                     source: CardSource.Player,
                     cardType: CardType.Unit,
                     isPlayerCard: true,
-                    cost: new ResourceAmount(Resource.Abundance, unadornedCost),
+                    cost: new ResourceAmount(Resource.Gold, unadornedCost),
                     effects: ImmutableArray.Create<IEffect>(),
                     strength: unadornedUnitStrength,
                     numUnits: 1,
@@ -729,14 +729,14 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 unitValue = UnitService.CalculateValue(unitStrength);
             }
 
-            var cost = (int)Math.Round(-ResourceValuator.ConvertToAmount(Resource.Abundance, -unitValue));
+            var cost = (int)Math.Round(-ResourceValuator.ConvertToAmount(Resource.Gold, -unitValue));
 
             var unadornedCard = new Card(
                 cardInd: -1, // Only used in GameViewModel
                 source: CardSource.Player,
                 cardType: CardType.Unit,
                 isPlayerCard: true,
-                cost: new ResourceAmount(Resource.Abundance, cost),
+                cost: new ResourceAmount(Resource.Gold, cost),
                 effects: ImmutableArray.Create<IEffect>(),
                 strength: unitStrength,
                 numUnits: 1,
@@ -999,7 +999,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
             var unadornedCard = new Card(
                 cardInd: -1, // Only used in GameViewModel
                 source: CardSource.Player,
-                cardType: CardType.Condition_Local,
+                cardType: CardType.LocalCondition,
                 isPlayerCard: true,
                 cost: ResourceAmount.Free,
                 effects: ImmutableArray.Create<IEffect>());
@@ -1013,7 +1013,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 return (null, random);
             }
 
-            return FinishPlanningCard(state, CardType.Condition_Local, effects, random, 0, GameParameters.ConditionLocalCard_BaseResourceWeights,
+            return FinishPlanningCard(state, CardType.LocalCondition, effects, random, 0, GameParameters.ConditionLocalCard_BaseResourceWeights,
                 () => { return Card.CreatePlayerConditionLocalCard(); }, valueMultiplier);
         }
 
@@ -1044,7 +1044,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
             var unadornedCard = new Card(
                 cardInd: -1, // Only used in GameViewModel
                 source: CardSource.Player,
-                cardType: CardType.Condition_Global,
+                cardType: CardType.GlobalCondition,
                 isPlayerCard: true,
                 cost: ResourceAmount.Free,
                 effects: ImmutableArray.Create<IEffect>());
@@ -1058,7 +1058,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 return (null, random);
             }
 
-            return FinishPlanningCard(state, CardType.Condition_Global, effects, random, 0, GameParameters.ConditionGlobalCard_BaseResourceWeights,
+            return FinishPlanningCard(state, CardType.GlobalCondition, effects, random, 0, GameParameters.ConditionGlobalCard_BaseResourceWeights,
                 () => { return Card.CreatePlayerConditionGlobalCard(); }, valueMultiplier);
         }
 

@@ -32,7 +32,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
                     changedViewCell
                 );
             }
-            else if(card.CardType == Core.CardType.ConditionLocal && card.IsOwnedByPlayer)
+            else if(card.CardType == Core.CardType.LocalCondition && card.IsOwnedByPlayer)
             {
                 return new PlayerLocalConditionPlayedStateChange(
                     new[] { ( changedViewCell.Location.CardView, changedViewCell.Location.ConditionView ) },

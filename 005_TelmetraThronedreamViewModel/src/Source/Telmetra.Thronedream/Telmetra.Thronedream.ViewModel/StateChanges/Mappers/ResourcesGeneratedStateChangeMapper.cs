@@ -22,7 +22,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
             for (int i = 0; i < change.TriggeredEffects.Count; i++)
             {
                 var resource = change.TriggeredEffects[i];
-                if (resource.Card.CardType == Core.CardType.Location || resource.Card.CardType == Core.CardType.ConditionLocal)
+                if (resource.Card.CardType == Core.CardType.Location || resource.Card.CardType == Core.CardType.LocalCondition)
                 {
                     var prevPos = resource.Card.BoardPosition!;
                     var prevLoc = context.OldViewState.BoardView[prevPos.Row, prevPos.Column].Location;
@@ -32,7 +32,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
                         locationResources.Add((resource.AmountGenerated.SingleResource, resource.Card.BoardPosition!, prevLoc));
                     }
                 }
-                else if (resource.Card.CardType == Core.CardType.ConditionGlobal) 
+                else if (resource.Card.CardType == Core.CardType.GlobalCondition) 
                 { 
                     for(int j = 0; j < resource.AmountGenerated.ConvertedTotal; j++)
                     {

@@ -220,7 +220,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         var dependencyEffect = new DependencyOnCharacterEffect(-0.5, dependencyID);
                         effects = effects.Add(dependencyEffect);
 
-                        if (actCard.CardType == CardType.Resource && cardType != CardType.Character)
+                        if (actCard.CardType == CardType.Character && cardType != CardType.Character)
                         {
                             var resourceType = actCard.Cost.DominantResource;
                             var changeAmount = state.Act.NumAct;
@@ -308,7 +308,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
         private (int dependencyID, ImmutableArray<IEffect> effects, ImmutableRandom random) PossiblyAddDependencyOnThreatCard(GameState state, ImmutableRandom random, CardType cardType, ImmutableArray<IEffect> effects)
         {
             var dependencyID = -1;
-            var threatCards = ZoneService.GetCardsInPlay(state, CardOwnershipQuery.Threat).Where(c => c.CardSource != CardSource.Act && (c.CardType == CardType.LocalCondition || c.CardType == CardType.Condition)).Where(c => !c.Effects.Any(e => e is PayToRemoveFromPlayEffect || (e is InNTurnsEffect inNTurns && inNTurns.NumTurns <= 2) || e is IncrementingProbabilityEffect)).Where(c => AreCompatible(c, cardType, effects));
+            var threatCards = ZoneService.GetCardsInPlay(state, CardOwnershipQuery.Threat).Where(c => c.CardSource != CardSource.Act && (c.CardType == CardType.LocalCondition || c.CardType == CardType.GlobalCondition)).Where(c => !c.Effects.Any(e => e is PayToRemoveFromPlayEffect || (e is InNTurnsEffect inNTurns && inNTurns.NumTurns <= 2) || e is IncrementingProbabilityEffect)).Where(c => AreCompatible(c, cardType, effects));
             var list = threatCards.ToList();
             if (list.Count > 0)
             {
@@ -325,7 +325,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         var inNTurnsEffect = threatCard.Effects.OfType<InNTurnsEffect>().FirstOrDefault();
                         if (cardType != CardType.Character)
                         {
-                            if (threatCard.CardType == CardType.Condition || threatCard.CardType == CardType.LocalCondition)
+                            if (threatCard.CardType == CardType.GlobalCondition || threatCard.CardType == CardType.LocalCondition)
                             {
                                 if (inNTurnsEffect != null)
                                 {
@@ -357,7 +357,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         dependencyID = playerCard.ID;
                         if (dependencyID != -1)
                         {
-                            var dependencyEffect = new DependencyOnCharacterEffect(playerCard.CardType == CardType.Condition ? 0 : -0.25, dependencyID);
+                            var dependencyEffect = new DependencyOnCharacterEffect(playerCard.CardType == CardType.GlobalCondition ? 0 : -0.25, dependencyID);
                             effects = effects.Add(dependencyEffect);
 
                             if (cardType == CardType.Unit)
@@ -425,7 +425,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                     var result = results[index];
 
                     var card = CardService.GetCard(state, result.Item1);
-                    var depOnDifficultyProbabilityResult = card.CardType == CardType.Condition ? 0 : -0.25;
+                    var depOnDifficultyProbabilityResult = card.CardType == CardType.GlobalCondition ? 0 : -0.25;
                     var anotherDependencyEffect = new DependencyOnCharacterEffect(depOnDifficultyProbabilityResult, result.Item1);
                     effects = result.Item2.Add(anotherDependencyEffect);
 
@@ -463,7 +463,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         switch (targetCardType)
                         {
                             case CardType.Unit:
-                            case CardType.Resource:
+                            case CardType.Character:
                                 return false;
                         }
                         return targetCardType != CardType.LocalCondition && targetCardType != CardType.Location;
@@ -473,7 +473,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         switch (targetCardType)
                         {
                             case CardType.Location:
-                            case CardType.Resource:
+                            case CardType.Character:
                                 return false;
                         }
                         return targetCardType != CardType.LocalCondition;
@@ -483,7 +483,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                         switch (targetCardType)
                         {
                             case CardType.Location:
-                            case CardType.Resource:
+                            case CardType.Character:
                                 return false;
                         }
                         return targetCardType != CardType.LocalCondition;
@@ -493,17 +493,17 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency
                 {
                     if (source.CardType == CardType.Unit)
                     {
-                        return targetCardType != CardType.Resource && targetCardType != CardType.LocalCondition && targetCardType != CardType.Location;
+                        return targetCardType != CardType.Character && targetCardType != CardType.LocalCondition && targetCardType != CardType.Location;
                     }
 
                     if (source.CardType == CardType.Location)
                     {
-                        return targetCardType != CardType.Resource && targetCardType != CardType.Location;
+                        return targetCardType != CardType.Character && targetCardType != CardType.Location;
                     }
 
                     if (source.CardType == CardType.LocalCondition)
                     {
-                        return targetCardType != CardType.Resource && targetCardType != CardType.LocalCondition && targetCardType != CardType.Location && targetCardType != CardType.Unit;
+                        return targetCardType != CardType.Character && targetCardType != CardType.LocalCondition && targetCardType != CardType.Location && targetCardType != CardType.Unit;
                     }
                 }
             }

@@ -187,7 +187,7 @@ namespace Telmetra.Thronedream.Model.Effects
                     return default(T);
                 }
 
-                if (card.CardType == CardType.Item && card.IsOwnedByPlayer && card.Zone == CardZone.Field)
+                if (card.CardType == CardType.LocalCondition && card.IsOwnedByPlayer && card.Zone == CardZone.Field)
                 {
                     var locationCard = BoardService.GetLocationCard(state, card.BoardPosition);
                     if (locationCard != null && LocationPillagedDeterminer.IsLocationPillaged(locationCard))
@@ -231,7 +231,7 @@ namespace Telmetra.Thronedream.Model.Effects
                     return ImmutableArray<T>.Empty;
                 }
 
-                if (card.CardType == CardType.Item && card.IsOwnedByPlayer && card.Zone == CardZone.Field)
+                if (card.CardType == CardType.LocalCondition && card.IsOwnedByPlayer && card.Zone == CardZone.Field)
                 {
                     var locationCard = BoardService.GetLocationCard(state, card.BoardPosition);
                     if (locationCard != null && LocationPillagedDeterminer.IsLocationPillaged(locationCard))
@@ -281,7 +281,7 @@ namespace Telmetra.Thronedream.Model.Effects
                     continue;
                 }
 
-                if (!ignoreLocationPillagedCheck && card.CardType == CardType.Item)
+                if (!ignoreLocationPillagedCheck && card.CardType == CardType.LocalCondition)
                 {
                     var locationCard = BoardService.GetLocationCard(state, card.BoardPosition);
                     if (locationCard != null && LocationPillagedDeterminer.IsLocationPillaged(locationCard))
@@ -328,7 +328,7 @@ namespace Telmetra.Thronedream.Model.Effects
                     continue;
                 }
 
-                if (!ignoreLocationPillagedCheck && card.CardType == CardType.Item)
+                if (!ignoreLocationPillagedCheck && card.CardType == CardType.LocalCondition)
                 {
                     var locationCard = BoardService.GetLocationCard(state, card.BoardPosition);
                     if (locationCard != null && LocationPillagedDeterminer.IsLocationPillaged(locationCard))
