@@ -11,7 +11,6 @@ using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Cards.Effects;
 using Telmetra.Thronedream.Model.Cards.Generation.Synthesis;
 using Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Dependency;
-using Telmetra.Thronedream.Model.Cards.Generation.Synthesis.Replacement;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
 using Telmetra.Thronedream.Model.Events;

@@ -1,5 +1,4 @@
 using Telmetra.Thronedream.Utility.ConsoleVariables;
-using Telmetra.Thronedream.Model.FlowControl;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Core;
 

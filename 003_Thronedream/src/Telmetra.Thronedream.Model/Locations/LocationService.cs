@@ -1,15 +1,12 @@
 using System;
 using System.Linq;
 using Telmetra.Thronedream.Utility.ConsoleVariables;
-using Telmetra.Thronedream.Model.FlowControl;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Cards.CardEffects;
 using Telmetra.Thronedream.Model.Zones.Board;
 using Telmetra.Thronedream.Model.Locations.Effects;
 using Telmetra.Thronedream.Model.StateChanges;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Story;
-using Telmetra.Thronedream.Model.ActionSpaces;
 using Telmetra.Thronedream.Core;
 
 namespace Telmetra.Thronedream.Model.Locations

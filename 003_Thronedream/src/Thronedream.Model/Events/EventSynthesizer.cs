@@ -5,7 +5,6 @@ using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
 using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Threat;
-using Telmetra.Thronedream.Model.Time;
 using Telmetra.Thronedream.Model.Zones.Board;
 using Telmetra.Thronedream.Utility;
 using Telmetra.Thronedream.Utility.ConsoleVariables;

@@ -1,5 +1,4 @@
 using Telmetra.Thronedream.Core;
-using Telmetra.Thronedream.Core.ResourceSets;
 using Telmetra.Thronedream.Model.Abilities;
 using Telmetra.Thronedream.Model.StateChanges;
 

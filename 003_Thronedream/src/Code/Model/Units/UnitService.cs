@@ -1,7 +1,7 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Effects;
-using Telmetra.Thronedream.Model.Threats;
+using Telmetra.Thronedream.Model.Locations;
 using Telmetra.Thronedream.Model.Units.Effects;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Zones.Board;
@@ -65,6 +65,26 @@ namespace Telmetra.Thronedream.Model.Units
         internal class ValueScalingConsoleVar : ConsoleVariableFloat
         {
             public ValueScalingConsoleVar() { }
+        }
+
+        public double CalculateValue(double strength)
+        {
+            var absStrength = Math.Abs(strength);
+            var index = Math.Min((int)absStrength, ValueByStrength.Length - 2);
+            var value = ValueByStrength[index] + (ValueByStrength[index + 1] - ValueByStrength[index]) * (absStrength - index);
+            return Math.Sign(strength) * value;
+        }
+
+        public double CalculateStrength(double value)
+        {
+            var absValue = Math.Abs(value);
+            var index = 0;
+            while (index < ValueByStrength.Length - 2 && ValueByStrength[index + 1] < absValue)
+            {
+                index++;
+            }
+            var strength = index + (absValue - ValueByStrength[index]) / (ValueByStrength[index + 1] - ValueByStrength[index]);
+            return Math.Sign(value) * strength;
         }
 
         public int CalculateEffectiveStrength(Card card)

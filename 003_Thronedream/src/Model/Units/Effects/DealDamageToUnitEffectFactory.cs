@@ -5,7 +5,6 @@ using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Cards.Generation;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
-using Telmetra.Thronedream.Model.Utility;
 using Telmetra.Thronedream.Utility.ConsoleVariables;
 
 namespace Telmetra.Thronedream.Model.Units.Effects;

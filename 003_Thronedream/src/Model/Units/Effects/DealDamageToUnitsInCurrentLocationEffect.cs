@@ -8,7 +8,6 @@ using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Cards.Generation;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Targetting;
-using Telmetra.Thronedream.Model.Utility;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Zones.Board;
 

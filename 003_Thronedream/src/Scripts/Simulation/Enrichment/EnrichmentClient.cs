@@ -10,9 +10,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.IO;
 using Microsoft.Extensions.DependencyInjection;
-using Telmetra.Thronedream.Model.Enrichment.StateValidationServices;
 using Telmetra.Thronedream.Model.Enrichment.Status;
-using Telmetra.Thronedream.Model.StateValidation;
 
 namespace Telmetra.Thronedream.Model.Enrichment
 {

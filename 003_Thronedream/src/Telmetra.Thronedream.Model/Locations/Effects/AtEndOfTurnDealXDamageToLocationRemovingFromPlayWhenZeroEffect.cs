@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using Telmetra.Thronedream.Model.Cards;
 using System;
-using Telmetra.Thronedream.Model.Cards.CardEffects;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.EndTurn;
 using Telmetra.Thronedream.Model.Zones;

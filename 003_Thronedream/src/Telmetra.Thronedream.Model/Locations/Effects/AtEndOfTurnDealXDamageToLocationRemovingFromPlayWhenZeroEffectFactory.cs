@@ -3,7 +3,6 @@ using System.Linq;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
-using Telmetra.Thronedream.Model.GameCards;
 using Telmetra.Thronedream.Model.StateChanges;
 using Telmetra.Thronedream.Model.Story;
 using Telmetra.Thronedream.Model.Zones.Board;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Cards.CardEffects;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.EndTurn;
 using Telmetra.Thronedream.Model.Zones;

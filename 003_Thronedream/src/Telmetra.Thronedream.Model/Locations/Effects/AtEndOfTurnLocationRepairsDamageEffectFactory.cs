@@ -4,8 +4,6 @@ using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Characters.Loyalty;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
-using Telmetra.Thronedream.Model.FlowControl;
-using Telmetra.Thronedream.Model.GameCards;
 using Telmetra.Thronedream.Model.Story;
 using Telmetra.Thronedream.Model.Units;
 using Telmetra.Thronedream.Utility.ConsoleVariables;

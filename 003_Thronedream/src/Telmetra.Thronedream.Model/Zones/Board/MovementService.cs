@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Effects;
-using Telmetra.Thronedream.Model.Matches;
 using Telmetra.Thronedream.Model.Units.Effects;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Telmetra.Thronedream.Model.Cards.Effects;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Effects.Synthesis;
 using Telmetra.Thronedream.Model.Threat;
-using Telmetra.Thronedream.Model.Turn;
 using Telmetra.Thronedream.Utility.ConsoleVariables;
 using Telmetra.Utility;
 using System;

@@ -10,7 +10,6 @@ using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Text;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Zones.Board;
-using Telmetra.Thronedream.Model.Zones.Field;
 using Telmetra.Thronedream.Utility;
 
 namespace Telmetra.Thronedream.Model.Effects

@@ -1,0 +1,12 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Telmetra.Thronedream.Model.Persistence
+{
+    interface IImagePersistence
+    {
+        Task<GameState> AddImageDataFromCacheAsync(GameState state, CancellationToken token);
+        Task PopulateCacheWithImageDataAsync(GameState state, CancellationToken token);
+        GameState StripImageData(GameState state);
+    }
+}

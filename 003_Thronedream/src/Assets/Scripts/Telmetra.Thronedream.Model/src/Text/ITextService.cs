@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Model.Text
+{
+    interface ITextService
+    {
+        string HandleEmbeds(GameState state, string text);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Acts
+{
+    interface IGenerateActDetailsTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.EndGame
+{
+    interface IGenerateEndGameEventTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Enrichment
+{
+    interface IGenerateInitialPositionTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

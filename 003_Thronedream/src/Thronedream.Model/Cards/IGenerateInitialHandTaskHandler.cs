@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Cards
+{
+    interface IGenerateInitialHandTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Events
+{
+    interface IGenerateEventTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

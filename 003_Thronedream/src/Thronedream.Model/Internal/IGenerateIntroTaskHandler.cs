@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model
+{
+    interface IGenerateIntroTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}

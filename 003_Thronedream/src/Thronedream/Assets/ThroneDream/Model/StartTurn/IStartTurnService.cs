@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Model.StartTurn
+{
+    interface IStartTurnService
+    {
+        (bool complete, GameState state) ProcessEffectCountdowns(GameState state);
+    }
+}

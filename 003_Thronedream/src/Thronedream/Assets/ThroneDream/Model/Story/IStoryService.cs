@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Model.Story
+{
+    interface IStoryService
+    {
+        string GetStoryAsHtml(GameState state);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.Model.Threat
+{
+    interface IGenerateAnticipatedThreatTaskHandler : IGenerativeAsyncTaskHandler
+    {
+    }
+}
