@@ -184,6 +184,16 @@ namespace Telmetra.Thronedream.Model.Threat
       ThreatValueTable = values.ToImmutableArray();
     }
 
+    public GameState StartOfTurnThreatValueIncrease(GameState state)
+    {
+      var threatTurn = state.ThreatTurn + 1;
+      var difficultyMultiplier = 1 + ThreatValueTableDifficultyMultiplierFactor.Value * (state.Difficulty - 3);
+      var threatValue = -ThreatValueTable[Math.Min(threatTurn, ThreatValueTable.Length) - 1] * difficultyMultiplier;
+      var actMultiplier = state.Act?.GoalCondition?.ThreatValueIncreaseMultiplier ?? 1;
+      var additionalForAct = state.ThreatValueAdditionalForAct + (threatValue - state.ThreatValue) * (actMultiplier - 1);
+      return state.WithThreatTurn(threatTurn).WithThreatValue(threatValue).WithThreatValueAdditionalForAct(additionalForAct);
+    }
+
     public GameState EndOfActThreatValueChange(GameState state)
     {
       var numTurns = state.Act?.GoalCondition?.CompletionThreatTurnsDelta ?? 0;
