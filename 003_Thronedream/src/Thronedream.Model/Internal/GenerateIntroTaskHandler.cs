@@ -36,7 +36,7 @@ internal class GenerateIntroTaskHandler : IGenerateIntroTaskHandler {
     string? introImageID;
     if (state.IsEnriched) {
       var gameStateCore = this.ContextService.GetGameStateCore(state);
-      intro = await EnrichmentClient.GetStoryIntroAsync(state.GetSessionTurn(), gameStateCore, state.Prompt, useCachedResponse: false);
+      intro = await EnrichmentClient.GetStoryIntroAsync(state.GetSessionTurn(), gameStateCore, state.Prompt, allowCachedResponse: false);
       introImageID = await EnrichmentClient.DownloadImageAsync(intro.IntroImageURL);
     }
     else {

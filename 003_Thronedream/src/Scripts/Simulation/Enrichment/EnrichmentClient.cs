@@ -10,9 +10,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.IO;
 using Microsoft.Extensions.DependencyInjection;
-using Telmetra.Thronedream.Model.Enrichment.StateValidationServices;
 using Telmetra.Thronedream.Model.Enrichment.Status;
-using Telmetra.Thronedream.Model.StateValidation;
 
 namespace Telmetra.Thronedream.Model.Enrichment
 {
@@ -49,6 +47,7 @@ namespace Telmetra.Thronedream.Model.Enrichment
 
         public EnrichmentClient(IConfiguration configuration, IJsonService jsonService, IUserDataParameters userDataParameters, IClientAuthenticationService clientAuthenticationService, IStatusService statusService, IGenerationConfigurationStore generationConfigurationStore)
         {
+            Logger = Logger<EnrichmentClient>.Instance;
             Configuration = configuration;
             JsonService = jsonService;
             UserDataParameters = userDataParameters;
