@@ -10,7 +10,7 @@ namespace Telmetra.Thronedream.Model.Enrichment;
 internal interface IContextService
 {
     (ImmutableArray<IEffectCore> coreEffects, int abilityEffectIndex) GetEffectCores(GameState state, Card card, ImmutableArray<IEffect> effects);
-    CardCore GetCardCore(GameState state, Card card, bool includeEffects = false);
+    CardCore GetCardCore(GameState state, Card card, bool includeSynthesisContext = false);
     GameStateCore GetGameStateCore(GameState state);
     EventCore GetEventCore(GameState state, Event @event);
 
