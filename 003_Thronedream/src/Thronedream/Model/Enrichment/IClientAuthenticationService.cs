@@ -1,3 +1,5 @@
+using System.Net.Http;
+
 namespace Telmetra.Thronedream.Model.Enrichment;
 
 /// <summary>Provides support for authentication of the player.</summary>
