@@ -47,6 +47,7 @@ namespace Telmetra.Thronedream.Model.Enrichment
 
         public EnrichmentClient(IConfiguration configuration, IJsonService jsonService, IUserDataParameters userDataParameters, IClientAuthenticationService clientAuthenticationService, IStatusService statusService, IGenerationConfigurationStore generationConfigurationStore)
         {
+            Logger = Logger<EnrichmentClient>.Instance;
             Configuration = configuration;
             JsonService = jsonService;
             UserDataParameters = userDataParameters;
