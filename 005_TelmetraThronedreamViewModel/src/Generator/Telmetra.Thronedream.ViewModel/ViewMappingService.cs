@@ -841,7 +841,7 @@ namespace Telmetra.Thronedream.ViewModel
                     {
                         case StoryElementType.Intro: visibleType = VisibleStoryElementType.Intro; break;
                         case StoryElementType.Event: visibleType = VisibleStoryElementType.Event; break;
-                        case StoryElementType.PlayerAction: visibleType = VisibleStoryElementType.PlayerCard; break;
+                        case StoryElementType.PlayerCard: visibleType = VisibleStoryElementType.PlayerCard; break;
                         case StoryElementType.Threat: visibleType = VisibleStoryElementType.Threat; break;
                         case StoryElementType.Combat: visibleType = VisibleStoryElementType.Combat; break;
                         case StoryElementType.BoardChange: visibleType = VisibleStoryElementType.BoardChange; break;

@@ -216,11 +216,11 @@ public class StoryWindowControl
                 indexToScroll = filteredStoryElementViews.Count;
             }
 
-            if (this.IntroToggle.value && storyElement.ElementType == VisibleStoryElementType.Introduction ||
+            if (this.IntroToggle.value && storyElement.ElementType == VisibleStoryElementType.Intro ||
                 this.EventsToggle.value && storyElement.ElementType == VisibleStoryElementType.Event ||
-                this.ThreatsToggle.value && storyElement.ElementType == VisibleStoryElementType.ThreatCardPlayed ||
-                this.EffectsToggle.value && storyElement.ElementType == VisibleStoryElementType.SmallEventsTriggered ||
-                this.PlayerCardsPlayedToggle.value && storyElement.ElementType == VisibleStoryElementType.PlayerCardsPlayed ||
+                this.ThreatsToggle.value && storyElement.ElementType == VisibleStoryElementType.Threat ||
+                this.EffectsToggle.value && storyElement.ElementType == VisibleStoryElementType.Effect ||
+                this.PlayerCardsPlayedToggle.value && storyElement.ElementType == VisibleStoryElementType.PlayerCard ||
                 this.CombatToggle.value && storyElement.ElementType == VisibleStoryElementType.Combat ||
                 this.BoardChangesToggle.value && storyElement.ElementType == VisibleStoryElementType.BoardChange)
             {

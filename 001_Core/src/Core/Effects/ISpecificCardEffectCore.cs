@@ -1,0 +1,5 @@
+namespace Telmetra.Thronedream.Core.Effects {
+    public interface ISpecificCardEffectCore : IEffectCore {
+        int SpecificCardID { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Telmetra.Thronedream.Core.Effects {
+    public class LoyaltyEffectCore : IEffectCore {
+
+        public readonly IEffectCore ActualEffect;
+
+        public LoyaltyEffectCore(IEffectCore actualEffect) {
+            ActualEffect = actualEffect;
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace Telmetra.Thronedream.Core.Effects {
+    public class PayToRemoveFromPlayEffectCore : IEffectCore {
+
+        public readonly ResourceAmount Cost;
+
+        public PayToRemoveFromPlayEffectCore(ResourceAmount cost) {
+            Cost = cost;
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Model.StateChanges
+{
+    public interface IStateChange
+    {
+        GameState PostChangeState { get; }
+    }
+}
