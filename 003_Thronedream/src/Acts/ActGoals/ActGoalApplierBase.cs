@@ -74,13 +74,13 @@ internal abstract class ActGoalApplierBase<T> : IActGoalApplier<T> where T : IAc
 }
 
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-internal sealed class ActGoalCompletionThreatDeltaByAct : Attribute
+internal sealed class ActGoalCompletionThreatDeltaByActAttribute : Attribute
 {
     public int TurnsDelta { get; }
     public int ActNumber { get; }
     public string Variant { get; }
 
-    public ActGoalCompletionThreatDeltaByAct(
+    public ActGoalCompletionThreatDeltaByActAttribute(
         int turnsDelta,
         int actNumber,
         string variant = null)
@@ -93,7 +93,7 @@ internal sealed class ActGoalCompletionThreatDeltaByAct : Attribute
 
 internal abstract class ActGoalCompletionThreatDeltaConsoleVar<T> : ConsoleVariableInt where T : IActGoal
 {
-    private static string GetGoalTypeName(ActGoalCompletionThreatDeltaByAct attr)
+    private static string GetGoalTypeName(ActGoalCompletionThreatDeltaByActAttribute attr)
     {
         var typeName = typeof(T).Name;
         if (typeName.EndsWith("ActGoal"))
@@ -108,14 +108,14 @@ internal abstract class ActGoalCompletionThreatDeltaConsoleVar<T> : ConsoleVaria
         return typeName;
     }
 
-    private static string GetKey(ActGoalCompletionThreatDeltaByAct attr)
+    private static string GetKey(ActGoalCompletionThreatDeltaByActAttribute attr)
     {
         return $"Act_ThreatCompletionDelta_{GetGoalTypeName(attr)}_Act{attr.ActNumber}";
     }
 
     public ActGoalCompletionThreatDeltaConsoleVar()
     {
-        var attr = (ActGoalCompletionThreatDeltaByAct)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalCompletionThreatDeltaByAct));
+        var attr = (ActGoalCompletionThreatDeltaByActAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalCompletionThreatDeltaByActAttribute));
 
         Key = GetKey(attr);
         _DefaultValue = attr.TurnsDelta;
@@ -141,7 +141,7 @@ internal sealed class ActGoalParam : Attribute, IActGoalParam
 }
 
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-internal sealed class ActGoalParamByAct : Attribute, IActGoalParamByAct
+internal sealed class ActGoalParamByActAttribute : Attribute, IActGoalParamByAct
 {
     public float Value { get; }
     public int ActNumber { get; }
@@ -150,7 +150,7 @@ internal sealed class ActGoalParamByAct : Attribute, IActGoalParamByAct
 
     public string Description { get; }
 
-    public ActGoalParamByAct(float value, int actNumber, string variant = null, string description = null)
+    public ActGoalParamByActAttribute(float value, int actNumber, string variant = null, string description = null)
     {
         Value = value;
         ActNumber = actNumber;
@@ -196,7 +196,7 @@ internal abstract class ActGoalParamsConsoleVar<T> : ConsoleVariableFloat where 
     public ActGoalParamsConsoleVar(string description = null)
     {
         var attr = (IActGoalParam)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalParam))
-            ?? (IActGoalParam)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalParamByAct));
+            ?? (IActGoalParam)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalParamByActAttribute));
 
         Key = GetKey(attr, GetType());
         _DefaultValue = attr.Value;
@@ -205,13 +205,13 @@ internal abstract class ActGoalParamsConsoleVar<T> : ConsoleVariableFloat where 
 }
 
 [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
-internal sealed class ActGoalThreatIncreaseMultiplierByAct : Attribute
+internal sealed class ActGoalThreatIncreaseMultiplierByActAttribute : Attribute
 {
     public double Multiplier { get; }
     public int ActNumber { get; }
     public string Variant { get; }
 
-    public ActGoalThreatIncreaseMultiplierByAct(
+    public ActGoalThreatIncreaseMultiplierByActAttribute(
         double multiplier,
         int actNumber,
         string variant = null)
@@ -224,7 +224,7 @@ internal sealed class ActGoalThreatIncreaseMultiplierByAct : Attribute
 
 internal abstract class ActGoalThreatIncreaseModifierConsoleVar<T> : ConsoleVariableFloat where T : IActGoal
 {
-    private static string GetGoalTypeName(ActGoalThreatIncreaseMultiplierByAct attr)
+    private static string GetGoalTypeName(ActGoalThreatIncreaseMultiplierByActAttribute attr)
     {
         var typeName = typeof(T).Name;
         if (typeName.EndsWith("ActGoal"))
@@ -239,14 +239,14 @@ internal abstract class ActGoalThreatIncreaseModifierConsoleVar<T> : ConsoleVari
         return typeName;
     }
 
-    private static string GetKey(ActGoalThreatIncreaseMultiplierByAct attr)
+    private static string GetKey(ActGoalThreatIncreaseMultiplierByActAttribute attr)
     {
         return $"Act_ThreatIncreaseModifier_{GetGoalTypeName(attr)}_Act{attr.ActNumber}";
     }
 
     public ActGoalThreatIncreaseModifierConsoleVar()
     {
-        var attr = (ActGoalThreatIncreaseMultiplierByAct)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalThreatIncreaseMultiplierByAct));
+        var attr = (ActGoalThreatIncreaseMultiplierByActAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActGoalThreatIncreaseMultiplierByActAttribute));
 
         Key = GetKey(attr);
         _DefaultValue = ((float)attr.Multiplier - 1) * 100;

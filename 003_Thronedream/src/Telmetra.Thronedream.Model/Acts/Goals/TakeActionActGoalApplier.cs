@@ -7,7 +7,7 @@ using System.Collections.Frozen;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading.Tasks;
-using static Telmetra.Thronedream.Model.Acts.Goals.ActGoalApplierBase<Telmetra.Thronedream.Core.ActGoals.TakeActionActGoalCore>;
+using static Telmetra.Thronedream.Model.Acts.ActGoalApplierBase<Telmetra.Thronedream.Core.ActGoals.TakeActionActGoalCore>;
 
 namespace Telmetra.Thronedream.Model.Acts.Goals
 {

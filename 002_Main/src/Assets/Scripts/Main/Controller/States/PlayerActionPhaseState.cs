@@ -125,7 +125,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 			}
 
 			// Highlight cards in play that have abilities
-			foreach (Card card in zoneService.GetCardsInPlay(this.Controller.GameState, CardOwnershipQuery.Everyone))
+			foreach (Card card in zoneService.GetCardsInPlay(this.Controller.GameState, CardOwnershipQuery.Both))
 			{
 				if (this.GameQueryService.GetAbilities(this.Controller.GameState, card).Length > 0)
 				{

@@ -1,0 +1,9 @@
+namespace Telmetra.Thronedream.Model.Zones
+{
+    public enum CardOwnershipQuery
+    {
+        Both,
+        Player,
+        Threat
+    }
+}
