@@ -58,7 +58,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
             return new ResourcePerTurnEffectCore(Amount, Resource);
         }
 
-        public (ResourceAmount ResourceGeneration, string Reason) CalculateResourceGeneration(GameState state,
+        public (ResourceAmount Amount, string Description) CalculateResourceGeneration(GameState state,
             Card card,
             IServiceProvider serviceProvider)
         {

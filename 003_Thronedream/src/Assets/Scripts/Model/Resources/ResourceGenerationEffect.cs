@@ -37,7 +37,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
             return new Core.Effects.ResourcePerTurnIfUnitEffectCore(Amount, Resource);
         }
 
-        public (ResourceAmount resourceAmount, string description) CalculateResourceGeneration(
+        public (ResourceAmount Amount, string Description) CalculateResourceGeneration(
             GameState state, Cards.Card card, IServiceProvider serviceProvider)
         {
             var boardService = serviceProvider.GetRequiredService<Zones.Board.IBoardService>();

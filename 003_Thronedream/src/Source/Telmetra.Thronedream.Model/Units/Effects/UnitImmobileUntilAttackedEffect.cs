@@ -11,4 +11,6 @@ internal class UnitImmobileUntilAttackedEffect : EffectBase, IUnitImmobileUntilA
     }
 
     public override string GetDescription(EffectContext context) => "Immobile until attacked";
+
+    public override IEffectCore ToEffectCore(EffectContext context) => new Core.Effects.UnitImmobileUntilAttackedEffectCore();
 }

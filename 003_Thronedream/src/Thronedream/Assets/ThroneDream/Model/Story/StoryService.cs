@@ -79,7 +79,7 @@ namespace Telmetra.Thronedream.Model.Story
             this.TurnNumber = turnNumber;
         }
 
-        public (StoryElementType elementType, string text, string imageFileName) GetDetails(GameState state, IServiceProvider serviceProvider)
+        public (StoryElementType type, string text, string imagePath) GetDetails(GameState state, IServiceProvider serviceProvider)
         {
             return (StoryElementType.Effect, this.Text, null);
         }
@@ -113,7 +113,7 @@ namespace Telmetra.Thronedream.Model.Story
             this.Characters = characters;
         }
 
-        public (StoryElementType elementType, string text, string imageFileName) GetDetails(GameState state, IServiceProvider serviceProvider)
+        public (StoryElementType type, string text, string imagePath) GetDetails(GameState state, IServiceProvider serviceProvider)
         {
             IUserDataParameters userDataParameters = serviceProvider.GetRequiredService<IUserDataParameters>();
             ICardService cardService = serviceProvider.GetRequiredService<ICardService>();

@@ -38,7 +38,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
 
         public override IEffectCore ToEffectCore(EffectContext context) => new GenerateOneMoreOfFirstResourceEffectCore();
 
-        public (ResourceAmount amount, string effectText) CalculateResourceGeneration(GameState state, Card card, IServiceProvider serviceProvider)
+        public (ResourceAmount Amount, string Description) CalculateResourceGeneration(GameState state, Card card, IServiceProvider serviceProvider)
         {
             IBoardService boardService = serviceProvider.GetRequiredService<IBoardService>();
             ILocationPillagedDeterminer locationPillagedDeterminer = serviceProvider.GetRequiredService<ILocationPillagedDeterminer>();

@@ -1,0 +1,4 @@
+namespace Telmetra.Thronedream.Core.Effects {
+    public class UnitImmobileUntilAttackedEffectCore : IEffectCore {
+    }
+}
