@@ -45,7 +45,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
             return new ResourceOnRemovedEffectCore(Amount, Resource);
         }
 
-        public (GameState State, Card Card) OnRemoved(GameState state, Card card, IServiceProvider serviceProvider)
+        public (GameState state, Card card) OnRemoved(GameState state, Card card, IServiceProvider serviceProvider)
         {
             state = state.WithResources(state.Resources.AddStayingNonNegative(new ResourceAmount(Resource, Amount)));
             return (state, card);

@@ -118,6 +118,6 @@ namespace Telmetra.Thronedream.Model.EndTurn
 		public OnEndOfTurnEffectBase(double value) : base(value) { }
 
 		[JsonIgnore] public virtual EndOfTurnOrder Order => EndOfTurnOrder.Standard;
-		public abstract (GameState NewState, Card Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider);
+		public abstract (GameState State, Card Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider);
 	}
 }

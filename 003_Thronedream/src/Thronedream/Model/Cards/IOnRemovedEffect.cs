@@ -6,5 +6,5 @@ namespace Telmetra.Thronedream.Model.Cards;
 /// <remarks>Effect doesn't trigger when card is returned to the hand or on death.</remarks>
 internal interface IOnRemovedEffect : IEffect
 {
-    (GameState, Card) OnRemoved(GameState state, Card card, IServiceProvider serviceProvider);
+    (GameState state, Card card) OnRemoved(GameState state, Card card, IServiceProvider serviceProvider);
 }

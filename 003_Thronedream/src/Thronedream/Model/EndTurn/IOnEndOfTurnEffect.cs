@@ -9,5 +9,5 @@ internal interface IOnEndOfTurnEffect : IEffect
     /// <summary>Indiates when the end-of-turn effect should be applied.</summary>
     EndOfTurnOrder Order { get; }
     
-    (GameState, Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider);
+    (GameState State, Card Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider);
 }

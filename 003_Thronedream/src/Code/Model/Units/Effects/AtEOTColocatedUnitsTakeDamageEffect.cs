@@ -44,7 +44,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
             return effectData;
         }
 
-        public override (GameState state, Card card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider)
+        public override (GameState State, Card Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider)
         {
             var boardService = serviceProvider.GetRequiredService<IBoardService>();
             var unitService = serviceProvider.GetRequiredService<IUnitService>();

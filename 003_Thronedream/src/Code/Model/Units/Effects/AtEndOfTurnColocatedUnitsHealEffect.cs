@@ -71,7 +71,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
             return new AtEndOfTurnColocatedUnitsHealEffectCore(UseAdditionalLanguage);
         }
 
-        public (GameState state, Card card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider)
+        public (GameState State, Card Card) OnEndOfTurn(GameState state, Card card, IServiceProvider serviceProvider)
         {
             var boardService = serviceProvider.GetRequiredService<IBoardService>();
             var unitService = serviceProvider.GetRequiredService<IUnitService>();
