@@ -433,7 +433,7 @@ namespace Telmetra.Thronedream.Main.Controller
             Logger.Info($"Handling updated game state, Step = {GameState.Step}");
             switch (GameState.Step)
             {
-                case GameStep.IntroCards:
+                case GameStep.InitialPositionGeneration:
                     if (ConsoleVariables.GetVar<SaveAfterIntroConsoleVar>().Value == 1)
                     {
                         Logger.Info("Saving game after intro generation...");
@@ -442,22 +442,22 @@ namespace Telmetra.Thronedream.Main.Controller
                         GameService.Save(GameState, LastSaveFilePath, packageAutosave);
                     }
                     return PushStateAsync(new ShowIntroState(ServiceProvider));
-                case GameStep.NightPlannerPhase:
+                case GameStep.Autosave:
                     Logger.Info("Autosaving game...");
                     LastSaveFilePath = Path.Combine(UserDataParameters.SavesFolder, "autosave.json");
                     bool packageAutosave2 = ConsoleVariables.GetVar<PackageAutosaveConsoleVar>().Value == 1;
                     GameService.Save(GameState, LastSaveFilePath, packageAutosave2);
                     return ProcessGameActionAsync(new StepAction(), UndoTrackingMode.ClearUndo);
-                case GameStep.GameStart:
+                case GameStep.StartTurn:
                     Logger.Info($"=========== Start of Turn {GameState.NumTurn} ===========");
                     return ProcessGameActionAsync(new StepAction(), UndoTrackingMode.DoNotTrackUndoBeforeAction);
-                case GameStep.ThreatBeingCast:
+                case GameStep.ThreatCasting:
                     return PushStateAsync(new ThreatBeingCastState(ServiceProvider));
-                case GameStep.CombatQueue:
+                case GameStep.ThreatCombatDamageDistribution:
                     return PushStateAsync(new PlayCombatState(ServiceProvider));
-                case GameStep.TarokoCardChosenByPlayer:
+                case GameStep.PlayerDraftSelection:
                     return PushStateAsync(new PickCardState(ServiceProvider));
-                case GameStep.ChooseAnEvent:
+                case GameStep.PlayerEventOutcomeSelection:
                     if (GameState.NarrativeLevel == NarrativeLevel.Passive || (GameState.NarrativeLevel == NarrativeLevel.Low && !GameState.Event.IsPivotal))
                     {
                         return PushStateAsync(new ChooseSimpleContinuationState(ServiceProvider));
@@ -466,11 +466,11 @@ namespace Telmetra.Thronedream.Main.Controller
                     {
                         return PushStateAsync(new ChooseStoryContinuationState(ServiceProvider));
                     }
-                case GameStep.StartPlayerActionPhase:
+                case GameStep.PlayerActionPhase:
                     return PushStateAsync(new PlayerActionPhaseState(ServiceProvider));
-                case GameStep.PlayerCombatQueue:
+                case GameStep.PlayerCombatDamageDistributionAndEndTurnChecks:
                     return PushStateAsync(new PlayCombatState(ServiceProvider));
-                case GameStep.UserTargetsRequired:
+                case GameStep.PlayerTargetSelection:
                     {
                         var cardService = ServiceProvider.GetRequiredService<ICardService>();
                         var sourceCard = GameState.TargetData.SourceCardID == -1 ? null : cardService.GetCard(GameState, GameState.TargetData.SourceCardID);
@@ -483,9 +483,9 @@ namespace Telmetra.Thronedream.Main.Controller
                         var sharedInstruction = GameState.TargetData.Instruction;
                         return PushStateAsync(new SelectTargetCardState(ServiceProvider, sourceCard, targets, sharedInstruction));
                     }
-                case GameStep.ActStart:
+                case GameStep.ActDetailsGeneration:
                     return PushStateAsync(new ShowActTransitionState(ServiceProvider));
-                case GameStep.PlayerDies:
+                case GameStep.GameEnded:
                     return PushStateAsync(new EndGameEventState(ServiceProvider));
                 default:
                     return ProcessGameActionAsync(new StepAction(), UndoTrackingMode.DoNotTrackUndoBeforeAction);

@@ -902,7 +902,7 @@ namespace Telmetra.Thronedream.ViewModel
                 state.Act.GoalCondition?.GetText(ServiceProvider, state),
                 state.Act.NumEndTurn - state.NumTurn,
                 card,
-                state.Step == GameStep.ActAttack,
+                state.Step == GameStep.ActDetailsGeneration,
                 state.NumTurn); //We don't show the victory condition during the act attack so it doesn't spoil the story
         }
     }

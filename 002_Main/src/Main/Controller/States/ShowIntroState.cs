@@ -36,8 +36,8 @@ namespace Telmetra.Thronedream.Main.Controller.States
 				this.Controller.ViewState.StaticData.PortraitSpriteFilePath,
 				this.Controller.ViewState.StaticData.PCName,
 				this.Controller.ViewState.StaticData.PCDescription,
-				this.Controller.GameState.Step == GameStep.Intro ? null : this.Controller.ViewState.ActView?.TransitionImageFilePath,
-				this.Controller.GameState.Step == GameStep.Intro ? null : this.Controller.ViewState.ActView?.TransitionText);
+				this.Controller.GameState.Step == GameStep.IntroGeneration ? null : this.Controller.ViewState.ActView?.TransitionImageFilePath,
+				this.Controller.GameState.Step == GameStep.IntroGeneration ? null : this.Controller.ViewState.ActView?.TransitionText);
 			this.ViewService.HidePortraitAndMetrics();
 			if (this.Controller.ViewState.ActView == null)
 			{

@@ -50,12 +50,12 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
         public (GameState, Card) GenerateThreatConditionCard(GameState state, int numEffects, double minValue, double maxValue, bool isLocal)
         {
             var baseCard = new Card(
-                Id: -1,
-                Source: CardSource.Unknown,
-                Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
-                IsBonus: false,
-                Cost: ResourceAmount.Free,
-                Effects: ImmutableArray<IEffect>.Empty);
+                cardInd: -1,
+                source: CardSource.Unknown,
+                cardType: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                isPlayerCard: false,
+                cost: ResourceAmount.Free,
+                effects: ImmutableArray<IEffect>.Empty);
 
             var weights = GameParameters.ThreatConditionRemovalWeights.Select(w => w.Element).ToList();
             var weightValues = GameParameters.ThreatConditionRemovalWeights.Select(w => w.Weight).ToList();
@@ -117,12 +117,12 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
 
             return (state,
                 new Card(
-                    Id: -1,
-                    Source: CardSource.Unknown,
-                    Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
-                    IsBonus: false,
-                    Cost: ResourceAmount.Free,
-                    Effects: effects));
+                    cardInd: -1,
+                    source: CardSource.Unknown,
+                    cardType: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                    isPlayerCard: false,
+                    cost: ResourceAmount.Free,
+                    effects: effects));
         }
 
         private (GameState, Card) GenerateThreatConditionCard_OngoingRemovable(GameState state, int numEffects, double minValue, double maxValue, Card baseCard, bool isLocal)
@@ -162,12 +162,12 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
             ongoingEffects = ongoingEffects.Add(removalEffects[0]);
             return (state,
                 new Card(
-                    Id: -1,
-                    Source: CardSource.Unknown,
-                    Type: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
-                    IsBonus: false,
-                    Cost: ResourceAmount.Free,
-                    Effects: ongoingEffects));
+                    cardInd: -1,
+                    source: CardSource.Unknown,
+                    cardType: isLocal ? CardType.LocalThreat : CardType.GlobalThreat,
+                    isPlayerCard: false,
+                    cost: ResourceAmount.Free,
+                    effects: ongoingEffects));
         }
 
         private (GameState, Card) GenerateThreatConditionCard_TimedRemovable(GameState state, int numEffects, double minValue, double maxValue, Card baseCard, bool isLocal)

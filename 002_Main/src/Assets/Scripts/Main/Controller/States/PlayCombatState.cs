@@ -69,7 +69,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 				this.ViewService.ClearCellAndTokenHighlights();
 
 				ConfirmDamageDistributionAction action = new ConfirmDamageDistributionAction();
-				UndoTrackingMode tracking = this.Controller.GameState.Step == GameStep.ItemCombat ? UndoTrackingMode.TrackUndoAfterAction : UndoTrackingMode.TrackUndoBeforeAction;
+				UndoTrackingMode tracking = this.Controller.GameState.Step == GameStep.ThreatCombatDamageDistribution ? UndoTrackingMode.TrackUndoAfterAction : UndoTrackingMode.TrackUndoBeforeAction;
 				return this.Controller.PopAndProcessGameActionAsync(this, action, tracking);
 			}
 			else

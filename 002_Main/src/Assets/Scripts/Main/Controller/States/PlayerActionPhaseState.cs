@@ -415,7 +415,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 						this.SelectedAbilityIdx = abilityIdx;
 						return this.ChooseOption("Confirm", new[] { ability.Name, "Cancel" });
 					}
-				case AdditionalInput.BoardCell:
+				case AdditionalInput.DetermineLocation:
 					this.SelectedCard = card;
 					this.SelectedAbilityIdx = abilityIdx;
 					return this.ChooseTargetLocation(ability);

@@ -4,7 +4,7 @@ using System.Collections.Immutable;
 
 namespace Telmetra.Thronedream.Model.Persistence.Handlers
 {
-    internal static class HandlerHelper
+    internal static partial class HandlerHelper
     {
         private static readonly ImmutableArray<string> TaskStateNames = new string[]
         {

@@ -19,7 +19,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
             var card = CardService.GetCard(context.OldState, change.CharacterID);
 
             return new CharacterLoyaltyModifiedViewStateChange(
-                context.OldState.Step != GameStep.End,  // Don't flash at the end of the game
+                context.OldState.Step != GameStep.GameEnded,  // Don't flash at the end of the game
                 change.CharacterID,
                 card.BoardPosition,
                 change.Amount > 0

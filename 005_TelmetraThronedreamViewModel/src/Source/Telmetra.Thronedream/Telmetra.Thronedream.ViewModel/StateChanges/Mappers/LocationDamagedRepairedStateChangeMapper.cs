@@ -20,7 +20,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
         public override IViewStateChange? MapStateChange(IStateChange change, StateChangeContext context)
         {
             // If it's over, never flash
-            bool flash = change.PostChangeState.Step != GameStep.End;
+            bool flash = change.PostChangeState.Step != GameStep.GameEnded;
 
             if(change is LocationPillagedStateChange pillaged)
             {

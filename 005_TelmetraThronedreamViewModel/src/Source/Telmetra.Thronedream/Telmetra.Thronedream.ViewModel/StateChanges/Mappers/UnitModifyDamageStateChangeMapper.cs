@@ -19,7 +19,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
             var card = CardService.GetCard(context.OldState, change.CardID);
 
             return new UnitModifyDamageViewStateChange(
-                context.OldState.Step != Model.GameStep.End                                                                             // Don't flash at the end of the game
+                context.OldState.Step != Model.GameStep.GameEnded                                                                             // Don't flash at the end of the game
                 && ( context.NextChange == null || !(context.NextChange is UnitModifyDamageStateChange) && !(context.NextChange is CardRemovedFromPlayStateChange) ),  // Don't flash if something is about to happen anyway
                 card.BoardPosition, 
                 change.CardID, 
