@@ -374,20 +374,12 @@ namespace Telmetra.Thronedream.Model {
             return new GameState(this) { SessionID = sessionID };
         }
 
-        public GameState WithPrompt(string prompt) {
-            return new GameState(this) { Prompt = prompt };
-        }
-
         public GameState WithSeed(int seed) {
             return new GameState(this) { Seed = seed };
         }
 
         public GameState WithDifficulty(int difficulty) {
             return new GameState(this) { Difficulty = difficulty };
-        }
-
-        public GameState WithIsEnriched(bool isEnriched) {
-            return new GameState(this) { IsEnriched = isEnriched };
         }
 
         public GameState WithNarrativeLevel(NarrativeLevel narrativeLevel) {

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Events;
+using Telmetra.Thronedream.Model.Zones;
 
 namespace Telmetra.Thronedream.Model.Cards {
     public class Card : IVisibleStoryElement {
@@ -212,10 +213,6 @@ namespace Telmetra.Thronedream.Model.Cards {
             return new Card(this) { CardSource = cardSource };
         }
 
-        public Card WithCardType(CardType cardType) {
-            return new Card(this) { CardType = cardType };
-        }
-
         public Card WithZone(CardZone zone) {
             return new Card(this) { Zone = zone };
         }
@@ -230,10 +227,6 @@ namespace Telmetra.Thronedream.Model.Cards {
 
         public Card WithLoyalty(int loyalty) {
             return new Card(this) { Loyalty = loyalty };
-        }
-
-        public Card WithNumUnits(int numUnits) {
-            return new Card(this) { NumUnits = numUnits };
         }
 
         public Card WithMove(int move) {
