@@ -17,7 +17,6 @@ using Telmetra.Thronedream.Model.Threat;
 using Telmetra.Thronedream.Model.Units;
 using Telmetra.Thronedream.Model.Zones.Board;
 using Telmetra.Utility;
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Model {
     public class GameState {

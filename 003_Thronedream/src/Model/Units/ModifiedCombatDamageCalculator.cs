@@ -1,4 +1,5 @@
 using Telmetra.Thronedream.Core;
+using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Effects;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Telmetra.Thronedream.Utility;
 using Telmetra.Utility;
 
 namespace Telmetra.Thronedream.Model.Enrichment

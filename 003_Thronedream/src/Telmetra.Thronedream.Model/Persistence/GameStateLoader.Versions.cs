@@ -1,6 +1,5 @@
 using Telmetra.Thronedream.Model.Persistence.Handlers;
 using Telmetra.Thronedream.Utility;
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Model.Persistence {
     internal partial class GameStateLoader {

@@ -1,4 +1,3 @@
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Model.Persistence {
     /// <summary>Brings a saved game's JSON from <see cref="SourceVersion"/> up to <see cref="TargetVersion"/>.</summary>

@@ -1,6 +1,6 @@
 namespace Telmetra.Thronedream.Model.Effects.Synthesis;
 
-using AllValues = (double MinNext, double MaxNext);
+using AllValues = (double, double);
 
 internal class CharacterNonLoyaltyEffectsValueRangeRule : IEffectValueRangeRule
 {

@@ -4,7 +4,7 @@ using Telmetra.Thronedream.Core;
 
 namespace Telmetra.Thronedream.Model.Effects.Synthesis;
 
-using AllValues = (double MinNext, double MaxNext);
+using AllValues = (double, double);
 
 /// <summary>
 /// LocationCards will always be planning cards, and always be

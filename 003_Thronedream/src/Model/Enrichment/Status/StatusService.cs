@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Telmetra.Thronedream.Utility;
 using Telmetra.Utility;
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Model.Enrichment.Status
 {

@@ -3,7 +3,6 @@ using Telmetra.Thronedream.Model.Acts;
 using Telmetra.Thronedream.Model.Acts.Goals;
 using Newtonsoft.Json.Linq;
 using Telmetra.Utility;
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Model.Persistence.Handlers
 {

@@ -12,7 +12,7 @@ internal interface IActService
     bool IsActGoalAchieved(GameState state);
 
     /// <summary>Checks if the goal is achieved, if any constraints are set and, if so, incorporates any state modification.</summary>
-    (bool win, GameState state) ActGoalAchievedCheck(GameState state);
+    (bool actGoalAchieved, GameState newState) ActGoalAchievedCheck(GameState state);
 
     /// <summary>Returns the time left in the act.</summary>
     /// <remarks>Only relevant between turns.</remarks>

@@ -8,7 +8,7 @@ namespace Telmetra.Thronedream.Model.Cards;
 internal interface IPlayService
 {
     /// <summary>Picks a card from the card draft and places it in the player's hand in place of a planning card.</summary>
-    (GameState, Card) PickCard(GameState state, int draftIdx, string? newName);
+    (GameState state, Card pickedCard) PickCard(GameState state, int draftIdx, string? newName);
     
     /// <summary>Checks if a card from the player's hand is playable.</summary>
     ValidityExplanation CanPlayCard(GameState state, Card card);
@@ -22,17 +22,17 @@ internal interface IPlayService
     bool IsCardMovedOutOfPlayOnPlay(Card card);
 
     /// <summary>Get the positions in which the card can be played.</summary>
-    ImmutableArray<(BoardPos, ValidityExplanation)> GetPlayablePositions(GameState state, Card card);
+    ImmutableArray<(BoardPos position, ValidityExplanation validity)> GetPlayablePositions(GameState state, Card card);
     
     /// <summary>Checks whether a card can be played at a specific point on the board.</summary>
     bool CanPlayCardAt(GameState state, Card card, BoardPos position);
 
     /// <summary>Plays a card from the player's hand.</summary>
-    (GameState, Card) PlayCard(GameState state, Card card, BoardPos? position, SmallEvent? smallEvent);
+    (GameState state, Card card) PlayCard(GameState state, Card card, BoardPos? position, SmallEvent? smallEvent);
 
     /// <summary>Find the nearest neighboring location with the maximum value for another card.</summary>
     Card GetMostValuableLocationNextTo(GameState state, BoardPos position);
     
     /// <summary>Discards a random non-planning card from the player's hand.</summary>
-    (GameState, Card) DiscardRandomCard(GameState state);
+    (GameState state, Card discardedCard) DiscardRandomCard(GameState state);
 }

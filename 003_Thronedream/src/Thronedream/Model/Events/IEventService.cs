@@ -10,7 +10,7 @@ public interface IEventService
     bool IsNegativeEvent(Event @event);
 
     /// <summary>Returns a task that synthesizes an event.</summary>
-    (Task<Event>, ImmutableRandom) GetGenerateEventTask(GameState state, ImmutableRandom random, bool allowCachedResponse);
+    (Task<Event> getGenerateEventTask, ImmutableRandom outputRandom) GetGenerateEventTask(GameState state, ImmutableRandom random, bool allowCachedResponse);
 
     /// <summary>Incorporates new characters into the game state for an event.</summary>
     GameState IncorporateNewCharacters(GameState state, Event @event);

@@ -18,7 +18,6 @@ using IUnityDataParameters = Telmetra.Thronedream.Main.IUnityDataParameters;
 using IUserDataParameters = Telmetra.Thronedream.Model.IUserDataParameters;
 using UnityDataParameters = Telmetra.Thronedream.Main.UnityDataParameters;
 using UserDataParameters = Telmetra.Thronedream.Main.UserDataParameters;
-using Version = Telmetra.Utility.Version;
 
 namespace Telmetra.Thronedream.Main;
 

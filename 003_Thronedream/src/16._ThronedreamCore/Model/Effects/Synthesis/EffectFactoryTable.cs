@@ -298,5 +298,7 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
         }
 
         private readonly ImmutableArray<ImmutableArray<Weighted<IEffectFactory>>> WeightedEffectFactories;
+
+        public ImmutableArray<Weighted<IEffectFactory>> GetWeightedEffectFactories(EffectLocation location) => WeightedEffectFactories[(int)location];
     }
 }

@@ -10,7 +10,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation;
 internal interface ICardGenerationService
 {
     /// <summary>Returns a generation task for the initial position and threat card.</summary>
-    (Task<(Card card, ImmutableArray<StoryCharacter> characters)>, ImmutableRandom random) GetGenerateInitialPositionTask(GameState state, ImmutableRandom random, bool allowCachedResponse);
+    (Task<(Card Card, ImmutableArray<StoryCharacter> InitialCharacters)>, ImmutableRandom Random) GetGenerateInitialPositionTask(GameState state, ImmutableRandom random, bool allowCachedResponse);
 
     /// <summary>Returns a generation task for the initial planning cards.</summary>
     (Task<ImmutableArray<Card>>, ImmutableRandom random, CardTypeSequence sequence) GetGeneratePlanningCardsTask(GameState state, ImmutableRandom random, CardTypeSequence draftPlan, bool allowCachedResponse);

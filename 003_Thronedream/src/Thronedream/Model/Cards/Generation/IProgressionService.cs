@@ -4,7 +4,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation;
 internal interface IProgressionService
 {
     /// <summary>Returns the theoretical min-max range of values for playable planning cards.</summary>
-    (double, double) GetCardValueRange(GameState state);
+    (double lower, double upper) GetCardValueRange(GameState state);
     
     /// <summary>Determines and sets whether the game is in the mid game.</summary>
     GameState CalculateSetIsInMidGame(GameState state);

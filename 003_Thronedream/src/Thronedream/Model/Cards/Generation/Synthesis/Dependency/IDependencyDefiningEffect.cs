@@ -13,5 +13,5 @@ internal interface IDependencyDefiningEffect
     bool AreCompatible(Card source, CardType targetCardType, ImmutableArray<IEffect> effects, IServiceProvider serviceProvider);
     
     /// <summary>Iterates over effects in the game, building dependency trees and calculate the weights.</summary>
-    (ImmutableArray<(int Weight, ImmutableArray<IEffect> Effects)>, ImmutableRandom Random) GetPossibleDependencies(GameState state, ImmutableRandom random, CardType cardType, ImmutableArray<IEffect> effects, IServiceProvider serviceProvider);
+    (ImmutableArray<(int CardID, ImmutableArray<IEffect> Effects)> Dependencies, ImmutableRandom Random) GetPossibleDependencies(GameState state, ImmutableRandom random, CardType cardType, ImmutableArray<IEffect> effects, IServiceProvider serviceProvider);
 }
