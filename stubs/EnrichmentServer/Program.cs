@@ -2,7 +2,8 @@
 // what the client calls: the status document, sign-in (a token for one local user; Google's sign-in is not rebuilt),
 // credits and estimated costs, the generate-/enrich- operations (plain content made from each request, with image URLs
 // that it serves as blank images), and billing, which stays unpaid: a checkout address that adds nothing, and every
-// promo code refused. Credits start at 0; only a test's own call to /test/credits sets them.
+// promo code refused. Credits start at 0; only a test's own call to /test/credits sets them, and /test/status the
+// status document (server availability, minimum client version, messages, news).
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -13,7 +14,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        var app = Build(args.Length > 0 ? args[0] : "appsettings.json");
+        var app = Build(args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
         app.Run();
     }
 
@@ -78,7 +79,7 @@ public class ServerState(string baseUrl)
     {
         ["MinimumClientVersion"] = "0.1.0",
         ["IsServerAvailable"] = true,
-        ["Messages"] = new JsonArray("Welcome to Thronedream. This server is a local stand-in: enriched games need credits."),
+        ["Messages"] = new JsonArray(),
         ["News"] = "Local server stand-in: the game plays without enrichment."
     };
 }
