@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.View.Board
+{
+    internal interface IBoardTokenFactory
+    {
+        BoardTokenController CreateToken();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.View.Services
+{
+    public interface IConceptPreparationService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.View.Tooltips
+{
+    public interface ITooltip
+    {
+        void ShowTooltip();
+    }
+}
