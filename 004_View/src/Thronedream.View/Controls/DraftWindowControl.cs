@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Telmetra.Thronedream.View.Mouse;
 using Telmetra.Thronedream.View.Services;
 using Telmetra.Thronedream.View.Tooltips.Tooltips;
+using Telmetra.Thronedream.ViewModel.State;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -65,4 +66,57 @@ class DraftWindowControl : WindowControl, IDraftWindowControl
         
         Hide();
     }
+
+    public void Update(ImmutableArray<CardView> draftView)
+    {
+        for (var i = 0; i < CardControls.Length; i++)
+        {
+            if (i < draftView.Length)
+            {
+                CardControls[i].Root.style.display = DisplayStyle.Flex;
+                CardControls[i].Update(draftView[i]);
+            }
+            else
+            {
+                CardControls[i].Root.style.display = DisplayStyle.None;
+            }
+        }
+    }
+
+    public override void Hide()
+    {
+        if (IsVisible)
+        {
+            CardWorldBoundPositionsOnHide.Clear();
+            foreach (var cardControl in CardControls)
+            {
+                CardWorldBoundPositionsOnHide.Add(cardControl.Root.worldBound.position);
+            }
+        }
+
+        base.Hide();
+    }
+
+    /// <summary>
+    /// The logical raster position of the drafted card, also after the window was hidden.
+    /// </summary>
+    public Vector2 GetCardLocation(int idx)
+    {
+        if (!IsVisible && idx < CardWorldBoundPositionsOnHide.Count)
+        {
+            return CardWorldBoundPositionsOnHide[idx];
+        }
+
+        return CardControls[idx].Root.worldBound.position;
+    }
+
+    public void UpdateCardHighlight(int idx, Color color) => CardControls[idx].UpdateCardHighlight(color);
+
+    public void UpdateCardImageOverlayHighlight(int idx, Color color) => CardControls[idx].UpdateImageOverlayHighlight(color);
+
+    public void ClearCardImageOverlayHighlight(int idx) => CardControls[idx].ClearImageOverlayHighlight();
+
+    public void UpdateDependecyBorderColor(int idx, Color color) => CardControls[idx].UpdateDependecyBorderColor(color);
+
+    public void ResetDependencyBorderColor(int idx) => CardControls[idx].ResetDependencyBorderColor();
 }

@@ -60,8 +60,8 @@ namespace Telmetra.Thronedream.View.Controls
             var cardContainers = new List<VisualElement>();
             var cardControls = new List<CardControl>()
             {
-                new CardControl(mouseHandlerService, imageCache, viewParameters, cardTooltipControl, backgroundColour: null, isSimple: true),
-                new CardControl(mouseHandlerService, imageCache, viewParameters, cardTooltipControl, backgroundColour: null, isSimple: true)
+                new CardControl(mouseHandlerService, imageCache, viewParameters, cardTooltipControl, null, true),
+                new CardControl(mouseHandlerService, imageCache, viewParameters, cardTooltipControl, null, true)
             };
 
             cardControls[0].Clicked += _ => CardClickedByIndex?.Invoke(0);
@@ -87,6 +87,36 @@ namespace Telmetra.Thronedream.View.Controls
             StoryElementSetControls = storyElementSetControls.ToImmutableArray();
 
             Hide();
+        }
+
+        public void Update(IReadOnlyList<CardView> cards, IReadOnlyList<IReadOnlyList<VisibleStoryElementView>> relatedStoryElements, string title, bool showStoryElements)
+        {
+            WindowTitleLabel.text = title;
+
+            for (var i = 0; i < CardContainers.Length; i++)
+            {
+                if (i < cards.Count)
+                {
+                    CardContainers[i].style.display = DisplayStyle.Flex;
+                    CardControls[i].Update(cards[i]);
+                    StoryElementSetControls[i].Update(relatedStoryElements[i]);
+                    StoryElementSetControls[i].Root.style.display = showStoryElements ? DisplayStyle.Flex : DisplayStyle.None;
+                }
+                else
+                {
+                    CardContainers[i].style.display = DisplayStyle.None;
+                }
+            }
+        }
+
+        public void UpdateCardHighlight(int idx, Color color)
+        {
+            CardControls[idx].UpdateCardHighlight(color);
+        }
+
+        public Task AnimateCardPicked(int idx)
+        {
+            return Task.CompletedTask;
         }
 
         private readonly IViewParameters ViewParameters;

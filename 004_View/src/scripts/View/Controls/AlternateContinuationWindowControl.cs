@@ -96,6 +96,31 @@ internal class AlternateContinuationWindowControl : WindowControl, ISimpleContin
 		Hide();
 	}
 
+	public void Update(IReadOnlyList<CardView> cards, IReadOnlyList<IReadOnlyList<VisibleStoryElementView>> relatedStoryElements, string title, bool showStoryElements)
+	{
+		WindowTitleLabel.text = title;
+
+		for (var i = 0; i < CardContainers.Length; i++)
+		{
+			if (i < cards.Count)
+			{
+				CardContainers[i].style.display = DisplayStyle.Flex;
+				CardControls[i].Update(cards[i]);
+				StoryElementSetControls[i].Update(relatedStoryElements[i]);
+				StoryElementSetControls[i].Root.style.display = showStoryElements ? DisplayStyle.Flex : DisplayStyle.None;
+			}
+			else
+			{
+				CardContainers[i].style.display = DisplayStyle.None;
+			}
+		}
+	}
+
+	public void UpdateCardHighlight(int idx, Color color)
+	{
+		CardControls[idx].UpdateCardHighlight(color);
+	}
+
 	readonly List<Vector3> CardWorldBoundPositionsOnHide = [];
 	public async Task AnimateCardPicked(int idx)
 	{
