@@ -4,7 +4,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Telmetra.Thronedream.ViewModel;
-using Telmetra.Thronedream.View.ViewModelEvents.Human;
 using System.Collections.Immutable;
 using UnityEngine.UIElements;
 using Telmetra.Thronedream.View.Services;

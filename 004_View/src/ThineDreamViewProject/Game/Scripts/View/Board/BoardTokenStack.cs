@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Telmetra.Thronedream.Utility;
 using Telmetra.Thronedream.View.Mouse;
-using Telmetra.Thronedream.ViewModel.Service.CardDatabase;
 using Telmetra.Thronedream.ViewModel.State;
 using System;
 using System.Collections.Generic;
