@@ -4,7 +4,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Telmetra.Thronedream.ViewModel;
-using Telmetra.Thronedream.View.ViewModelEvents.Human;
 using System.Collections.Immutable;
 using UnityEngine.UIElements;
 using Telmetra.Thronedream.View.Services;
@@ -94,6 +93,31 @@ internal class AlternateContinuationWindowControl : WindowControl, ISimpleContin
 		StoryElementSetControls = storyElementViewControls.ToImmutableArray();
 
 		Hide();
+	}
+
+	public void Update(IReadOnlyList<CardView> cards, IReadOnlyList<IReadOnlyList<VisibleStoryElementView>> relatedStoryElements, string title, bool showStoryElements)
+	{
+		WindowTitleLabel.text = title;
+
+		for (var i = 0; i < CardContainers.Length; i++)
+		{
+			if (i < cards.Count)
+			{
+				CardContainers[i].style.display = DisplayStyle.Flex;
+				CardControls[i].Update(cards[i]);
+				StoryElementSetControls[i].Update(relatedStoryElements[i]);
+				StoryElementSetControls[i].Root.style.display = showStoryElements ? DisplayStyle.Flex : DisplayStyle.None;
+			}
+			else
+			{
+				CardContainers[i].style.display = DisplayStyle.None;
+			}
+		}
+	}
+
+	public void UpdateCardHighlight(int idx, Color color)
+	{
+		CardControls[idx].UpdateCardHighlight(color);
 	}
 
 	readonly List<Vector3> CardWorldBoundPositionsOnHide = [];
