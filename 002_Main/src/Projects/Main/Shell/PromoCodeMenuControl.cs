@@ -61,7 +61,7 @@ namespace Telmetra.Thronedream.Main.Shell
                     );
                     if (addedCredits.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        await userService.UpdateAvailableCreditsAsync();
+                        await userService.UpdateAvailableCreditsAsync(false);
                         messageBox.Show(
                             "Promo code redeemed successfully! You have received "
                                 + addedCredits.Value.ToString("N0", CultureInfo.CurrentCulture)

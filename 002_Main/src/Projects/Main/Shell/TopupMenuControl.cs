@@ -211,7 +211,7 @@ namespace Telmetra.Thronedream.Main.Shell
                 if (Time.time - LastAvailableCreditsCheckTime > 300 ||
                     (UserClickedPurchaseTime != 0f && Time.time - UserClickedPurchaseTime < 300))
                 {
-                    UserService.UpdateAvailableCreditsAsync();
+                    UserService.UpdateAvailableCreditsAsync(false);
                     LastAvailableCreditsCheckTime = Time.time;
                 }
 

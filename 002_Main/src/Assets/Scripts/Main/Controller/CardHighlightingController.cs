@@ -5,14 +5,10 @@ using System.Collections.Immutable;
 
 using UnityEngine;
 
-using Telmetra.Collection;
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Abilities;
-using Telmetra.Thronedream.Model.Board;
-using Telmetra.Thronedream.Model.Board.Movement;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Cards.Implementations;
 using Telmetra.Thronedream.View;
 using Telmetra.Thronedream.View.Animation;
 using Telmetra.Thronedream.View.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Telmetra.Thronedream.Model;
-using Telmetra.Thronedream.Utilities;
 using Telmetra.Thronedream.View;
 
 namespace Telmetra.Thronedream.Main.Controller

@@ -60,7 +60,7 @@ internal class PregeneratedGameStore : IPregeneratedGameStore
             {
                 yield return $"\nLoaded {filePath}";
 
-                await GameService.Save(gameState, filePath, overwrite: true);
+                await GameService.Save(gameState, filePath, bakeImageData: true);
 
                 yield return $"\nSaved {filePath}";
             }

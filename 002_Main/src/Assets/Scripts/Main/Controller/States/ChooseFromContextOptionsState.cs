@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Telmetra.Thronedream.Core.Localization;
-using Telmetra.Thronedream.Core.Utilities;
 using Telmetra.Thronedream.Main.Controller.EventHandlers;
 using Telmetra.Thronedream.View.Controls;
 using Telmetra.Thronedream.ViewModel;

@@ -1,7 +1,6 @@
 using Telmetra.Thronedream.Model.Actions;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Telmetra.Thronedream.Core.Utilities;
 using Telmetra.Thronedream.Main.Controller.EventHandlers;
 using Telmetra.Thronedream.View.Services;
 

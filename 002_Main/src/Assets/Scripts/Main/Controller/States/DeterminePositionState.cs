@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Telmetra.Thronedream.Core;
-using Telmetra.Thronedream.Core.Localization;
 using System.Threading.Tasks;
 using Telmetra.Thronedream.Main.Controller.EventHandlers;
 using Telmetra.Thronedream.Model.Abilities;

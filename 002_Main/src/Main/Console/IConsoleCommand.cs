@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Telmetra.Thronedream.Main.Console
+{
+    internal interface IConsoleCommand
+    {
+        string Command { get; }
+        string Description { get; }
+        bool ShowInConsole { get; }
+
+        IAsyncEnumerable<string> Execute(string[] args);
+    }
+}

@@ -1,0 +1,10 @@
+using Telmetra.Thronedream.Model.Cards;
+using System.Threading.Tasks;
+
+namespace Telmetra.Thronedream.Main.Controller.EventHandlers
+{
+    internal interface IOnActiveConditionsCardMouseExitHandler
+    {
+        Task OnActiveConditionsCardMouseExit(Card card);
+    }
+}

@@ -1,0 +1,10 @@
+using Telmetra.Thronedream.Core;
+using System.Threading.Tasks;
+
+namespace Telmetra.Thronedream.Main.Controller.EventHandlers
+{
+    internal interface IOnCellMouseExitHandler
+    {
+        Task OnCellMouseExit(BoardPos pos);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Telmetra.Thronedream.Main
+{
+    internal interface IKeyboardShortcutService
+    {
+        void Update();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Telmetra.Thronedream.Main
+{
+    internal interface IUnityDataParameters
+    {
+        string UnityFolder { get; }
+        string PlayerLog { get; }
+    }
+}
