@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 
 namespace Telmetra.Thronedream.Main.Shell
 {
-    internal class TaskProgressMenuControl : UIControl, IShellControl
+    internal partial class TaskProgressMenuControl : UIControl, IShellControl
     {
         VisualElement IShellControl.Root
         {
