@@ -7,7 +7,7 @@ using Telmetra.Thronedream.Model.Enrichment;
 using Telmetra.Thronedream.View;
 using Telmetra.Thronedream.View.Controls;
 using Telmetra.Thronedream.View.Services;
-using Telmetra.Thronedream.View.Tooltips;
+using Tooltips = Telmetra.Thronedream.View.Tooltips.Tooltips;
 using Telmetra.Utility;
 using UnityEngine.UIElements;
 
