@@ -21,7 +21,7 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects
         protected readonly IServiceProvider ServiceProvider;
 
         public abstract LocationEffectView CreateLocationEffect(GameState state, Card location,
-            IReadOnlyList<(Card, IEffect)> cardEffects);
+            IReadOnlyList<(Card Card, IEffect Effect)> cardEffects);
         
         public LocationEffectFactory(IServiceProvider serviceProvider = null)
         {

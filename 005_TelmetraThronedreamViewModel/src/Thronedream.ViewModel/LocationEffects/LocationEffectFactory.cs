@@ -15,9 +15,9 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects
         }
         
         protected abstract LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
-            IReadOnlyList<(Card, T)> cardEffects);
+            IReadOnlyList<(Card Card, T Effect)> cardEffects);
         
-        public override LocationEffectView CreateLocationEffect(GameState state, Card location, IReadOnlyList<(Card, IEffect)> cardEffects)
+        public override LocationEffectView CreateLocationEffect(GameState state, Card location, IReadOnlyList<(Card Card, IEffect Effect)> cardEffects)
         {
             List<(Card, T)> typedEffects = null;
             for (var index = 0; index < cardEffects.Count; index++)

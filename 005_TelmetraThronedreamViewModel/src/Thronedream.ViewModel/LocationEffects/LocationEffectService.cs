@@ -57,5 +57,27 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects
                 new UnitsCannotMoveThroughLocationLocationEffectFactory()
             }.ToImmutableArray();
         }
+
+        public ImmutableArray<LocationEffectView> GetLocationEffects(GameState state, Card location, IReadOnlyList<Card> residentCards)
+        {
+            var cardEffects = new List<(Card Card, IEffect Effect)>();
+            foreach (var effect in EffectService.GetEffects<IEffect>(state, location))
+                cardEffects.Add((location, effect));
+            for (int i = 0; i < residentCards.Count; i++)
+            {
+                foreach (var effect in EffectService.GetEffects<IEffect>(state, residentCards[i]))
+                    cardEffects.Add((residentCards[i], effect));
+            }
+
+            var views = ImmutableArray.CreateBuilder<LocationEffectView>();
+            for (int i = 0; i < LocationEffectFactories.Length; i++)
+            {
+                var view = LocationEffectFactories[i].CreateLocationEffect(state, location, cardEffects);
+                if (view != null)
+                    views.Add(view);
+            }
+
+            return views.ToImmutable();
+        }
     }
 }

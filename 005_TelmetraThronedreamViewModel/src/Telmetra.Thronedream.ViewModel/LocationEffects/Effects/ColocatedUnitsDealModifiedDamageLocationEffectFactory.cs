@@ -1,11 +1,7 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Commons.Effects;
-using Telmetra.Thronedream.Model.Enums;
 using Telmetra.Thronedream.Model.Resources.Effects;
-using Telmetra.Thronedream.Model.Resources.Enums;
-using Telmetra.Thronedream.Model.Services;
 using Telmetra.Thronedream.Model.Units.Effects;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,8 +48,8 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
 				iconResource = "resource:Icons/le-dmgbonus-enemy";
 			}
 			return new LocationEffectView(
-				text: CreateTextAndIcons(amount.ToString("+#;-#;0"), iconResource),
-				description: description.ToString()
+				elements: CreateTextAndIcons(amount.ToString("+#;-#;0"), iconResource),
+				tooltip: description.ToString()
 			);
 		}
 	}

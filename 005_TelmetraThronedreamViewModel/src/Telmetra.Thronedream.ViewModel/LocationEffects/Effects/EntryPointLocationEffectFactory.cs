@@ -1,12 +1,8 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Commons.Effects;
-using Telmetra.Thronedream.Model.Enums;
 using Telmetra.Thronedream.Model.Locations.Effects;
 using Telmetra.Thronedream.Model.Resources.Effects;
-using Telmetra.Thronedream.Model.Resources.Enums;
-using Telmetra.Thronedream.Model.Services;
 using Telmetra.Thronedream.Model.Units.Effects;
 using System.Collections.Generic;
 
@@ -17,8 +13,8 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
 		protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location, IReadOnlyList<(Card Card, EntryPointEffect Effect)> cardEffects)
 		{
 			return new LocationEffectView(
-				icons: CreateIcons("resource:Icons/le-entry"),
-				description: "Locations can be played adjacent to this location without a character being located here.\n\nUnits and characters can be played here without a character being located here.");
+				elements: CreateIcons("resource:Icons/le-entry"),
+				tooltip: "Locations can be played adjacent to this location without a character being located here.\n\nUnits and characters can be played here without a character being located here.");
 		}
 	}
 }

@@ -1,11 +1,7 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Commons.Effects;
-using Telmetra.Thronedream.Model.Enums;
 using Telmetra.Thronedream.Model.Resources.Effects;
-using Telmetra.Thronedream.Model.Resources.Enums;
-using Telmetra.Thronedream.Model.Services;
 using Telmetra.Thronedream.Model.Units.Effects;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,9 +37,9 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
 				return null;
 			description.Insert(0, "This location contains one or more cards that have an ability to heal damage from a unit in this location:");
 			return new LocationEffectView(
-				text: CreateTextAndIcons(realisedAmount.ToString("+#;-#;0"), "resource:Icons/le-ability-targetheal"),
-				description: description.ToString(),
-				wasting: realisedAmount == 0
+				elements: CreateTextAndIcons(realisedAmount.ToString("+#;-#;0"), "resource:Icons/le-ability-targetheal"),
+				tooltip: description.ToString(),
+				isMuted: realisedAmount == 0
 			);
 		}
 	}

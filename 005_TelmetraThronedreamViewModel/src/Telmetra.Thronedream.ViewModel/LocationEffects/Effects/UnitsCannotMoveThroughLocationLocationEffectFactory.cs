@@ -1,12 +1,8 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Commons.Effects;
-using Telmetra.Thronedream.Model.Enums;
 using Telmetra.Thronedream.Model.Locations.Effects;
 using Telmetra.Thronedream.Model.Resources.Effects;
-using Telmetra.Thronedream.Model.Resources.Enums;
-using Telmetra.Thronedream.Model.Services;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -29,8 +25,8 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
 			var iconResource = redIcon ? "resource:Icons/le-cannot-move-all" : "resource:Icons/le-cannot-move-player";
 			var description = cardEffects.Select(ce => $"- {ce.Card.Name}").Aggregate(new StringBuilder($"This location contains one or more cards that prevent {(redIcon ? "" : "player ")}units from moving into or out of this location:\n"), (sb, line) => sb.AppendLine(line));
 			return new LocationEffectView(
-				icons: CreateIcons(iconResource),
-				description: description.ToString()
+				elements: CreateIcons(iconResource),
+				tooltip: description.ToString()
 			);
 		}
 	}

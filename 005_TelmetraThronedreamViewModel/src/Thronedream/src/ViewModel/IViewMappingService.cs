@@ -12,7 +12,7 @@ namespace Telmetra.Thronedream.ViewModel
     {
         ViewState GetViewState(GameState gameState, ViewState oldViewState);
 
-        (IReadOnlyList<CardView> Decisions, IReadOnlyList<IReadOnlyList<VisibleStoryElementView>>) GetAsOutcomeCards(GameState gameState, Event @event, HashSet<string> imageFilePaths = null);
+        (IReadOnlyList<CardView> cards, IReadOnlyList<IReadOnlyList<VisibleStoryElementView>> relatedCards) GetAsOutcomeCards(GameState gameState, Event @event, HashSet<string> imageFilePaths = null);
         CardView GetCardView(Card card, GameState gameState, HashSet<string> imageFilePaths = null);
         CellView GetCellView(GameState gameState, HashSet<string> imageFilePaths, BoardPos boardPos);
         IReadOnlyList<VisibleStoryElementView> GetStoryCharacters(GameState state);

@@ -11,7 +11,7 @@ namespace Telmetra.Thronedream.ViewModel.Effects
         : LocationEffectFactory<ColocatedCharactersGetLoyaltyModifierAtEndOfTurnEffect>
     {
         protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
-            IReadOnlyList<(Card,ColocatedCharactersGetLoyaltyModifierAtEndOfTurnEffect)> cardEffects)
+            IReadOnlyList<(Card Card, ColocatedCharactersGetLoyaltyModifierAtEndOfTurnEffect Effect)> cardEffects)
         {
             int amount = 0;
             StringBuilder sb = null;

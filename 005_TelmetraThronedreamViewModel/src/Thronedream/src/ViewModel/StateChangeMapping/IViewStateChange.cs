@@ -9,7 +9,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges
 
         IReadOnlyList<string> AddedImageFilePaths { get; }
 
-		IReadOnlyList<(CardView Card, CardView TargetCell)> AddedOrUpdatedCells { get; }
+		IReadOnlyList<(CardView pre, CardView post)> AddedOrUpdatedCells { get; }
 
 		IReadOnlyList<CardView> AddedOrUpdatedTokens { get; }
 	}

@@ -10,7 +10,7 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
         LocationEffectFactory<AtEOTColocatedUnitsTakeDamageEffect>
     {
         protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
-            IReadOnlyList<(Card, AtEOTColocatedUnitsTakeDamageEffect)> cardEffects)
+            IReadOnlyList<(Card Card, AtEOTColocatedUnitsTakeDamageEffect Effect)> cardEffects)
         {
             int amount = 0;
             StringBuilder sb = null;

@@ -9,7 +9,7 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects.Effects
     class AtEndOfTurnColocatedUnitsHealLocationEffectFactory : LocationEffectFactory<AtEndOfTurnColocatedUnitsHealEffect>
     {
         protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
-            IReadOnlyList<(Card,AtEndOfTurnColocatedUnitsHealEffect)> cardEffects)
+            IReadOnlyList<(Card Card, AtEndOfTurnColocatedUnitsHealEffect Effect)> cardEffects)
         {
             int amount = 0;
             StringBuilder sb = null;

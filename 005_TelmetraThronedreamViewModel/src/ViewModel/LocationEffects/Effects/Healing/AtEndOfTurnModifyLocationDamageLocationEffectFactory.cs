@@ -27,7 +27,7 @@ namespace Telmetra.Thronedream.ViewModel.LocationEffects
             }
 
             public override LocationEffectView CreateLocationEffect(GameState state, Card location,
-                IReadOnlyList<(Card,IEffect)> cardEffects)
+                IReadOnlyList<(Card Card, IEffect Effect)> cardEffects)
             {
                 int amount = 0;
                 StringBuilder sb = null;

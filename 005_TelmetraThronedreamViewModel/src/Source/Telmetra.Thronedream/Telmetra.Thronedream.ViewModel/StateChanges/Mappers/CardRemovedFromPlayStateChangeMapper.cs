@@ -1,5 +1,4 @@
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Players;
 using Telmetra.Thronedream.Model.Units;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.ViewModel.StateChanges.Views;

@@ -1,6 +1,5 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Cards;
-using Telmetra.Thronedream.Model.Players;
 using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Resources.Effects;
 using Telmetra.Thronedream.Model.Units;

@@ -24,7 +24,7 @@ namespace Telmetra.Thronedream.ViewModel.Assets.Code.Scripts.ViewModel.LocationE
         }
 
         protected override LocationEffectView CreateLocationEffectTyped(GameState state, Card location,
-            IReadOnlyList<(Card, ColocatedCharactersGetLoyaltyIncrementFirstTimeEffect)> cardEffects)
+            IReadOnlyList<(Card Card, ColocatedCharactersGetLoyaltyIncrementFirstTimeEffect Effect)> cardEffects)
         {
             var characters = ZoneService.GetCards(state, CardType.Character, CardZone.Board,
                 CardOwnershipQuery.Player);

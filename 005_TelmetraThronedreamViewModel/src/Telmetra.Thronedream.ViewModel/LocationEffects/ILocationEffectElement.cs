@@ -1,0 +1,6 @@
+namespace Telmetra.Thronedream.ViewModel.LocationEffects
+{
+    public interface ILocationEffectElement
+    {
+    }
+}
