@@ -798,6 +798,53 @@ namespace Telmetra.Thronedream.ViewModel
             return null;
         }
 
+        private CombatDamageView GetCombatDamageView(GameState gameState, HashSet<string> imageFilePaths)
+        {
+            var combat = gameState.Combat;
+            if (combat == null) return null;
+
+            var enemies = ImmutableArray.CreateBuilder<DamageToCardView>();
+            var friendlies = ImmutableArray.CreateBuilder<DamageToCardView>();
+            int maxDamageToEnemies = 0;
+            int maxDamageToPlayer = 0;
+            foreach (var damageToCard in combat.DamageDistribution)
+            {
+                var damageToCardView = GetDamageToCardView(gameState, damageToCard, imageFilePaths);
+                if (CardService.GetCard(gameState, damageToCard.CardID).IsOwnedByPlayer)
+                {
+                    friendlies.Add(damageToCardView);
+                    maxDamageToPlayer += damageToCardView.MaxDamage;
+                }
+                else
+                {
+                    enemies.Add(damageToCardView);
+                    maxDamageToEnemies += damageToCardView.MaxDamage;
+                }
+            }
+
+            var effectsFromCards = combat.EffectsFromCards
+                .Select(e => new CardEffectView(
+                    GetCardView(CardService.GetCard(gameState, e.CardID), gameState, imageFilePaths),
+                    e.EffectDescription,
+                    e.EffectPlayerExplanation,
+                    e.IsPlayerAdvantagingEffect))
+                .ToImmutableArray();
+
+            return new CombatDamageView(
+                combat.BoardPosition,
+                combat.DamageDealtByPlayer,
+                combat.DamageDistributedToEnemy,
+                Math.Min(combat.DamageDealtByPlayer, maxDamageToEnemies),
+                combat.DamageDealtByEnemy,
+                combat.DamageDistributedToPlayer,
+                Math.Min(combat.DamageDealtByEnemy, maxDamageToPlayer),
+                enemies.ToImmutable(),
+                friendlies.ToImmutable(),
+                GameQueryService.CanModifyDamageDistribution(gameState, false) || GameQueryService.CanModifyDamageDistribution(gameState, true),
+                combat.CanConclude,
+                effectsFromCards);
+        }
+
         private DamageToCardView GetDamageToCardView(GameState gameState, DamageToCard damageToCard,
             HashSet<string> imageFilePaths)
         {

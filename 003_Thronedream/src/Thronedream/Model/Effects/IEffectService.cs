@@ -24,7 +24,7 @@ public interface IEffectService
     string WriteEffect(GameState state, Card card, IEffect effect);
 
     /// <summary>Outputs a snippet for use on the card, splitting up effects long and short.</summary>
-    (string longEffects, string shortEffects) WriteEffects(GameState state, Card card, ImmutableArray<IEffect> effects);
+    (string effectText, string shortEffects) WriteEffects(GameState state, Card card, ImmutableArray<IEffect> effects);
     
     /// <summary>Retrieves the first instance of an effect from the card.</summary>
     T GetEffect<T>(GameState state, Card card, bool ignoreLocationPillagedCheck = false) where T : IEffect;

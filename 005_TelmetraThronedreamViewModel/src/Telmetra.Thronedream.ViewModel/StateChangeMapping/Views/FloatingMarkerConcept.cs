@@ -5,5 +5,7 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Views
 		None,
 		Turns,
 		PercentageRoll,
+		Duration = Turns,
+		Randomness = PercentageRoll,
     }
 }

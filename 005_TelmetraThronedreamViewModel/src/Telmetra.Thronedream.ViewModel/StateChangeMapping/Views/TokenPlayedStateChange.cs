@@ -10,5 +10,17 @@ namespace Telmetra.Thronedream.ViewModel.StateChanges.Views
 		public readonly BoardPos TargetPos;
 
 		public readonly CellView PostPlayTargetView;
+
+		public TokenPlayedStateChange(
+			int cardID,
+			BoardPos targetPos,
+			CellView postPlayTargetView,
+			bool pauseAfterShowingChange) :
+			base(postPlayTargetView.Tokens.FindAll(token => token.CardID == cardID), pauseAfterShowingChange)
+		{
+			CardID = cardID;
+			TargetPos = targetPos;
+			PostPlayTargetView = postPlayTargetView;
+		}
     }
 }

@@ -6,7 +6,7 @@ namespace Telmetra.Thronedream.ViewModel.State
 {
     public class CardView
     {
-        public enum ConnectorState { None, Blocked, Open }
+        public enum ConnectorState { None, Blocked, Open, Closed = None, OpenContested = Blocked }
         public enum Type
         {
             Location,
@@ -17,7 +17,16 @@ namespace Telmetra.Thronedream.ViewModel.State
             ConditionGlobal,
             EventOutcomePositive,
             EventOutcomeNegative,
-            EventOutcomeAmbiguous
+            EventOutcomeAmbiguous,
+            CharacterLocation = Location,
+            CharacterUnit = Unit,
+            CharacterAction = Action,
+            CharacterLocalCondition = ConditionLocal,
+            CharacterGlobalCondition = ConditionGlobal,
+            EventOutcomeBeneficial = EventOutcomePositive,
+            EventOutcomeHarmful = EventOutcomeNegative,
+            Condition = ConditionLocal,
+            Hero = Character
         }
 
         public readonly int CardID;

@@ -7,6 +7,7 @@ using Telmetra.Thronedream.Model.Zones;
 using System.Collections.Immutable;
 using Telmetra.Thronedream.Model.Characters.Loyalty;
 using Telmetra.Thronedream.StateChanges.Views;
+using Telmetra.Thronedream.ViewModel.StateChanges.Views;
 
 namespace Telmetra.Thronedream.ViewModel.StateChanges.Mappers
 {
