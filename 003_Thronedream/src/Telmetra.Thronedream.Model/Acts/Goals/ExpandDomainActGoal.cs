@@ -61,6 +61,16 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
             return new ExpandDomainActGoalCore();
         }
 
+        public override GameState ApplyGoalUnenriched(GameState state, ExpandDomainActGoalCore actGoalCore, bool withWinConstraint)
+        {
+            int numAct = state.Act.NumAct;
+            var actGoal = new ExpandDomainActGoal(
+                this.ThreatIncreaseModifiers[numAct].Multiplier,
+                this.CompletionThreatDeltas[numAct].Value,
+                (int)this.NumLocationsParams[numAct].Value);
+            return AddGoalToState(state, actGoal, withWinConstraint);
+        }
+
         [ActGoalThreatIncreaseMultiplierByAct(1.0, 1, null)]
         public class ThreatIncreaseModifierAct1 : ActGoalThreatIncreaseModifierConsoleVar<ExpandDomainActGoal> { }
         [ActGoalThreatIncreaseMultiplierByAct(1.0, 2, null)]

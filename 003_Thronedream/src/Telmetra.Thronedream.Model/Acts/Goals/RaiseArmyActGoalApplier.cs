@@ -64,6 +64,19 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
             return new RaiseArmyActGoalCore();
         }
 
+        public override GameState ApplyGoalUnenriched(GameState state, RaiseArmyActGoalCore actGoalCore, bool withWinConstraint)
+        {
+            int numAct = state.Act.NumAct;
+            var numUnitsParam = withWinConstraint
+                ? NumUnitsParameterByActAndWinConstraint.LastActWithWinConstraint
+                : NumUnitsParameterByActAndWinConstraint.ValuesByAct[numAct - 1];
+            var actGoal = new RaiseArmyActGoal(
+                this.ThreatIncreaseModifiers[numAct].Multiplier,
+                this.CompletionThreatDeltas[numAct].Value,
+                (int)numUnitsParam.Value);
+            return AddGoalToState(state, actGoal, withWinConstraint);
+        }
+
         private int CountNumPlayerUnits(GameState state)
         {
             return ZoneService.GetCards(state, CardType.Unit, CardZone.InPlay, CardOwnershipQuery.Player).Length;

@@ -12,6 +12,7 @@ using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Units;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Utility.ConsoleVariables;
+using Telmetra.Utility;
 
 namespace Telmetra.Thronedream.Model.Cards.Effects;
 
@@ -70,6 +71,21 @@ internal class PayToRemoveFromPlayEffectFactory : IWeightedEffectFactory
         this.ResourceValuator = resourceValuator;
         this.UnitService = unitService;
         this.UsingThreatCostRandomSmoothing = consoleVariables.GetVar<UsingThreatCostRandomSmoothingConsoleVar>();
+    }
+
+    public List<Weighted<IEffect>> CreateWeightedEffects(double minValue, double maxValue, EffectSynthesisContext effectContext)
+    {
+        var effects = CreateEffects(minValue, maxValue, effectContext);
+        if (UsingThreatCostRandomSmoothing.Value == 0)
+        {
+            return effects.Select(e => new Weighted<IEffect>(e, 1)).ToList();
+        }
+
+        // Favour the resource types that threats have cost least often so far
+        var counts = effectContext.State.NumResourceCostingEffectsInAllThreats;
+        var maxCount = AllResources.Max(r => counts.GetAmount(r));
+        return effects.Select(e => new Weighted<IEffect>(e,
+            1 + maxCount - counts.GetAmount(((PayToRemoveFromPlayEffect)e).Cost.DominantResource))).ToList();
     }
 
     private List<IEffect> CreateEffects(double inv_minValue, double inv_maxValue, EffectSynthesisContext effectContext)

@@ -9,7 +9,6 @@ using Telmetra.Thronedream.Model.Text;
 using System;
 using System.Collections.Immutable;
 using System.Linq;
-using UnityEngine.Assertions;
 
 namespace Telmetra.Thronedream.Model.Resources.Effects
 {
@@ -57,6 +56,44 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
         {
             GameParameters = gameParameters;
             ResourceTypes = Enum.GetValues(typeof(Resource)).Cast<Resource>().ToImmutableArray();
+        }
+
+        public List<IEffect> CreateEffects(double minValue, double maxValue, EffectSynthesisContext effectContext)
+        {
+            var results = new List<IEffect>();
+
+            // Only one ability per card
+            if (effectContext.PeerEffects.Any(e => e is IAbilityEffect))
+            {
+                return results;
+            }
+
+            foreach (Resource output in ResourceTypes)
+            {
+                foreach (Resource cost in ResourceTypes)
+                {
+                    if (cost == output)
+                    {
+                        continue;
+                    }
+
+                    for (int amount = 1; ; ++amount)
+                    {
+                        double value = GameParameters.TradeAbilityEffect_BaseValue + amount * GameParameters.TradeAbilityEffect_OutputValueMultiplier;
+                        if (value > maxValue)
+                        {
+                            break;
+                        }
+                        if (value >= minValue)
+                        {
+                            int costAmount = (int)Math.Ceiling(amount * GameParameters.TradeAbilityEffect_TradeInEfficiency);
+                            results.Add(new TradeResourceAbilityEffect(value, null, new ResourceAmount(cost, costAmount), new ResourceAmount(output, amount)));
+                        }
+                    }
+                }
+            }
+
+            return results;
         }
     }
 }

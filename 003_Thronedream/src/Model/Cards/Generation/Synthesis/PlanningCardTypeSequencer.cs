@@ -36,6 +36,27 @@ internal class PlanningCardTypeSequencer(
         .Select(x => x.Element)
         .ToImmutableArray();
 
+    public (CardType, CardTypeSequence, ImmutableRandom) GetNextCardType(
+        CardTypeSequence cardTypeSequence,
+        ImmutableRandom random)
+    {
+        if (cardTypeSequence.NextIndex >= cardTypeSequence.Values.Length)
+        {
+            // Plan the next section: each card type appears up to its maximum count.
+            var sequence = new CardType[MaxCardTypes.Values.Sum()];
+            var cardTypeCounts = CardTypes.ToDictionary(t => t, _ => 0);
+            (_, random) = PlanRemaining(
+                random,
+                sequence,
+                0,
+                cardTypeCounts);
+            cardTypeSequence = new CardTypeSequence(sequence.ToImmutableArray(), 0);
+        }
+
+        CardType cardType = cardTypeSequence.Values[cardTypeSequence.NextIndex];
+        return (cardType, cardTypeSequence.WithNextIndex(cardTypeSequence.NextIndex + 1), random);
+    }
+
     private (bool, ImmutableRandom) PlanRemaining(
         ImmutableRandom random,
         CardType[] sequence,

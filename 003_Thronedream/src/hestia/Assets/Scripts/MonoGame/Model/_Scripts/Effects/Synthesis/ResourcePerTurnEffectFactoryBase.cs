@@ -38,6 +38,21 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
 
         protected abstract List<IEffect> CreateEffects(double minValue, double maxValue, EffectSynthesisContext effectContext);
 
+        public List<Weighted<IEffect>> CreateWeightedEffects(double minValue, double maxValue, EffectSynthesisContext effectContext)
+        {
+            var effects = CreateEffects(minValue, maxValue, effectContext);
+            if (UsingRandomSmoothing.Value == 0)
+            {
+                return effects.Select(e => new Weighted<IEffect>(e, 1)).ToList();
+            }
+
+            // Favour the resource types generated least often so far
+            var counts = effectContext.State.NumResourceGeneratingEffectsInAllDrafts;
+            var maxCount = AllResources.Max(r => counts.GetAmount(r));
+            return effects.Select(e => new Weighted<IEffect>(e,
+                e is IResourceGeneratingEffect rge ? 1 + maxCount - counts.GetAmount(rge.PotentialResourceGenerationAmount.DominantResource) : 1)).ToList();
+        }
+
         protected int GetMaxAmountGivenOtherResourceGenEffects(EffectSynthesisContext context)
         {
             if (context.BaseCard == null || context.BaseCard.CardType != CardType.Location)
