@@ -11,6 +11,11 @@ namespace Telmetra.Thronedream.Core {
         South = 4,
         Down = South,
         West = 8,
-        Left = West
+        Left = West,
+        // Open on the named side, towards the side of the neighbour it faces.
+        NorthSouth = North,
+        EastWest = East,
+        SouthNorth = South,
+        WestEast = West
     }
 }

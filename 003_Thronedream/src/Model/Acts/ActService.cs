@@ -93,7 +93,7 @@ namespace Telmetra.Thronedream.Model.Acts
 				if (state.Act.RewardCardID != -1)
 				{
 					var rewardCard = CardService.GetCard(state, state.Act.RewardCardID);
-					state = ZoneChangingService.MoveCardToHand(state, rewardCard).newState;
+					state = ZoneChangingService.MoveCardToHand(state, rewardCard).State;
 				}
 
 				// Ensure cards that depend on any acquired reward cards...
@@ -108,7 +108,7 @@ namespace Telmetra.Thronedream.Model.Acts
 						if (dependencyCard.CardSource == CardSource.Reward
 							&& ZoneChangingService.CanMoveCardToOutOfPlay(state, holdingZoneCard))
 						{
-							state = ZoneChangingService.MoveCardToOutOfPlay(state, holdingZoneCard).newState;
+							state = ZoneChangingService.MoveCardToOutOfPlay(state, holdingZoneCard).State;
 						}
 					}
 				}

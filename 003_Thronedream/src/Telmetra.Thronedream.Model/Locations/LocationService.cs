@@ -8,6 +8,7 @@ using Telmetra.Thronedream.Model.StateChanges;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Story;
 using Telmetra.Thronedream.Core;
+using AccessDirection = Telmetra.Thronedream.Core.AccessDirectionFlags;
 
 namespace Telmetra.Thronedream.Model.Locations
 {

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using AccessDirection = Telmetra.Thronedream.Core.AccessDirectionFlags;
 
 namespace Telmetra.Thronedream.Model.Cards
 {
@@ -243,7 +244,7 @@ namespace Telmetra.Thronedream.Model.Cards
             }
             else if (card.CardType == CardType.Action)
             {
-                (state, card) = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, permanently: true);
+                (state, card) = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: true);
             }
             else
             {
@@ -259,7 +260,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 {
                     if (this.ZoneChangingService.CanMoveCardToOutOfPlay(state, handCard))
                     {
-                        state = this.ZoneChangingService.MoveCardToOutOfPlay(state, handCard, permanently: false).state;
+                        state = this.ZoneChangingService.MoveCardToOutOfPlay(state, handCard, cardWasPlayed: false).State;
                     }
                 }
             }
@@ -303,7 +304,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 {
                     discardCard = card;
                     state = state.WithRandom(random);
-                    state = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, permanently: false).state;
+                    state = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: false).State;
                 }
                 else
                 {

@@ -211,10 +211,10 @@ namespace Telmetra.Thronedream.Model.Events
             }
             else
             {
-                var location = isPositive ? EffectLocation.Event_FirstChoicePositive : EffectLocation.Event_FirstChoiceNegative;
+                var location = isPositive ? EffectLocation.Event_Positive : EffectLocation.Event_Negative;
                 if (isPivotal)
                 {
-                    location = isPositive ? EffectLocation.Event_FirstChoicePositivePivotal : EffectLocation.Event_FirstChoiceNegativePivotal;
+                    location = isPositive ? EffectLocation.Event_Positive_Pivotal : EffectLocation.Event_Negative_Pivotal;
                 }
 
                 context = new EffectSynthesisContext(
@@ -244,10 +244,10 @@ namespace Telmetra.Thronedream.Model.Events
             }
             else
             {
-                var location = isPositive ? EffectLocation.Event_FirstChoicePositive : EffectLocation.Event_FirstChoiceNegative;
+                var location = isPositive ? EffectLocation.Event_Positive : EffectLocation.Event_Negative;
                 if (isPivotal)
                 {
-                    location = isPositive ? EffectLocation.Event_FirstChoicePositivePivotal : EffectLocation.Event_FirstChoiceNegativePivotal;
+                    location = isPositive ? EffectLocation.Event_Positive_Pivotal : EffectLocation.Event_Negative_Pivotal;
                 }
                 context = context.WithLocation(location);
                 (choice2Effects, random) = EffectSynthesisService.SynthesizeEffects(random, context, 1, minValue, maxValue, 0);

@@ -179,7 +179,7 @@ namespace Telmetra.Thronedream.Model.Units
 
                 if(unit.Damage == unit.Strength)
                 {
-                    state = ZoneChangingService.MoveCardToOutOfPlay(state, unit).state;
+                    state = ZoneChangingService.MoveCardToOutOfPlay(state, unit).State;
                 } else if(sourceCard != null)
                 {
                     // Remove "Immobile until attacked" if this card was attacked

@@ -32,7 +32,7 @@ internal class OnPlayRemoveFromPlayEffect : IOnPlayEffect, IPredictAffectedCards
     public GameState OnPlay(GameState state, Card card, IServiceProvider serviceProvider)
     {
         var zoneChangingService = serviceProvider.GetRequiredService<IZoneChangingService>();
-        (state, _) = zoneChangingService.MoveCardToOutOfPlay(state, card, triggerDestroyedEvent: false);
+        (state, _) = zoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: true);
         return state;
     }
 

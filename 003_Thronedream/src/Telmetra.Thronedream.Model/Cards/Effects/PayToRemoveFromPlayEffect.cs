@@ -42,7 +42,7 @@ internal class PayToRemoveFromPlayEffect : AbilityEffectBase
     {
         state = AddHistoryText(state, card, serviceProvider, $" ['{card.Name}' {(card.CardType == CardType.LocalCondition || card.CardType == CardType.GlobalCondition ? "ended" : "was destroyed")}]");
         var zoneChangingService = serviceProvider.GetRequiredService<IZoneChangingService>();
-        (state, _) = zoneChangingService.MoveCardToOutOfPlay(state, card, triggerDestroyedEvent: false);
+        (state, _) = zoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: true);
         return state;
     }
 

@@ -46,7 +46,7 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
 
             double value = LoyaltyValueOfAppealing.Value;
 
-            if (effectContext.Location == EffectLocation.Planning_Card)
+            if (effectContext.Location == EffectLocation.Threat_Unit)
             {
                 value = LoyaltyValueOfCorrupting.Value;
             }

@@ -91,13 +91,13 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
                 new Weighted<IEffectFactory>(new PayToRemoveFromPlayEffectFactory(gameParameters, resourceValuator, unitService, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new UnitInitiallyImmobileEffectFactory(serviceProvider), 1),
                 new Weighted<IEffectFactory>(new DealDamageOnMoveEffectFactory(unitService, consoleVariables), 2),
-                new Weighted<IEffectFactory>(new UnitDealsModifiedDamageEffectFactory(unitService, consoleVariables, isOngoingEffect:true), 1),
+                new Weighted<IEffectFactory>(new UnitDealsModifiedDamageEffectFactory(unitService, consoleVariables, positiveAmount:true), 1),
                 new Weighted<IEffectFactory>(new UnitDealsBonusDamagePerOpponentEffectFactory(unitService, consoleVariables), 2),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Threat_Action, new Weighted<IEffectFactory>[] {
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:true), 1),
-                new Weighted<IEffectFactory>(new ModifySpecificCharacterLoyaltyEffectFactory(gameParameters, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isPositiveEffect:false), 2.4),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:true), 1),
+                new Weighted<IEffectFactory>(new ModifySpecificCharacterLoyaltyEffectFactory(gameParameters, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isEventEffect:false), 2.4),
                 new Weighted<IEffectFactory>(new DamageSpecificLocationEventEffectFactory(zoneService, locationService, unitService, specificProxSrv, consoleVariables, proxToPivotalWeighter), 1),
                 new Weighted<IEffectFactory>(new DealDamageToAllFriendlyUnitsEffectFactory(consoleVariables, unitService, zoneService), 1),
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 1),
@@ -161,7 +161,7 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
                 new Weighted<IEffectFactory>(new DealDamageToAdjacentUnitAbilityEffectFactory(unitService, zoneService, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new OnPlaySpecificCharacterGetsLoyaltyModifierEffectFactory(gameParameters, zoneService, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new DealDamageOnMoveEffectFactory(unitService, consoleVariables), 1),
-                new Weighted<IEffectFactory>(new UnitDealsModifiedDamageEffectFactory(unitService, consoleVariables, isOngoingEffect:true), 0.1),
+                new Weighted<IEffectFactory>(new UnitDealsModifiedDamageEffectFactory(unitService, consoleVariables, positiveAmount:true), 0.1),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Planning_Location, new Weighted<IEffectFactory>[] {
@@ -242,26 +242,26 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
 
             locationWeightedEffectFactories.Add(EffectLocation.Planning_ConditionGlobal, new Weighted<IEffectFactory>[] {
                 new Weighted<IEffectFactory>(new ResourcePerTurnEffectFactory(gameParameters, consoleVariables), 2),
-                new Weighted<IEffectFactory>(new UnitsDealModifiedDamageEffectFactory(unitService, threatService, consoleVariables, isPositive:true), 1),
-                new Weighted<IEffectFactory>(new UnitsDealModifiedDamageEffectFactory(unitService, threatService, consoleVariables, isPositive:false), 1),
+                new Weighted<IEffectFactory>(new UnitsDealModifiedDamageEffectFactory(unitService, threatService, consoleVariables, isBonusToPlayerUnits:true), 1),
+                new Weighted<IEffectFactory>(new UnitsDealModifiedDamageEffectFactory(unitService, threatService, consoleVariables, isBonusToPlayerUnits:false), 1),
                 new Weighted<IEffectFactory>(new OnPlaySpecificCharacterGetsLoyaltyModifierEffectFactory(gameParameters, zoneService, consoleVariables), 2),
                 new Weighted<IEffectFactory>(new TradeResourceAbilityEffectFactory(gameParameters), 1),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_LoyaltyEffect, new Weighted<IEffectFactory>[] {
-                new Weighted<IEffectFactory>(new ModifySpecificCharacterLoyaltyEffectFactory(gameParameters, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isPositiveEffect:true), 1)
+                new Weighted<IEffectFactory>(new ModifySpecificCharacterLoyaltyEffectFactory(gameParameters, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isEventEffect:true), 1)
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_Positive, new Weighted<IEffectFactory>[] {
                 new Weighted<IEffectFactory>(new HealSpecificUnitEventEffectFactory(zoneService, unitService, consoleVariables), 1),
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:false), 1),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:false), 1),
                 new Weighted<IEffectFactory>(new RepairSpecificLocationEventEffectFactory(gameParameters, zoneService, unitService, locationService), 1),
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new ChangeSpecificCardCostEffectFactory(gameParameters, resourceValuator, zoneService, consoleVariables), 1),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_Negative, new Weighted<IEffectFactory>[] {
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:true), 1),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:true), 1),
                 new Weighted<IEffectFactory>(new DamageSpecificLocationEventEffectFactory(zoneService, locationService, unitService, specificProxSrv, consoleVariables, proxToPivotalWeighter), 1),
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 1),
                 new Weighted<IEffectFactory>(new ChangeSpecificCardCostEffectFactory(gameParameters, resourceValuator, zoneService, consoleVariables), 1),
@@ -269,8 +269,8 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_PositiveAndNegative, new Weighted<IEffectFactory>[] {
                 new Weighted<IEffectFactory>(new HealSpecificUnitEventEffectFactory(zoneService, unitService, consoleVariables), 1),
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:true), 1),
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:false), 1),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:true), 1),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:false), 1),
                 new Weighted<IEffectFactory>(new RepairSpecificLocationEventEffectFactory(gameParameters, zoneService, unitService, locationService), 1),
                 new Weighted<IEffectFactory>(new DamageSpecificLocationEventEffectFactory(zoneService, locationService, unitService, specificProxSrv, consoleVariables, proxToPivotalWeighter), 1),
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 1),
@@ -281,13 +281,13 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
             locationWeightedEffectFactories.Add(EffectLocation.Event_Positive_Pivotal, new Weighted<IEffectFactory>[] {
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 3),
                 new Weighted<IEffectFactory>(new ChangeSpecificCardCostEffectFactory(gameParameters, resourceValuator, zoneService, consoleVariables), 2),
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:false), 2),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:false), 2),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_Negative_Pivotal, new Weighted<IEffectFactory>[] {
                 new Weighted<IEffectFactory>(new ResourceEffectFactory(resourceValuator, consoleVariables), 3),
                 new Weighted<IEffectFactory>(new ChangeSpecificCardCostEffectFactory(gameParameters, resourceValuator, zoneService, consoleVariables), 2),
-                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isRandom:true), 2),
+                new Weighted<IEffectFactory>(new DamageSpecificUnitEffectFactory(unitService, zoneService, specificProxSrv, proxToPivotalWeighter, consoleVariables, isUnitOwnedByPlayer:true), 2),
             }.ToImmutableArray());
 
             locationWeightedEffectFactories.Add(EffectLocation.Event_PositiveAndNegative_Pivotal, new Weighted<IEffectFactory>[] {

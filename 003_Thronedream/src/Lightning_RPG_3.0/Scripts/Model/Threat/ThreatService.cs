@@ -321,7 +321,7 @@ namespace Telmetra.Thronedream.Model.Threat
         if (!hasLivingPlayerToDefendLocation)
         {
           var strength = UnitService.CalculateEffectiveStrength(unit);
-          state = LocationService.DamageLocation(state, locationCard, strength).state;
+          state = LocationService.DamageLocation(state, locationCard, strength).State;
         }
       }
       return (state, unit);

@@ -96,7 +96,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
 
         private (GameState, Card) GenerateThreatConditionCard_Ongoing(GameState state, int numEffects, double minValue, double maxValue, Card baseCard, bool isLocal)
         {
-            var effectLocation = isLocal ? EffectLocation.LocalThreatOngoing : EffectLocation.GlobalThreatOngoing;
+            var effectLocation = isLocal ? EffectLocation.Threat_ConditionLocal_Ongoing : EffectLocation.Threat_ConditionGlobal_Ongoing;
             var context = new EffectSynthesisContext(state, effectLocation, baseCard);
             (var effects, var nextRng) = EffectSynthesisService.SynthesizeEffects(state.Random, context, numEffects, minValue, maxValue);
             state = state.WithRandom(nextRng);
@@ -129,7 +129,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
             double ongoingMinValue = minValue * GameParameters.ThreatConditionOngoingRemovableEffectsValueMultiplier;
             double ongoingMaxValue = maxValue * GameParameters.ThreatConditionOngoingRemovableEffectsValueMultiplier;
 
-            var ongoingLocation = isLocal ? EffectLocation.LocalThreatOngoingRemovable : EffectLocation.GlobalThreatOngoingRemovable;
+            var ongoingLocation = isLocal ? EffectLocation.Threat_ConditionLocal_Ongoing_Removable : EffectLocation.Threat_ConditionGlobal_Ongoing_Removable;
             var context = new EffectSynthesisContext(state, ongoingLocation, baseCard);
             (var ongoingEffects, var nextRng) = EffectSynthesisService.SynthesizeEffects(state.Random, context, numEffects, ongoingMinValue, ongoingMaxValue);
             state = state.WithRandom(nextRng);
@@ -140,7 +140,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 return (state, null);
             }
 
-            var removalLocation = isLocal ? EffectLocation.LocalThreatRemoval : EffectLocation.GlobalThreatRemoval;
+            var removalLocation = isLocal ? EffectLocation.Threat_ConditionLocal_Removal : EffectLocation.Threat_ConditionGlobal_Removal;
             context = context.WithLocation(removalLocation);
             (var removalEffects, nextRng) = EffectSynthesisService.SynthesizeEffects(nextRng, context, 1, minValue, maxValue);
             state = state.WithRandom(nextRng);
@@ -184,7 +184,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 var triggeredMaxValue = maxValue * (1 + turns * GameParameters.ThreatConditionTimedRemovableEffectsValueMultiplierPerTurn);
 
                 // Get our triggered effects
-				var triggeredLocation = isLocal ? EffectLocation.LocalThreatTrigger : EffectLocation.GlobalThreatTrigger;
+				var triggeredLocation = isLocal ? EffectLocation.Threat_ConditionLocal_OnTimer : EffectLocation.Threat_ConditionGlobal_OnTimer;
 				var context = new EffectSynthesisContext(state, triggeredLocation, baseCard);
 				(var triggeredEffects, rng) = EffectSynthesisService.SynthesizeEffects(rng, context, numEffects, triggeredMinValue, triggeredMaxValue);
 				state = state.WithRandom(rng);
@@ -193,7 +193,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 if (totalValue >= triggeredMinValue && totalValue <= triggeredMaxValue)
                 {
                     // Get our removal effects
-                    var removalLocation = isLocal ? EffectLocation.LocalThreatRemoval : EffectLocation.GlobalThreatRemoval;
+                    var removalLocation = isLocal ? EffectLocation.Threat_ConditionLocal_Removal : EffectLocation.Threat_ConditionGlobal_Removal;
                     context = context.WithLocation(removalLocation);
 					(var removalEffects, rng) = EffectSynthesisService.SynthesizeEffects(rng, context, 1, minValue, maxValue);
 					state = state.WithRandom(rng);

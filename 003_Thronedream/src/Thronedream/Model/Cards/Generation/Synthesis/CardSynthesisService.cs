@@ -933,7 +933,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 strength: 0,
                 numUnits: 0,
                 loyalty: 0);
-            var effectSynthesisLocation = cardOwner == CardOwner.Threat ? EffectLocation.Threat_Action : (EffectLocation.PlanningAction | EffectLocation.Postplanning_TopProgression);
+            var effectSynthesisLocation = cardOwner == CardOwner.Threat ? EffectLocation.Threat_Action : EffectLocation.Planning_Action;
             var effectSynthesisContext = new EffectSynthesisContext(state, effectSynthesisLocation, unadornedCard);
 
             var (effects, sRandom) = EffectSynthesisService.SynthesizeEffects(random, effectSynthesisContext, numEffects, minValue, maxValue, 0, null, null);
