@@ -26,7 +26,7 @@ namespace Telmetra.Thronedream.Model.Events
         public readonly string Concept;
         public readonly string Code;
 
-        public EventEffectConcept(string concept, string code)
+        public EventEffectConcept(string concept, string code = null)
         {
             Concept = concept;
             Code = code;

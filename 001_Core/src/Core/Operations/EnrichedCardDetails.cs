@@ -14,7 +14,7 @@ namespace Telmetra.Thronedream.Core.Operations {
 
         public EnrichedCardDetails(string name, string flavourText, string imageUrl,
                                    ImmutableArray<EffectSpecificEnrichment> enrichedEffects,
-                                   string eventText) {
+                                   string eventText = null) {
             Name = name;
             FlavourText = flavourText;
             ImageUrl = imageUrl;

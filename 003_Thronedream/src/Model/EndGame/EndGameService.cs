@@ -102,12 +102,12 @@ namespace Telmetra.Thronedream.Model.EndGame
 				// Download the image
 				var imagePath = await EnrichmentClient.DownloadImageAsync(eventDetails.ImageURL);
 
-				return new Event(enriched: true, eventDetails.Title + "||" + eventDetails.Text, imagePath, ImmutableArray<EventOutcome>.Empty);
+				return new Event(isPivotal: true, eventDetails.Title + "||" + eventDetails.Text, imagePath, ImmutableArray<EventOutcome>.Empty);
 			}
 			else if (state.Step == GameStep.WonGameEventGeneration)
-				return new Event(enriched: true, "You have won the game!", null, ImmutableArray<EventOutcome>.Empty);
+				return new Event(isPivotal: true, "You have won the game!", null, ImmutableArray<EventOutcome>.Empty);
 			else
-				return new Event(enriched: true, "You have lost the game!", null, ImmutableArray<EventOutcome>.Empty);
+				return new Event(isPivotal: true, "You have lost the game!", null, ImmutableArray<EventOutcome>.Empty);
 		}
 	}
 }

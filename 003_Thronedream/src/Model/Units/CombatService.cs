@@ -402,8 +402,8 @@ internal class CombatService(
         var locationCtx = ModifiedCombatDamageCalculator.CalculateCombatDamageModifiers(state, residents);
         var effects = locationCtx.Effects.ToList();
 
-        int enemyUnitBonusDamage = locationCtx.EnemyUnitBonusDamage;
-        int playerUnitBonusDamage = locationCtx.PlayerUnitBonusDamage;
+        int enemyUnitBonusDamage = locationCtx.EnemyUnitDamageBonus;
+        int playerUnitBonusDamage = locationCtx.PlayerUnitDamageBonus;
 
         var locationCard = BoardService.GetLocationCard(state, boardPosition);
 

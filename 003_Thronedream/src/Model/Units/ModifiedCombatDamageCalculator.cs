@@ -24,8 +24,8 @@ internal class ModifiedCombatDamageCalculator(IServiceProvider serviceProvider, 
         for (int i = 0; i < perUnitCombatDamageModifyingEffects.Length; i++)
         {
             var perUnitCombatDamageModifyingEffect = perUnitCombatDamageModifyingEffects[i];
-            var card = perUnitCombatDamageModifyingEffect.card;
-            var effect = perUnitCombatDamageModifyingEffect.effect;
+            var card = perUnitCombatDamageModifyingEffect.Card;
+            var effect = perUnitCombatDamageModifyingEffect.Effect;
 
             bool shouldAddCardToCombatEffects = false;
 

@@ -39,7 +39,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
                     continue;
                 }
 
-                if (resource != Resource.Supplies && effectContext.PeerEffects.Any(e => e.IsAggressivelyThemed()))
+                if (resource != Resource.Supplies && effectContext.PeerEffects.Any(e => IAggressivelyThemedEffect.IsAggressivelyThemed(e)))
                 {
                     continue;
                 }

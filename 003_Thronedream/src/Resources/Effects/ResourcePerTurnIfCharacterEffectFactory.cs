@@ -30,7 +30,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
             {
                 foreach (Resource resource in Enum.GetValues(typeof(Resource)).Cast<Resource>())
                 {
-                    if (resource != Resource.Supplies && effectContext.PeerEffects.Any(e => e.IsAggressivelyThemed()))
+                    if (resource != Resource.Supplies && effectContext.PeerEffects.Any(e => IAggressivelyThemedEffect.IsAggressivelyThemed(e)))
                     {
                         continue;
                     }

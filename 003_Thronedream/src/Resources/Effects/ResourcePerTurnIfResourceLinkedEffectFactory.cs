@@ -29,7 +29,7 @@ namespace Telmetra.Thronedream.Model.Resources.Effects
             {
                 foreach (Resource generatingResource in Enum.GetValues(typeof(Resource)).Cast<Resource>())
                 {
-                    if (generatingResource != Resource.Supplies && effectContext.PeerEffects.Any(e => e.IsAggressivelyThemed()))
+                    if (generatingResource != Resource.Supplies && effectContext.PeerEffects.Any(e => IAggressivelyThemedEffect.IsAggressivelyThemed(e)))
                     {
                         continue;
                     }

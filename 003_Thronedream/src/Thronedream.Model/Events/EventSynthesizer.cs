@@ -289,29 +289,29 @@ namespace Telmetra.Thronedream.Model.Events
             int choice2Sign = choice2Effects.Length == 1 ? Math.Sign(choice2Effects.Sum(e => e.Value)) : 0;
 
             var choice1 = new EventOutcome(
-                relatedCharacterIdx: firstCharacterIdx,
-                promptSentence: "First Sentence",
-                choiceSentence: "Second Sentence",
-                eventSentence: "",
+                relatedStoryCharacterIdx: firstCharacterIdx,
+                firstSentence: "First Sentence",
+                secondSentence: "Second Sentence",
+                imageURL: "",
                 effects: choice1Effects.Cast<IEventEffect>().ToImmutableArray(),
-                relatesTo: ImmutableArray<IVisibleStoryElement>.Empty,
-                effectedStoryElements: ImmutableArray<IVisibleStoryElement>.Empty,
-                keywordSign: choice1Sign);
+                relatedCharacters: ImmutableArray<IVisibleStoryElement>.Empty,
+                relatedNonCharacterCards: ImmutableArray<IVisibleStoryElement>.Empty,
+                polarity: choice1Sign);
 
             var choice2 = new EventOutcome(
-                relatedCharacterIdx: secondCharacterIdx,
-                promptSentence: "First Sentence",
-                choiceSentence: "Second Sentence",
-                eventSentence: "",
+                relatedStoryCharacterIdx: secondCharacterIdx,
+                firstSentence: "First Sentence",
+                secondSentence: "Second Sentence",
+                imageURL: "",
                 effects: choice2Effects.Cast<IEventEffect>().ToImmutableArray(),
-                relatesTo: ImmutableArray<IVisibleStoryElement>.Empty,
-                effectedStoryElements: ImmutableArray<IVisibleStoryElement>.Empty,
-                keywordSign: choice2Sign);
+                relatedCharacters: ImmutableArray<IVisibleStoryElement>.Empty,
+                relatedNonCharacterCards: ImmutableArray<IVisibleStoryElement>.Empty,
+                polarity: choice2Sign);
 
             var sampleEvent = new Event(
                 isPivotal,
-                description: "Event Text",
-                imageURL: null,
+                text: "Event Text",
+                imageID: null,
                 outcomes: new[] { choice1, choice2 }.ToImmutableArray());
 
             return (sampleEvent, random);

@@ -22,7 +22,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
 
 		public IActGoalCore SynthesizeCoreUntyped(GameState state, string actGoalIdentifier)
 		{
-			var randomActIndex = state.Random.Next(TakeActionActGoalApplier.ActGoalIdentifiers.Count, out _);
+			var randomActIndex = state.Random.Next(TakeActionActGoalApplier.ActGoalIdentifiers.Count, out Telmetra.Utility.ImmutableRandom _);
 			string randomActGoalIdentifier = TakeActionActGoalApplier.ActGoalIdentifiers[randomActIndex];
 			return TakeActionActGoalApplier.SynthesizeCore(state, randomActGoalIdentifier);
 		}

@@ -24,7 +24,7 @@ namespace Telmetra.Thronedream.Model.Cards.Effects
             if(!effectContext.PeerEffects.Any(e => e is DiscardRandomCardEffect))
             {
                 var cardValueRange = ProgressionService.GetCardValueRange(effectContext.State);
-                var avgCardValue = (cardValueRange.minCardValue + cardValueRange.maxCardValue) / 2;
+                var avgCardValue = (cardValueRange.lower + cardValueRange.upper) / 2;
                 var value = avgCardValue * GameParameters.DiscardRandomCardValueMultiplier;
 
                 if (value >= minValue && value <= maxValue)

@@ -9,7 +9,7 @@ namespace Telmetra.Thronedream.Model.Zones
         ImmutableArray<Card> GetCardsInHand(GameState state);
         Card? GetCardInCasting(GameState state);
         bool IsInPlay(Card card);
-        ImmutableArray<Card> GetCardsInPlay(GameState state, CardOwnershipQuery ownershipQuery);
+        ImmutableArray<Card> GetCardsInPlay(GameState state, CardOwnershipQuery ownershipQuery = CardOwnershipQuery.Both);
         ImmutableArray<Card> GetCardsInPlayAndHand(GameState state);
         ImmutableArray<Card> GetCards(GameState state, CardType cardType, CardZone zone, CardOwnershipQuery query);
     }

@@ -28,7 +28,7 @@ internal interface IPlayService
     bool CanPlayCardAt(GameState state, Card card, BoardPos position);
 
     /// <summary>Plays a card from the player's hand.</summary>
-    (GameState state, Card card) PlayCard(GameState state, Card card, BoardPos? position, SmallEvent? smallEvent);
+    (GameState state, Card card) PlayCard(GameState state, Card card, BoardPos? position, SmallEvent? smallEvent = null);
 
     /// <summary>Find the nearest neighboring location with the maximum value for another card.</summary>
     Card GetMostValuableLocationNextTo(GameState state, BoardPos position);

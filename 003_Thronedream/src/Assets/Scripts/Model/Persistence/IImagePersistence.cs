@@ -5,8 +5,8 @@ namespace Telmetra.Thronedream.Model.Persistence
 {
     interface IImagePersistence
     {
-        Task<GameState> AddImageDataFromCacheAsync(GameState state, CancellationToken token);
-        Task PopulateCacheWithImageDataAsync(GameState state, CancellationToken token);
+        Task<GameState> AddImageDataFromCacheAsync(GameState state, CancellationToken token = default);
+        Task PopulateCacheWithImageDataAsync(GameState state, CancellationToken token = default);
         GameState StripImageData(GameState state);
     }
 }

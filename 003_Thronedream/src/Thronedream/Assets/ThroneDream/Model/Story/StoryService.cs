@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
+using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Locations;
 using System;
