@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using Telmetra.Thronedream.Core;
 
 namespace Telmetra.Thronedream.Model.Threat
 {
@@ -42,6 +43,15 @@ namespace Telmetra.Thronedream.Model.Threat
             for (int i = 31; i <= 50; i++)
                 weightsWorkingList.Add(new double[] { 2, 2, 6 }.ToImmutableArray());
             UnitWeightsTable = weightsWorkingList.ToImmutableArray().ToImmutableArray();
+        }
+
+        /// <summary>
+        /// The weights of one, two, three... copies of a threat card of the given type on the given turn.
+        /// </summary>
+        public ImmutableArray<double> GetWeights(CardType cardType, int numTurn)
+        {
+            var table = cardType == CardType.Unit ? UnitWeightsTable : LocalConditionWeightsTable;
+            return table[System.Math.Min(numTurn, table.Length - 1)];
         }
     }
 }

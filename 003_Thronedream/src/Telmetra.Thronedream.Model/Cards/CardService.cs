@@ -36,7 +36,7 @@ namespace Telmetra.Thronedream.Model.Cards
         {
             card = card.WithIsExerted(true);
             state = Update(state, card);
-            state = state.AddStateChange(new CardExertedStateChange(card.ID));
+            state = state.AddStateChange(new CardExertedStateChange(state, card.ID));
             return (state, card);
         }
 
@@ -49,7 +49,7 @@ namespace Telmetra.Thronedream.Model.Cards
             }
             if (unexerted.Length > 0)
             {
-                state = state.AddStateChange(new CardsUnexertedStateChange(unexerted.Select(c => c.ID).ToImmutableList()));
+                state = state.AddStateChange(new CardsUnexertedStateChange(state, unexerted.Select(c => c.ID).ToImmutableList()));
             }
             return (state, cards.Select(c => state.CardList[c.ID]).ToImmutableArray());
         }

@@ -270,7 +270,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 state = this.AddCardPlayedHistoricalElement(state, card, position, smallEvent);
             }
 
-            foreach (var playEffect in this.EffectService.GetEffects<IOnPlayEffect>(state, card, allIncludingVirtual: true))
+            foreach (var playEffect in this.EffectService.GetEffects<IOnPlayEffect>(state, card, ignoreLocationPillagedCheck: true))
             {
                 (state, card) = this.CardService.GetUpdated(playEffect.OnPlay(state, card, this.ServiceProvider), card);
             }
@@ -297,7 +297,7 @@ namespace Telmetra.Thronedream.Model.Cards
             Card? discardCard = null;
             while (discardCard == null && options.Count > 0)
             {
-                var idx = random.Next(options.Count, ref random);
+                var idx = random.Next(options.Count, out random);
                 var id = options[idx];
                 var card = this.CardService.GetCard(state, id);
                 if (this.EffectService.GetEffect<CannotBeDiscardedEffect>(state, card, false) == null)

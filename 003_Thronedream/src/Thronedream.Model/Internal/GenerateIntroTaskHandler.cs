@@ -55,7 +55,7 @@ internal class GenerateIntroTaskHandler : IGenerateIntroTaskHandler {
     return state.WithNotes(intro.StyleToneGuide)
                 .WithAct(newAct)
                 .WithHistory(state.History.Add(new TextHistoricalElement(turn: 1, newAct.TransitionText)))
-                .WithStory(state.Story.Add(new CharacterIntroElement(turn: 1))
+                .WithStory(state.Story.Add(new CharacterIntroElement(turnNumber: 1))
                                       .Add(new EventStoryElement(newAct.TransitionText, newAct.TransitionImageID, 1, ImmutableArray<int>.Empty, ImmutableArray<int>.Empty)));
 
   }

@@ -59,7 +59,7 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
 
             var characters = GetCharacters(effectContext);
 
-            var characterWeights = effectContext.Location == EffectLocation.Threat_Action ? ProximityToPivotalThreatsWeighter.GetWeights(effectContext.State, characters.Select(l => l.BoardPosition).ToArray(), includeSelf: false, ProximityWeightPerUnit: 6).ToList() : null;
+            var characterWeights = effectContext.Location == EffectLocation.Threat_Action ? ProximityToPivotalThreatsWeighter.GetWeights(effectContext.State, characters.Select(l => l.BoardPosition).ToArray(), weightAlsoLinked: false, maxWeight: 6).ToList() : null;
 
             var minusTwoValue = LoyaltyValueOfMinusOne.Value * LoyaltyValueOfMinusTwoMultiplier;
 

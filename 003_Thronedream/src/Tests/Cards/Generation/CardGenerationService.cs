@@ -147,7 +147,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation
             var sequence = state.PlanningCardTypeSequence;
 
             var (currentResourceGeneration, _) = ResourceService.CalculateResourceGeneration(state);
-            var resourceGenerationTotal = GameParameters.InitialResourceGenerationAmount;
+            double resourceGenerationTotal = GameParameters.InitialResourceGenerationAmount;
             var resourceGenerationPerTriple = (18d - GameParameters.InitialResourceGenerationAmount) / numTriples;
 
             // Pretend we have more cards in the domain than we really do to avoid drawing assets when
@@ -165,7 +165,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation
                 // Pretend we need more resource generation than we really do to avoid drawing threat cards
                 // when the player doesn't need much resource generation
                 var donatedGenerationValue = resourceGenerationTotal - currentResourceGeneration.ConvertedTotal;
-                tmpState = tmpState.WithResourceGenerationConvertedTotalModifier(donatedGenerationValue);
+                tmpState = tmpState.WithResourceGenerationConvertedTotalModifier((int)Math.Round(donatedGenerationValue));
                 tmpState = ProgressionService.CalculateSetIsInMidGame(tmpState);
 
                 (var minCardValue, var maxCardValue) = ProgressionService.GetCardValueRange(tmpState);

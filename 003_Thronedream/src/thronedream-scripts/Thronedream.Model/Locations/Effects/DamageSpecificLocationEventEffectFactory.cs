@@ -47,7 +47,7 @@ namespace Telmetra.Thronedream.Model.Locations.Effects
             var locations = GetLocations(effectContext);
 
             var weights = effectContext.Location == EffectLocation.Threat_Action
-                ? ProximityToPivotalThreatsWeighter.GetWeights(effectContext.State, locations.Select(l => l.BoardPosition).ToArray(), pivotalOnly: true).ToList()
+                ? ProximityToPivotalThreatsWeighter.GetWeights(effectContext.State, locations.Select(l => l.BoardPosition).ToArray()).ToList()
                 : null;
 
             for (int i = 0; i < locations.Length; i++)

@@ -65,7 +65,7 @@ namespace Telmetra.Thronedream.Model.Locations.Effects
             {
                 state = serviceProvider.GetRequiredService<ITargettingService>().PlayerToSelectTargetCard(state, card,
                     possibleTargets.ToImmutableArray(), this,
-                    prompt: "Select target location");
+                    instruction: "Select target location");
             }
             return state;
         }

@@ -677,7 +677,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                     var randomIndex = random.Next(numEffectsRandomized.Count, ref random);
                     var randomNumEffects = numEffectsRandomized[randomIndex];
                     numEffectsRandomized.RemoveAt(randomIndex);
-                    (effects, random) = EffectSynthesisService.SynthesizeEffects(random, effectSynthesisContext, randomNumEffects, minEffectsValue, maxEffectsValue, valueStartingPoint: 0, EqualValueRangeRule, null);
+                    (effects, random) = EffectSynthesisService.SynthesizeEffects(random, effectSynthesisContext, randomNumEffects, minEffectsValue, maxEffectsValue, accruedValue: 0, EqualValueRangeRule, null);
                 }
 
                 var effectsValue = effects.Sum(e => e.Value);
@@ -748,7 +748,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 var effectsMinValue = byEffectMinValue * numEffects;
                 var effectsMaxValue = byEffectMaxValue * numEffects;
                 var effectSynthesisContext = new EffectSynthesisContext(state, EffectLocation.Planning_Unit, unadornedCard);
-                (effects, random) = EffectSynthesisService.SynthesizeEffects(random, effectSynthesisContext, numEffects, effectsMinValue, effectsMaxValue, valueStartingPoint: 0, EqualValueRangeRule, null);
+                (effects, random) = EffectSynthesisService.SynthesizeEffects(random, effectSynthesisContext, numEffects, effectsMinValue, effectsMaxValue, accruedValue: 0, EqualValueRangeRule, null);
                 var finalCardValue = effects.Sum(e => e.Value) + unitValue;
                 if (finalCardValue < minValue || finalCardValue > maxValue)
                 {
