@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using AccessDirection = Telmetra.Thronedream.Core.AccessDirectionFlags;
 
 namespace Telmetra.Thronedream.Model.Cards
 {
@@ -243,7 +244,7 @@ namespace Telmetra.Thronedream.Model.Cards
             }
             else if (card.CardType == CardType.Action)
             {
-                (state, card) = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, permanently: true);
+                (state, card) = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: true);
             }
             else
             {
@@ -259,7 +260,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 {
                     if (this.ZoneChangingService.CanMoveCardToOutOfPlay(state, handCard))
                     {
-                        state = this.ZoneChangingService.MoveCardToOutOfPlay(state, handCard, permanently: false).state;
+                        state = this.ZoneChangingService.MoveCardToOutOfPlay(state, handCard, cardWasPlayed: false).State;
                     }
                 }
             }
@@ -269,7 +270,7 @@ namespace Telmetra.Thronedream.Model.Cards
                 state = this.AddCardPlayedHistoricalElement(state, card, position, smallEvent);
             }
 
-            foreach (var playEffect in this.EffectService.GetEffects<IOnPlayEffect>(state, card, allIncludingVirtual: true))
+            foreach (var playEffect in this.EffectService.GetEffects<IOnPlayEffect>(state, card, ignoreLocationPillagedCheck: true))
             {
                 (state, card) = this.CardService.GetUpdated(playEffect.OnPlay(state, card, this.ServiceProvider), card);
             }
@@ -296,14 +297,14 @@ namespace Telmetra.Thronedream.Model.Cards
             Card? discardCard = null;
             while (discardCard == null && options.Count > 0)
             {
-                var idx = random.Next(options.Count, ref random);
+                var idx = random.Next(options.Count, out random);
                 var id = options[idx];
                 var card = this.CardService.GetCard(state, id);
                 if (this.EffectService.GetEffect<CannotBeDiscardedEffect>(state, card, false) == null)
                 {
                     discardCard = card;
                     state = state.WithRandom(random);
-                    state = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, permanently: false).state;
+                    state = this.ZoneChangingService.MoveCardToOutOfPlay(state, card, cardWasPlayed: false).State;
                 }
                 else
                 {
