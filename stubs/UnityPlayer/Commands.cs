@@ -56,7 +56,8 @@ public static partial class Player {
         var objects = Reachable().ToList();
         if (objects.Count == 0) return;
         Console.WriteLine("GameObjects:");
-        foreach (var go in objects) Console.WriteLine("  " + go.name);
+        var underMouse = Physics.NextHit != null ? Physics.NextHit.gameObject : null;
+        foreach (var go in objects) Console.WriteLine("  " + go.name + (go == underMouse ? " (under the mouse)" : ""));
     }
 
     private static void Print(VisualElement e, int depth) {
