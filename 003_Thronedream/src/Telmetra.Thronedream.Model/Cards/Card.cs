@@ -100,7 +100,7 @@ namespace Telmetra.Thronedream.Model.Cards {
             NumUnits = numUnits;
             Loyalty = loyalty;
             AccessDirection = accessDirection;
-            Zone = CardZone.None;
+            Zone = CardZone.Deck;
             BoardPosition = BoardPos.Undefined;
             DependencyID = -1;
             // Armies and characters move one cell a turn unless effects change it.

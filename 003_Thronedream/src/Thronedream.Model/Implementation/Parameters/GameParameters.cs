@@ -251,7 +251,21 @@ namespace Telmetra.Thronedream.Model
             { (CardSource.Reward, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
             { (CardSource.Reward, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
             { (CardSource.Reward, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
-            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) }
+            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+
+            // Planning
+            { (CardSource.Planning, CardType.Character), ImmutableArray.ToImmutableArray([1.0]) },
+            { (CardSource.Planning, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Planning, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Planning, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 2.0, 1.0]) },
+            { (CardSource.Planning, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Planning, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+
+            // Threat
+            { (CardSource.Threat, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Threat, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 2.0, 1.0]) },
+            { (CardSource.Threat, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
+            { (CardSource.Threat, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) }
         }.ToFrozenDictionary();
 
         private static readonly FrozenDictionary<(CardSource, CardType), ImmutableArray<double>> _NumEffectWeightsByCardSourceAndType = new Dictionary<(CardSource, CardType), ImmutableArray<double>>()
@@ -268,7 +282,21 @@ namespace Telmetra.Thronedream.Model
             { (CardSource.Reward, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 5.0, 5.0]) },
             { (CardSource.Reward, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
             { (CardSource.Reward, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
-            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0, 2.0]) }
+            { (CardSource.Reward, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0, 2.0]) },
+
+            // Planning
+            { (CardSource.Planning, CardType.Character), ImmutableArray.ToImmutableArray([2.0, 5.0, 3.0]) },
+            { (CardSource.Planning, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
+            { (CardSource.Planning, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 5.0, 5.0]) },
+            { (CardSource.Planning, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 2.0, 7.0, 1.0]) },
+            { (CardSource.Planning, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
+            { (CardSource.Planning, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 7.0, 3.0]) },
+
+            // Threat
+            { (CardSource.Threat, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
+            { (CardSource.Threat, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
+            { (CardSource.Threat, CardType.LocalCondition), ImmutableArray.ToImmutableArray([0.0, 2.0, 5.0, 3.0]) },
+            { (CardSource.Threat, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0, 2.0]) }
         }.ToFrozenDictionary();
 
         // Threat
@@ -299,6 +327,18 @@ namespace Telmetra.Thronedream.Model
                 new Weighted<CardType>(CardType.Action, 3.0),
                 new Weighted<CardType>(CardType.LocalCondition, 2.0),
                 new Weighted<CardType>(CardType.GlobalCondition, 2.0)]) },
+            { CardSource.Planning, ImmutableArray.ToImmutableArray([
+                new Weighted<CardType>(CardType.Location, 3.0),
+                new Weighted<CardType>(CardType.Unit, 3.0),
+                new Weighted<CardType>(CardType.Character, 2.0),
+                new Weighted<CardType>(CardType.Action, 2.0),
+                new Weighted<CardType>(CardType.LocalCondition, 1.0),
+                new Weighted<CardType>(CardType.GlobalCondition, 1.0)]) },
+            { CardSource.Threat, ImmutableArray.ToImmutableArray([
+                new Weighted<CardType>(CardType.Unit, 4.0),
+                new Weighted<CardType>(CardType.Action, 3.0),
+                new Weighted<CardType>(CardType.LocalCondition, 2.0),
+                new Weighted<CardType>(CardType.GlobalCondition, 1.0)]) },
         }.ToFrozenDictionary();
 
         private const double _CardCostValue_HalfRangeMultiplier = 0.0;
