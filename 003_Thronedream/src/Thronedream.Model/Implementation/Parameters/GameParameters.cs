@@ -335,9 +335,9 @@ namespace Telmetra.Thronedream.Model
                 new Weighted<CardType>(CardType.LocalCondition, 1.0),
                 new Weighted<CardType>(CardType.GlobalCondition, 1.0)]) },
             { CardSource.Threat, ImmutableArray.ToImmutableArray([
-                new Weighted<CardType>(CardType.Unit, 4.0),
-                new Weighted<CardType>(CardType.Action, 3.0),
-                new Weighted<CardType>(CardType.LocalCondition, 2.0),
+                new Weighted<CardType>(CardType.LocalCondition, 5.0),
+                new Weighted<CardType>(CardType.Unit, 3.0),
+                new Weighted<CardType>(CardType.Action, 2.0),
                 new Weighted<CardType>(CardType.GlobalCondition, 1.0)]) },
         }.ToFrozenDictionary();
 
