@@ -54,7 +54,7 @@ internal class LocationEffectMarkerController : MonoBehaviour
                     text.enableAutoSizing = true;
                     text.fontSizeMin = 1f;
                     text.fontSizeMax = 7f;
-                    text.rectTransform.sizeDelta = new Vector2(width: 1f, height: 1f);
+                    text.rectTransform.sizeDelta = new Vector2(x: 1f, y: 1f);
                     text.alignment = TextAlignmentOptions.Center;
                     TextMeshRenderers.Add(text);
                 }

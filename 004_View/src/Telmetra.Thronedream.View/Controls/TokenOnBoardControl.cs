@@ -2,6 +2,7 @@ using Telmetra.Thronedream.View.Services;
 using Telmetra.Thronedream.Utility;
 using Telmetra.Thronedream.ViewModel.State;
 using static Telmetra.Thronedream.ViewModel.State.CardView;
+using Type = Telmetra.Thronedream.ViewModel.State.CardView.Type;
 using UnityEngine;
 using UnityEngine.UIElements;
 

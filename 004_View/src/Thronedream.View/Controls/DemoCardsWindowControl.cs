@@ -48,7 +48,7 @@ class DemoCardsWindowControl : WindowControl
 
         foreach (var card in cards)
         {
-            var control = new CardControl(MouseHandlerService, ImageCache, ViewParameters, CardTooltipControl, hideTags: true);
+            var control = new CardControl(MouseHandlerService, ImageCache, ViewParameters, CardTooltipControl, showInSmallFormat: true);
             control.Update(card, false);
 
             CardsContainer.Add(control.Root);

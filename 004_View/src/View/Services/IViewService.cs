@@ -296,7 +296,7 @@ namespace Telmetra.Thronedream.View
         /// Shows a button on the bottom-right corner of the screen which launches the start
         /// campaign action.
         /// </summary>
-        void ShowPrimaryAction(string buttonText, string captionText, string secondaryButtonText = null);
+        void ShowPrimaryAction(string buttonText, string captionText = null, string secondaryButtonText = null);
 
         /// <summary>
         /// Hides the primary action button.

@@ -13,7 +13,7 @@ internal class ScalingService : IScalingService
 			set
 			{
 				PanelSettings.scale = Mathf.Max(1f, Mathf.Min(value, MaxScale));
-				LogicalScreen = InverseScale(new(Screen.width, Screen.height));
+				LogicalScreen = InverseScale(new Vector2(Screen.width, Screen.height));
 			}
 		}
 		public float MaxScale { get; private set; }
@@ -28,7 +28,7 @@ internal class ScalingService : IScalingService
 		public ScalingService(IViewSettings viewSettings, [FromKeyedServices("Root UI Document")] UIDocument uiDocument)
 		{
 			PanelSettings = uiDocument.panelSettings;
-			LogicalScreen = InverseScale(new(Screen.width, Screen.height));
+			LogicalScreen = InverseScale(new Vector2(Screen.width, Screen.height));
 
 			var maxScaleX = Screen.width / (float)MinimumResolution.x;
 			var maxScaleY = Screen.height / (float)MinimumResolution.y;

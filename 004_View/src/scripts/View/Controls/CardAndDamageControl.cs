@@ -78,7 +78,7 @@ internal class CardAndDamageControl : UIControl
 	{
 		View = view;
 
-		CardControl.Update(view.Card, canBeFocused: false);
+		CardControl.Update(view.Card, showExertion: false);
 
 		if (!view.CanModifyDistribution) {
 			DecrementButton.style.display = DisplayStyle.None;

@@ -36,7 +36,7 @@ namespace Telmetra.Thronedream.View.Tooltips.Tooltips
             TextPanel = Root.Q<VisualElement>("text-panel");
             TextLabel = Root.Q<Label>("text-label");
 
-            CardControl = new CardControl(mouseHandlerService, imageCache, viewParameters, pausesGameOnMouseEnter: false);
+            CardControl = new CardControl(mouseHandlerService, imageCache, viewParameters, showInSmallFormat: false);
             CardPanel.Add(CardControl.Root);
 
             CardControl.Root.style.transformOrigin = new TransformOrigin(0, 0);

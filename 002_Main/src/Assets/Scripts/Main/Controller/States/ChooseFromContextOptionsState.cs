@@ -35,9 +35,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
         {
             ViewService.ShowContextOptions(ContextOptions);
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: Instruction,
-                contextTitle: null);
+                buttonText: null,
+                captionText: Instruction,
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 

@@ -45,9 +45,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Make Your Choice",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Make Your Choice",
+                secondaryButtonText: null);
 
             var (outcomeCards, storyOutcomes) = ViewMappingService.GetAsOutcomeCards(
                 this.Controller.GameState,
@@ -73,9 +73,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Make Your Choice",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Make Your Choice",
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 

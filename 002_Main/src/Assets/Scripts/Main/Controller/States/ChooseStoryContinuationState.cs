@@ -33,9 +33,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Choose Story Continuation",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Choose Story Continuation",
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 
@@ -46,9 +46,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Choose Story Continuation",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Choose Story Continuation",
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 

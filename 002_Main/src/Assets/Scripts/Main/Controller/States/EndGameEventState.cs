@@ -23,9 +23,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
             ViewService.ShowEventWindow(this.Controller.ViewState.EventView, false);
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Game Over",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Game Over",
+                secondaryButtonText: null);
 
             return Task.CompletedTask;
         }
@@ -35,9 +35,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
             ViewService.ShowEventWindow(this.Controller.ViewState.EventView, false);
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Game Over",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Game Over",
+                secondaryButtonText: null);
 
             return Task.CompletedTask;
         }
@@ -46,9 +46,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
         {
             // Last, show the primary action (to reopen the window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: "EPILOGUE",
-                instruction: "Game Over",
-                contextTitle: null);
+                buttonText: "EPILOGUE",
+                captionText: "Game Over",
+                secondaryButtonText: null);
 
             return Task.CompletedTask;
         }

@@ -42,9 +42,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the draft window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Pick Card",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Pick Card",
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 
@@ -55,9 +55,9 @@ namespace Telmetra.Thronedream.Main.Controller.States
 
             // Last, show the primary action (to reopen the draft window again)
             ViewService.ShowPrimaryAction(
-                primaryAction: null,
-                instruction: "Pick Card",
-                contextTitle: null);
+                buttonText: null,
+                captionText: "Pick Card",
+                secondaryButtonText: null);
             return Task.CompletedTask;
         }
 

@@ -170,7 +170,7 @@ namespace Telmetra.Thronedream.Main.Controller.States
 					if (this.HoveredHandCard == card) this.ViewService.ShowPrimaryAction(null, $"Play {card.Name}", null);
 				});
 			}
-			else if (validity.Validity == Validity.CardInvalid)
+			else if (validity.Validity == Validity.InvalidExplained)
 			{
 				this.CoroutineService.DelayedCall(this.ViewParameters.HoverReaction_Delay, () =>
 				{
@@ -426,11 +426,11 @@ namespace Telmetra.Thronedream.Main.Controller.States
 		private void HighlightCardInHand(Card card)
 		{
 			ValidityExplanation validity = this.GameQueryService.CanPlayCard(this.Controller.GameState, card);
-			if (validity.Validity == Validity.Yes)
+			if (validity.Validity == Validity.Valid)
 			{
 				this.ViewService.HighlightCardInHand(card.ID, Color.cyan);
 			}
-			else if (validity.Validity == Validity.PositionalLimit)
+			else if (validity.Validity == Validity.InvalidObvious)
 			{
 				this.ViewService.HighlightCardInHand(card.ID, Color.black);
 			}

@@ -84,9 +84,9 @@ internal class CardCostModifiedChangeHandler : ChangeHandler<CardCostModifiedVie
         return this.AnimationService.RegisterAnimation(
             this.ResourceAnimation.AnimateResourceChangeAsync(
                 things,
-                positive: positive,
-                doTheSource: true,
-                speed: 0.4f,
-                spacingPauseinSeconds: this.ViewParameters.Animation_ResourceBeingGenerated_SpacingDelay));
+                isIncome: positive,
+                fade: true,
+                moveDuration: 0.4f,
+                spacingDelay: this.ViewParameters.Animation_ResourceBeingGenerated_SpacingDelay));
     }
 }
