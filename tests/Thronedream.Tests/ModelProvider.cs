@@ -1,5 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
-using Telmetra.Thronedream.Core.Operations;
+using Telmetra.Thronedream.Main;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Enrichment;
 using Telmetra.Thronedream.Utility;
@@ -7,41 +7,32 @@ using Telmetra.Thronedream.Utility.ConsoleVariables;
 
 namespace Thronedream.Tests;
 
-// The model's services as MainHelper joins them, with the user data in a folder of the test's own.
+// The model's services as MainHelper joins them; the user data lives in a folder of this test run.
 internal static class ModelProvider
 {
-    public static IServiceProvider Build(string userDataFolder)
+    public static readonly string UserData = Directory.CreateTempSubdirectory("thronedream-").FullName;
+
+    static ModelProvider()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", UserData);
+        UnityEngine.Application.persistentDataPath = UserData;
+    }
+
+    public static IServiceProvider Build()
     {
         var services = new ServiceCollection();
         UtilityServices.RegisterServices(services);
         ModelServices.RegisterServices(services);
         services.AddSingleton(new JsonFileConfiguration("appsettings.json") as IConfiguration);
         services.AddSingleton<IConsoleVariables, ConsoleVariables>();
-        services.AddSingleton<IUserDataParameters>(new TestUserData(userDataFolder));
-        services.AddSingleton<IGenerationConfigurationStore, TestGenerationConfig>();
-        return services.BuildServiceProvider();
-    }
+        services.AddSingleton<IGenerationConfigurationStore, GenerationConfigService>();
+        services.AddSingleton<IUserDataParameters, UserDataParameters>();
+        var provider = services.BuildServiceProvider();
 
-    public static string NewFolder() => Directory.CreateTempSubdirectory("thronedream-").FullName;
-
-    private class TestUserData(string folder) : IUserDataParameters
-    {
-        public string UserDataFolder => folder;
-        public string CacheFolder => Path.Combine(folder, "Cache");
-        public string APICacheDBFilePath => Path.Combine(CacheFolder, "APICache.db");
-        public string ImageCacheFolder => Path.Combine(CacheFolder, "Images");
-        public string SavesFolder => Path.Combine(folder, "Saves");
-        public string GetImageFilePath(string imageFilename) => Path.Combine(ImageCacheFolder, imageFilename);
-    }
-
-    private class TestGenerationConfig : IGenerationConfigurationStore
-    {
-        public event Action<GenerationConfig> GenerationConfigurationUpdated;
-        public GenerationConfig GenerationConfig { get; private set; } = new(WriterSuite.Medium, ArtistSuite.Medium);
-        public void UpdateGenerationConfig(GenerationConfig newConfig)
-        {
-            GenerationConfig = newConfig;
-            GenerationConfigurationUpdated?.Invoke(newConfig);
-        }
+        // As GameManager does at the start.
+        var folders = provider.GetRequiredService<IUserDataParameters>();
+        foreach (var folder in new[] { folders.UserDataFolder, folders.CacheFolder, folders.ImageCacheFolder, folders.SavesFolder })
+            Directory.CreateDirectory(folder);
+        return provider;
     }
 }

@@ -21,7 +21,7 @@ public class ModelTests(ITestOutputHelper output)
     [Fact]
     public async Task ANewGameWithoutEnrichmentReachesThePlayersFirstDecision()
     {
-        var provider = ModelProvider.Build(ModelProvider.NewFolder());
+        var provider = ModelProvider.Build();
         var game = provider.GetRequiredService<IGameService>();
         var state = await game.StartNewGameAsync(7, 2, false, null, NarrativeLevel.Full);
         state = await StepToDecision(game, state);
