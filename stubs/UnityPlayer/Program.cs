@@ -70,7 +70,9 @@ public static partial class Player {
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         var ui = new GameObject("UI");
-        _ = ui.AddComponent<UIDocument>().rootVisualElement;
+        var document = ui.AddComponent<UIDocument>();
+        document.panelSettings = ScriptableObject.CreateInstance<PanelSettings>();
+        _ = document.rootVisualElement;
         Guard(() => new GameObject("GameManager").AddComponent(gameManager));
     }
 
