@@ -17,23 +17,30 @@ public static partial class Player {
     private static VisualElement KeyTarget;
     private static VisualElement Hovered;
 
-    private static void Run(string line) {
+    /// <summary>Runs one command line; false when it did nothing (an error was printed).</summary>
+    public static bool Run(string line) {
         var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var arg = parts.Length > 1 ? parts[1].Trim() : "";
         bool done;
         switch (parts[0].ToLowerInvariant()) {
-            case "screen": PrintScreen(); return;
-            case "wait": Wait(arg); return;
-            case "quit": QuitRequested = true; return;
-            case "click": done = Click(arg); break;
-            case "hover": done = Hover(arg); break;
-            case "set": done = Set(arg); break;
-            case "key": done = Key(arg); break;
+            case "screen": PrintScreen(); done = true; break;
+            case "wait": done = Wait(arg); break;
+            case "quit": QuitRequested = true; return true;
+            case "click": done = Click(arg) && Settle(); break;
+            case "hover": done = Hover(arg) && Settle(); break;
+            case "set": done = Set(arg) && Settle(); break;
+            case "key": done = Key(arg) && Settle(); break;
             default:
                 Console.WriteLine($"error: unknown command '{parts[0]}' (screen, click NAME, hover NAME, set NAME VALUE, key KEYCODE, wait SECONDS, quit)");
-                return;
+                return false;
         }
-        if (done) Frames(SettleFrames);
+        FlushErrors();
+        return done;
+    }
+
+    private static bool Settle() {
+        Frames(SettleFrames);
+        return true;
     }
 
     // The screen
@@ -45,7 +52,8 @@ public static partial class Player {
             .Where(d => d.enabled && (d.panelSettings == null || d.panelSettings.targetTexture == null))
             .Select(d => d.rootVisualElement);
 
-    private static IEnumerable<VisualElement> Shown() => Roots().SelectMany(r => r.Descendants()).Where(e => e.IsShown);
+    /// <summary>The visible elements of the screen.</summary>
+    public static IEnumerable<VisualElement> Shown() => Roots().SelectMany(r => r.Descendants()).Where(e => e.IsShown);
 
     private static IEnumerable<GameObject> Reachable() =>
         GameObject.All.Where(g => g != null && g.activeInHierarchy && g.GetComponent<Collider>() is { enabled: true });
@@ -299,11 +307,10 @@ public static partial class Player {
 
     // Time
 
-    private static void Wait(string arg) {
-        if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0) {
-            Usage("wait SECONDS");
-            return;
-        }
+    private static bool Wait(string arg) {
+        if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
+            return Usage("wait SECONDS");
         Frames((int)Math.Round(seconds / FrameSeconds));
+        return true;
     }
 }

@@ -9,42 +9,50 @@ using Object = UnityEngine.Object;
 namespace UnityPlayer;
 
 public static partial class Player {
-    // 002_Main does not compile yet: the type is found by name once it does.
     private const string GameManagerType = "Telmetra.Thronedream.Main.GameManager, Thronedream";
     private const float FrameSeconds = 1f / 60f;
     private const int SettleFrames = 5;
 
-    private static readonly MainThreadContext Context = new();
+    private static MainThreadContext Context;
     private static readonly HashSet<Component> Started = new(ReferenceEqualityComparer.Instance);
     private static string LastError;
     private static int ErrorRepeats;
     private static bool QuitRequested;
 
-    public static int Main() {
-        SetUpFolders();
-        SynchronizationContext.SetSynchronizationContext(Context);
-        var gameManager = Type.GetType(GameManagerType);
-        if (gameManager == null) {
-            Console.Error.WriteLine($"The player cannot start: the type {GameManagerType} is not in the build.");
-            return 1;
-        }
-        LayOutScene(gameManager);
-        Frame();
-        Send("OnApplicationFocus", true);
-        Frames(SettleFrames);
-        FlushErrors();
+    /// <summary>The exceptions reported since the start, as Unity's console would show them.</summary>
+    public static int ErrorCount { get; private set; }
 
+    public static int Main() {
+        if (!Start()) return 1;
         string line;
         while (!QuitRequested && !Application.IsQuitting && (line = Console.In.ReadLine()) != null) {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith('#')) continue;
             Console.WriteLine("> " + line);
             Run(line);
-            FlushErrors();
         }
         if (Application.IsQuitting && !QuitRequested) Console.WriteLine("(the application quit)");
         Quit();
         return 0;
+    }
+
+    /// <summary>Starts the player on the calling thread, which becomes its main thread: the folders, the scene and
+    /// the first frames; false when GameManager is not in the build.</summary>
+    public static bool Start() {
+        SetUpFolders();
+        Context = new MainThreadContext();
+        SynchronizationContext.SetSynchronizationContext(Context);
+        var gameManager = Type.GetType(GameManagerType);
+        if (gameManager == null) {
+            Console.Error.WriteLine($"The player cannot start: the type {GameManagerType} is not in the build.");
+            return false;
+        }
+        LayOutScene(gameManager);
+        Frame();
+        Send("OnApplicationFocus", true);
+        Frames(SettleFrames);
+        FlushErrors();
+        return true;
     }
 
     /// <summary>Resources and StreamingAssets are the folders copied beside the player; appsettings.json is found in
@@ -57,6 +65,8 @@ public static partial class Player {
         var userData = Environment.GetEnvironmentVariable("THRONEDREAM_USER_DATA");
         if (!string.IsNullOrEmpty(userData)) {
             userData = Path.GetFullPath(userData);
+            // As a home's .local/share, the folder exists: LocalApplicationData is "" for a missing one.
+            Directory.CreateDirectory(userData);
             // UserDataParameters keeps its folder under LocalApplicationData, which is XDG_DATA_HOME on Linux.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", userData);
         } else {
@@ -120,7 +130,7 @@ public static partial class Player {
     }
 
     /// <summary>Quitting: OnApplicationQuit, Application.quitting, then every GameObject is destroyed (OnDisable, OnDestroy).</summary>
-    private static void Quit() {
+    public static void Quit() {
         Send("OnApplicationQuit");
         Application.Quit();
         foreach (var go in GameObject.All.Where(g => g.transform.parent == null).ToList()) Guard(() => Object.Destroy(go));
@@ -144,6 +154,7 @@ public static partial class Player {
             return;
         }
         FlushErrors();
+        ErrorCount++;
         LastError = text;
         Debug.LogException(e);
     }
