@@ -7,7 +7,7 @@ using Telmetra.Thronedream.Utility.ConsoleVariables;
 
 namespace Thronedream.Tests;
 
-// The model's services as MainHelper joins them; the user data lives in a folder of this test run.
+// The model's and view-model's services as MainHelper joins them; the user data lives in a folder of this test run.
 internal static class ModelProvider
 {
     public static readonly string UserData = Directory.CreateTempSubdirectory("thronedream-").FullName;
@@ -23,6 +23,7 @@ internal static class ModelProvider
         var services = new ServiceCollection();
         UtilityServices.RegisterServices(services);
         ModelServices.RegisterServices(services);
+        Telmetra.Thronedream.ViewModel.ViewModelServices.RegisterServices(services);
         services.AddSingleton(new JsonFileConfiguration("appsettings.json") as IConfiguration);
         services.AddSingleton<IConsoleVariables, ConsoleVariables>();
         services.AddSingleton<IGenerationConfigurationStore, GenerationConfigService>();
