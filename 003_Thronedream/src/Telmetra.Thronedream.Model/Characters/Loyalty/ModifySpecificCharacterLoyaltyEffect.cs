@@ -48,7 +48,7 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
         {
             var cardService = serviceProvider.GetRequiredService<ICardService>();
             var specificCard = cardService.GetCard(state, SpecificCardID);
-            return specificCard.Zone == CardZone.Hand;
+            return specificCard.Zone == CardZone.Board;
         }
 
         public IReadOnlyList<EventEffectConcept> GetPossibleConcepts(GameState state, IServiceProvider serviceProvider)
@@ -84,7 +84,7 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
             }
         }
 
-        public bool IsEffectStillValid(GameState state, Card specificCard) => specificCard.Zone == CardZone.Hand;
+        public bool IsEffectStillValid(GameState state, Card specificCard) => specificCard.Zone == CardZone.Board;
 
         IReadOnlyList<Card> IRelatedCardsEffect.GetRelatedCards(GameState state, Card card, IServiceProvider serviceProvider)
         {

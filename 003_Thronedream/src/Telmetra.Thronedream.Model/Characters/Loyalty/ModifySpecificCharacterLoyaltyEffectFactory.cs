@@ -163,13 +163,13 @@ namespace Telmetra.Thronedream.Model.Characters.Loyalty
         {
             if (context.Location != EffectLocation.Threat_Action || context.PeerEffects.Count == 0)
             {
-                return this.ZoneService.GetCards(context.State, CardType.Character, CardZone.Hand, CardOwnershipQuery.Player);
+                return this.ZoneService.GetCards(context.State, CardType.Character, CardZone.Board, CardOwnershipQuery.Player);
             }
 
             var specificCardEffects = context.PeerEffects.OfType<ISpecificCardEffect>().ToArray();
             if (specificCardEffects.Length == 0)
             {
-                return this.ZoneService.GetCards(context.State, CardType.Character, CardZone.Hand, CardOwnershipQuery.Player);
+                return this.ZoneService.GetCards(context.State, CardType.Character, CardZone.Board, CardOwnershipQuery.Player);
             }
 
             var nearbyCards = this.SpecificCardEffectProximityService.GetNearbyCards(context.State, specificCardEffects);
