@@ -395,6 +395,7 @@ namespace Telmetra.Thronedream.Model
         private static readonly FrozenDictionary<CardType, double> _AtEndOfTurnColocatedUnitsHeal_Value_AmountMultiplier = new Dictionary<CardType, double>()
         {
             { CardType.Unit, 4.25 },
+            { CardType.Character, 4.25 },
             { CardType.LocalCondition, 4.25 },
             { CardType.Location, 6.0 }
         }.ToFrozenDictionary();
