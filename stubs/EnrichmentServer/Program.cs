@@ -3,7 +3,8 @@
 // credits and estimated costs, the generate-/enrich- operations (plain content made from each request, with image URLs
 // that it serves as blank images), and billing, which stays unpaid: a checkout address that adds nothing, and every
 // promo code refused. Credits start at 0; only a test's own call to /test/credits sets them, and /test/status the
-// status document (server availability, minimum client version, messages, news).
+// status document (server availability, minimum client version, messages, news). /test/fail-next with
+// {"Status":503,"Count":3} answers the next Count generate-/enrich- operations with that status, charging nothing.
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -34,6 +35,12 @@ public static class Program
         app.MapGet("/checkout/{pack}", (string pack) => Results.Text("Checkout is not available here: nothing was paid and no credits were added."));
         app.MapPost("/test/credits", async (HttpRequest request) => { server.Credits = (int)JsonNode.Parse(await ReadBody(request)); return Results.Ok(); });
         app.MapPost("/test/status", async (HttpRequest request) => { server.Status = JsonNode.Parse(await ReadBody(request)); return Results.Ok(); });
+        app.MapPost("/test/fail-next", async (HttpRequest request) =>
+        {
+            var fail = JsonNode.Parse(await ReadBody(request));
+            (server.FailStatus, server.FailCount) = ((int)fail["Status"], (int)fail["Count"]);
+            return Results.Ok();
+        });
 
         var api = apiBase.AbsolutePath;
         app.MapPost(api + "sign-in", () => Json(new JsonObject { ["Token"] = server.Token }));
@@ -55,6 +62,11 @@ public static class Program
             }
             if (!Content.Costs.TryGetValue(operation, out var cost))
                 return Results.NotFound();
+            if (server.FailCount > 0)
+            {
+                server.FailCount--;
+                return Results.StatusCode(server.FailStatus);
+            }
             if (server.Credits < cost)
                 return Json(new JsonObject { ["AvailableCredits"] = server.Credits }, StatusCodes.Status402PaymentRequired);
             server.Credits -= cost;
@@ -75,6 +87,7 @@ public class ServerState(string baseUrl)
     public readonly string BaseUrl = baseUrl;
     public readonly string Token = Guid.NewGuid().ToString("N");
     public int Credits;
+    public int FailStatus, FailCount;
     public JsonNode Status = new JsonObject
     {
         ["MinimumClientVersion"] = "0.1.0",

@@ -29,8 +29,8 @@ public static class Application {
     /// <summary>The last URL passed to OpenURL.</summary>
     public static string LastOpenedUrl { get; private set; }
 
-    /// <summary>Set once Quit has been called; the player then ends its loop.</summary>
-    public static bool IsQuitting { get; private set; }
+    /// <summary>Set once Quit has been called; the player then ends its loop (and clears it when it starts again).</summary>
+    public static bool IsQuitting { get; set; }
 
     public static event Action quitting;
 

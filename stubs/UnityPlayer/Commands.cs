@@ -138,7 +138,8 @@ public static partial class Player {
         if (!element.enabledInHierarchy) Console.WriteLine($"({name} is disabled)");
         element.Focus();
         SelectListItem(element);
-        element.SimulateClick();
+        // UI Toolkit logs an exception thrown by an event callback and goes on.
+        Guard(() => element.SimulateClick());
         KeyTarget = element;
         PressMouse();
         return true;
