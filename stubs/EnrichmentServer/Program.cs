@@ -62,16 +62,21 @@ public static class Program
             }
             if (!Content.Costs.TryGetValue(operation, out var cost))
                 return Results.NotFound();
-            if (server.FailCount > 0)
+            int credits;
+            // Operations come in together: each charge and the credits it answers are one step.
+            lock (server)
             {
-                server.FailCount--;
-                return Results.StatusCode(server.FailStatus);
+                if (server.FailCount > 0)
+                {
+                    server.FailCount--;
+                    return Results.StatusCode(server.FailStatus);
+                }
+                if (server.Credits < cost)
+                    return Json(new JsonObject { ["AvailableCredits"] = server.Credits }, StatusCodes.Status402PaymentRequired);
+                credits = server.Credits -= cost;
             }
-            if (server.Credits < cost)
-                return Json(new JsonObject { ["AvailableCredits"] = server.Credits }, StatusCodes.Status402PaymentRequired);
-            server.Credits -= cost;
             var value = new Content(server.BaseUrl, body["Request"]).For(operation);
-            return Json(new JsonObject { ["AvailableCredits"] = server.Credits, ["Value"] = value });
+            return Json(new JsonObject { ["AvailableCredits"] = credits, ["Value"] = value });
         });
         return app;
     }

@@ -399,4 +399,47 @@ public class OnlineTests(ServerFixture server)
             Assert.True(Application.IsQuitting);
         });
     }
+
+    // The whole enriched game, through the client and the model's services as the program joins them: every
+    // generate-/enrich- operation goes through EnrichmentClient, which keeps each answer in its cache.
+    [Fact]
+    public async Task AnEnrichedGameIsGeneratedThroughTheClientToItsEnd()
+    {
+        await server.SetCredits(100000);
+        var provider = ModelProvider.Build();
+        var folders = provider.GetRequiredService<IUserDataParameters>();
+        await provider.GetRequiredService<IClientAuthenticationService>().SignInAsync();
+        var credits = new List<int>();
+        provider.GetRequiredService<IUserService>().OnAvailableCreditsUpdated += credits.Add;
+        var before = Operations(folders);
+        var images = Directory.GetFiles(folders.ImageCacheFolder).Length;
+        var play = new PlayThrough(provider);
+
+        var state = await play.Game.StartNewGameAsync(11, 2, true, "a river kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
+        state = await play.PlayUntil(state, _ => false, 5000);
+
+        Assert.Equal(GameStep.GameEnded, state.Step);
+        Assert.Equal("The Ruler of A River Kingdom", state.PCName);
+        Assert.Equal($"The end of {state.PCName}'s reign||So ends the story of {state.PCName} in a river kingdom.", state.Event.Text);
+        Assert.True(File.Exists(folders.GetImageFilePath(state.Event.ImageID)));
+        var after = Operations(folders);
+        foreach (var operation in new[] { "generate-initial-position", "generate-intro", "enrich-initial-position", "generate-act-overview", "generate-act-details",
+                     "enrich-planning-cards", "enrich-threat-card", "enrich-event", "update-summary-plan", "enrich-end-game-event" })
+            Assert.True(after.GetValueOrDefault(operation) > before.GetValueOrDefault(operation), operation);
+        Assert.True(Directory.GetFiles(folders.ImageCacheFolder).Length > images);
+        Assert.True(credits[^1] < 100000);
+    }
+
+    static Dictionary<string, int> Operations(IUserDataParameters folders)
+    {
+        var counts = new Dictionary<string, int>();
+        if (!File.Exists(folders.APICacheDBFilePath)) return counts;
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={folders.APICacheDBFilePath}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT operationURL, COUNT(*) FROM operations GROUP BY operationURL";
+        using var reader = command.ExecuteReader();
+        while (reader.Read()) counts[reader.GetString(0).Split('/')[^1]] = reader.GetInt32(1);
+        return counts;
+    }
 }
