@@ -1,5 +1,7 @@
 using Telmetra.Thronedream.Core;
 using Telmetra.Thronedream.Core.ActGoals;
+using Telmetra.Thronedream.Model.Cards;
+using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Locations;
 using Telmetra.Thronedream.Model.Units;
 using Telmetra.Thronedream.Model.Zones;
@@ -15,6 +17,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
     {
         private readonly IZoneService ZoneService;
         private readonly IBoardService BoardService;
+        private readonly IZoneChangingService ZoneChangingService;
         private readonly ImmutableArray<ActGoalThreatIncreaseModifierConsoleVar<ControlLocationActGoal>> ThreatIncreaseModifiers;
         private readonly ImmutableArray<ActGoalCompletionThreatDeltaConsoleVar<ControlLocationActGoal>> CompletionThreatDeltas;
 
@@ -24,6 +27,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
             IServiceProvider serviceProvider,
             IZoneService zoneService,
             IBoardService boardService,
+            IZoneChangingService zoneChangingService,
 
             ThreatIncreaseModifierAct1 act1Modifier,
             ThreatIncreaseModifierAct2 act2Modifier,
@@ -36,6 +40,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         {
             ZoneService = zoneService ?? throw new ArgumentNullException(nameof(zoneService));
             BoardService = boardService ?? throw new ArgumentNullException(nameof(boardService));
+            ZoneChangingService = zoneChangingService ?? throw new ArgumentNullException(nameof(zoneChangingService));
 
             this.ThreatIncreaseModifiers = ImmutableArray.Create<ActGoalThreatIncreaseModifierConsoleVar<ControlLocationActGoal>>(
                 null!, // position 0 left unused, 1st act is 1
@@ -54,11 +59,11 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
 
         public override ControlLocationActGoalCore SynthesizeCore(GameState state, string actGoalIdentifier)
         {
-            // The threat-held location nearest to the player's domain.
+            // The threat-held location nearest to the player's domain; with none, a new one is placed when the goal is applied.
             var locations = ZoneService.GetCards(state, CardType.Location, CardZone.InPlay, CardOwnershipQuery.Threat);
             if (locations.Length == 0)
             {
-                throw new InvalidOperationException("There is no threat-held location to control.");
+                return new ControlLocationActGoalCore(-1);
             }
             var nearest = locations.MinBy(l => BoardService.GetShortestPathToPlayerOwnedLocationLength(state, l.BoardPosition));
             return new ControlLocationActGoalCore(nearest.ID);
@@ -67,10 +72,23 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         public override GameState ApplyGoalUnenriched(GameState state, ControlLocationActGoalCore actGoalCore, bool withWinConstraint)
         {
             int numAct = state.Act.NumAct;
+            int locationCardID = actGoalCore.LocationCardID;
+            if (locationCardID == -1)
+            {
+                // A threat-held location on the first free cell beside the player's domain, open on every side.
+                var position = ZoneService.GetCards(state, CardType.Location, CardZone.InPlay, CardOwnershipQuery.Player)
+                    .SelectMany(l => BoardService.GetAdjacentPositions(state, l.BoardPosition))
+                    .First(p => BoardService.GetLocationCard(state, p) == null);
+                var card = new Card(-1, CardSource.Act, CardType.Location, false, ResourceAmount.Free, ImmutableArray<IEffect>.Empty,
+                    accessDirection: AccessDirectionFlags.North | AccessDirectionFlags.East | AccessDirectionFlags.South | AccessDirectionFlags.West)
+                    .WithName("Goal");
+                (state, card) = ZoneChangingService.MoveCardToBoardAtPosition(state, card, position);
+                locationCardID = card.ID;
+            }
             var actGoal = new ControlLocationActGoal(
                 this.ThreatIncreaseModifiers[numAct].Multiplier,
                 this.CompletionThreatDeltas[numAct].Value,
-                actGoalCore.LocationCardID);
+                locationCardID);
             return AddGoalToState(state, actGoal, withWinConstraint);
         }
 

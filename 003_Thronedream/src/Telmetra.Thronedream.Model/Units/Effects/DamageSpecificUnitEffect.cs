@@ -12,7 +12,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Telmetra.Thronedream.Model.Units.Effects
 {
-	internal class DamageSpecificUnitEffect : EffectBase, IEventEffect, IOnPlayEffect, IMandatoryTargetOnPlayEffect, ISpecificCardEffect, IRelatedCardsEffect
+	internal class DamageSpecificUnitEffect : EffectBase, IEventEffect, Threat.ISpecificCardThreatEffect, IOnPlayEffect, IMandatoryTargetOnPlayEffect, ISpecificCardEffect, IRelatedCardsEffect
 	{
 		public int Amount { get; }
 		public int SpecificCardID { get; }
