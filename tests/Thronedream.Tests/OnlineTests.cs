@@ -201,22 +201,26 @@ public class OnlineTests(ServerFixture server)
     public async Task TheServerBecomingUnavailableHidesTheGameAndDisablesNewLoadAndContinue()
     {
         await server.SetCredits(500);
+        await server.SetStatus("""{"MinimumClientVersion":"0.1.0","IsServerAvailable":true,"Messages":["Maintenance tonight"],"News":""}""");
         try
         {
             Play(() =>
             {
                 SignIn(500);
+                WaitUntil(() => IsShown("status-message-control"));
+                Assert.True(Player.Run("click close-button"));
                 StartNewGame("a river kingdom");
                 WaitUntil(() => IsShown("game-control"));
                 Assert.True(IsShown("game-control"));
 
-                Wait(() => server.SetStatus("""{"MinimumClientVersion":"0.1.0","IsServerAvailable":false,"Messages":["The server is down for maintenance"],"News":""}"""));
-                // The status is read again a minute after the last reading.
+                Wait(() => server.SetStatus("""{"MinimumClientVersion":"0.1.0","IsServerAvailable":false,"Messages":["Maintenance tonight","The server is down for maintenance"],"News":""}"""));
+                // The status is read again a minute after the last reading; a message read before is not shown again.
                 WaitUntil(() => !IsShown("game-control"), 90);
 
                 Assert.False(IsShown("game-control"));
                 Assert.True(IsShown("front-menu-control"));
                 Assert.Equal("The server is down for maintenance", Text("message-label", "status-messages-control"));
+                Assert.Equal(["The server is down for maintenance"], Services.GetRequiredService<IStatusService>().Messages);
                 Assert.False(Shown<Button>("new-game-button").enabledSelf);
                 Assert.False(Shown<Button>("load-game-button").enabledSelf);
                 Assert.False(Shown<Button>("continue-game-button").enabledSelf);
@@ -374,6 +378,7 @@ public class OnlineTests(ServerFixture server)
 
             Assert.True(Player.Run("click primary-action-button"));
             WaitUntil(() => controller.GameState?.Step == GameStep.PlayerDraftSelection);
+            Assert.Equal(0, Player.ErrorCount);
 
             var state = controller.GameState;
             Assert.Equal(GameStep.PlayerDraftSelection, state.Step);

@@ -307,7 +307,8 @@ public interface IPanel {
     VisualElement Pick(Vector2 point);
 }
 
-/// <summary>A panel (what a UIDocument draws into). With no layout, Pick answers the element the player put the pointer over.</summary>
+/// <summary>A panel (what a UIDocument draws into). With no layout, Pick answers the element the player put the pointer
+/// over, or, once it is hidden, the nearest shown element that held it.</summary>
 public sealed class Panel : IPanel {
     /// <summary>The element under the pointer, set by the player (null: the pointer is over no UI).</summary>
     public static VisualElement PointerOver { get; set; }
@@ -320,8 +321,11 @@ public sealed class Panel : IPanel {
     public VisualElement visualTree { get; }
     public FocusController focusController { get; } = new();
 
-    public VisualElement Pick(Vector2 point) =>
-        PointerOver != null && PointerOver.panel == this && PointerOver.IsShown ? PointerOver : null;
+    public VisualElement Pick(Vector2 point) {
+        var e = PointerOver;
+        while (e != null && !e.IsShown) e = e.parent;
+        return e != null && e.panel == this ? e : null;
+    }
 }
 
 public static class RuntimePanelUtils {

@@ -102,7 +102,7 @@ namespace Telmetra.Thronedream.Model.Enrichment.Status
                 | (!status.Messages.IsEmpty && !oldMessages.SequenceEqual(status.Messages))
                 | News != (News = status.News);
             if (!status.Messages.IsEmpty)
-                _Messages.AddRange(status.Messages);
+                _Messages.AddRange(status.Messages.Except(ReadMessages).Except(_Messages));
 
             if (bUnfinishedBusiness)
                 StatusAlert?.Invoke();
