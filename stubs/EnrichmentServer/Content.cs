@@ -24,7 +24,9 @@ public class Content(string baseUrl, JsonNode request)
     public static JsonArray EstimatedCosts()
     {
         var costs = new JsonArray();
-        foreach (var (writer, artist) in new[] { ((1, 0, 0), 8), ((2, 1, 0), 1), ((3, 2, 1), 2) })
+        // Each of the writer and artist levels the settings offer (quick, standard, deep), in every pairing.
+        foreach (var writer in new[] { (1, 0, 0), (2, 1, 0), (3, 2, 1) })
+        foreach (var artist in new[] { 8, 1, 2 })
             for (var level = 0; level < 3; level++)
                 costs.Add(new JsonObject
                 {

@@ -116,6 +116,13 @@ public class OnlineTests(ServerFixture server)
                 Assert.Equal("Typical Credit Costs:    <b>6◆</b> / turn    <b>192◆</b> / game", Text("generation-config-label"));
                 Assert.True(Player.Run("set narrative-style-dropdown Full"));
                 Assert.Equal("Typical Credit Costs:    <b>9◆</b> / turn    <b>288◆</b> / game", Text("generation-config-label"));
+                Assert.True(Player.Run("click writer-level-quick-button"));
+                Assert.Equal("Typical Credit Costs:    <b>6◆</b> / turn    <b>192◆</b> / game", Text("generation-config-label"));
+                Assert.True(Player.Run("click writer-level-custom-button"));
+                Assert.StartsWith("<b>Typical Credit Costs</b>\nby Story Mode\n\nCore: <indent=8em><b>2◆</b> / turn</indent><indent=16em><b>64◆</b> / game</indent>", Text("costs-label"));
+                Assert.True(Player.Run("click cancel-button"));
+                Assert.True(Player.Run("click writer-level-standard-button"));
+                Assert.True(Player.Run("set narrative-style-dropdown Balanced"));
                 Assert.Equal(0, Player.ErrorCount);
             });
         }
