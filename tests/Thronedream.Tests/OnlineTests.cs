@@ -398,6 +398,38 @@ public class OnlineTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task RunningOutOfCreditsInAGameWaitsForARetryAfterATopUp()
+    {
+        await server.SetCredits(5);
+        Play(() =>
+        {
+            SignIn(5);
+            StartNewGame("a river kingdom");
+            WaitUntil(() => CurrentState is RetryActionState && IsShown("primary-action-button"));
+
+            Assert.Equal("RETRY", Text("primary-action-button"));
+            Assert.Equal("Out of credits", Text("message-label", "status-messages-control"));
+            Assert.Equal("0◆", Text("credits-label", "game-control"));
+
+            Assert.True(Player.Run("click topup-button"));
+            Assert.False(IsShown("game-control"));
+            Assert.True(IsShown("topup-menu-control"));
+            Assert.True(Player.Run("click back-button"));
+            Assert.True(Player.Run("click continue-game-button"));
+            WaitUntil(() => IsShown("game-control"));
+            Assert.IsType<RetryActionState>(CurrentState);
+
+            Wait(() => server.SetCredits(500));
+            Assert.True(Player.Run("click primary-action-button"));
+            WaitUntil(() => IsShown("intro-text-label") && Text("intro-text-label") != "");
+            Assert.Equal("The Ruler of A River Kingdom takes the throne. a river kingdom", Text("intro-text-label"));
+            // The client takes a rise in the credits only from an unknown count or above 1000 (a top-up): 0 stays shown.
+            Assert.Equal("0◆", Text("credits-label", "game-control"));
+            Assert.Equal(0, Player.ErrorCount);
+        });
+    }
+
+    [Fact]
     public async Task TheCommunityLinkOpensThroughTheApplicationAndExitQuits()
     {
         await server.SetCredits(0);
