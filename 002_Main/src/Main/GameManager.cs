@@ -160,6 +160,7 @@ namespace Telmetra.Thronedream.Main
                                           if (game == null)
                                           {
                                               messageBox.Show("Failed to load most recent saved game. The save file may be corrupt or incompatible with this version of the game.", "OK", null, "Cancel", null);
+                                              shellContainer.Back();
                                           }
                                           else
                                           {

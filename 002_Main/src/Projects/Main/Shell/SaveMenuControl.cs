@@ -57,7 +57,8 @@ namespace Telmetra.Thronedream.Main.Shell
             {
                 audioHelper.PlayClickSound();
 
-                if (SavedGameStore.SanitizeFileName(SaveFilenameTextfield.value)
+                if (string.IsNullOrWhiteSpace(SaveFilenameTextfield.value)
+                    || SavedGameStore.SanitizeFileName(SaveFilenameTextfield.value)
                     != SaveFilenameTextfield.value)
                 {
                     messageBox.Show("Invalid characters in file name. Please try again.", "OK", null, "Cancel", null);

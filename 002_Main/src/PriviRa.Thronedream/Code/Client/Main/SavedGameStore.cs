@@ -57,6 +57,7 @@ internal class SavedGameStore : ISavedGameStore
     public void DeleteSaveFile(string filename)
     {
         File.Delete(GetSaveFilePath(filename));
+        _CachedMostRecentSaveFilePath = null;
     }
 
     public string GetNextAvailableFilename(string baseFilename)
