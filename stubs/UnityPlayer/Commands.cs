@@ -5,6 +5,7 @@
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
 //   wait SECONDS       runs frames for that long (60 a second)
+//   focus true|false   the window gains or loses the focus
 //   quit               ends
 using System.Globalization;
 using System.Reflection;
@@ -30,8 +31,9 @@ public static partial class Player {
             case "hover": done = Hover(arg) && Settle(); break;
             case "set": done = Set(arg) && Settle(); break;
             case "key": done = Key(arg) && Settle(); break;
+            case "focus": done = Focus(arg) && Settle(); break;
             default:
-                Console.WriteLine($"error: unknown command '{parts[0]}' (screen, click NAME, hover NAME, set NAME VALUE, key KEYCODE, wait SECONDS, quit)");
+                Console.WriteLine($"error: unknown command '{parts[0]}' (screen, click NAME, hover NAME, set NAME VALUE, key KEYCODE, wait SECONDS, focus true|false, quit)");
                 return false;
         }
         FlushErrors();
@@ -303,6 +305,15 @@ public static partial class Player {
         if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return (char)('0' + (key - KeyCode.Keypad0));
         if (code < 32 || code >= 127) return '\0';
         return shift && char.IsLetter((char)code) ? char.ToUpperInvariant((char)code) : (char)code;
+    }
+
+    // The window
+
+    private static bool Focus(string arg) {
+        if (!bool.TryParse(arg, out var focused)) return Usage("focus true|false");
+        Application.isFocused = focused;
+        Send("OnApplicationFocus", focused);
+        return true;
     }
 
     // Time
