@@ -14,7 +14,7 @@ namespace Telmetra.Thronedream.Model.Zones.Board
         OccupiedToEmptyIgnoresAccessLinks = 1 << 5,
         OccupiedToOccupiedIgnoresAccessLinks = 1 << 6,
 
-        // Units move from location to location along their access links.
-        Default = AllowMovementFromOccupied | AllowMovementToOccupied
+        // Units move from location to location along their access links; threat units, placed on empty cells, enter a location through its access links.
+        Default = AllowMovementFromEmpty | AllowMovementFromOccupied | AllowMovementToOccupied
     }
 }

@@ -1,0 +1,210 @@
+using Microsoft.Extensions.DependencyInjection;
+using Telmetra.Thronedream.Core;
+using Telmetra.Thronedream.Model;
+using Telmetra.Thronedream.Model.Actions;
+using Telmetra.Thronedream.Model.Acts;
+using Telmetra.Thronedream.Model.Acts.Goals;
+using Telmetra.Thronedream.Model.Cards;
+using Telmetra.Thronedream.Model.Effects;
+using Telmetra.Thronedream.Model.Resources;
+using Telmetra.Thronedream.Model.Resources.Effects;
+using Telmetra.Thronedream.Model.Zones;
+using Telmetra.Thronedream.Model.Zones.Board;
+using Xunit;
+
+namespace Thronedream.Tests;
+
+// The rules the game's turn rests on, reached through the services as the program joins them.
+public class RulesTests
+{
+    readonly IServiceProvider Provider = ModelProvider.Build();
+    readonly PlayThrough Play;
+
+    public RulesTests() => Play = new PlayThrough(Provider);
+
+    T Get<T>() => Provider.GetRequiredService<T>();
+
+    async Task<GameState> Reach(int seed, Func<GameState, bool> done)
+    {
+        var state = await Play.Game.StartNewGameAsync(seed, 2, false, null, NarrativeLevel.Full);
+        state = await Play.PlayUntil(state, done);
+        Assert.True(done(state), $"seed {seed} did not reach the situation by turn {state.NumTurn}");
+        return state;
+    }
+
+    static IEnumerable<Card> EnemyUnitsOnEmptyCells(GameState state) =>
+        state.CardList.Where(c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && !c.IsOwnedByPlayer
+            && state.Board[c.BoardPosition.Row, c.BoardPosition.Column].LocationCardID < 0);
+
+    static Card LocationAt(GameState state, BoardPos pos)
+    {
+        var id = state.Board[pos.Row, pos.Column].LocationCardID;
+        return id < 0 ? null : state.CardList[id];
+    }
+
+    // Playing cards
+
+    [Fact]
+    public async Task PlayingACardPaysItsCostAndPlacesItOnTheBoard()
+    {
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase);
+        var card = state.Hand.Select(id => state.CardList[id]).First(c => c.CardType == CardType.Unit && !c.Effects.Any(e => e is IOnPlayEffect)
+            && Play.Query.CanPlayCard(state, c).Validity == Validity.Valid);
+        var position = Play.Query.GetPlayablePositions(state, card).First(p => p.Item2.Validity == Validity.Valid).Item1;
+
+        var played = await Play.Game.ExecuteAsync(state, new PlayCardAction(card.ID, position));
+
+        var placed = played.CardList[card.ID];
+        Assert.Equal(CardZone.Board, placed.Zone);
+        Assert.Equal(position, placed.BoardPosition);
+        Assert.Contains(card.ID, played.Board[position.Row, position.Column].ResidentCardIDs);
+        Assert.DoesNotContain(card.ID, played.Hand);
+        Assert.Equal(state.Resources - card.Cost, played.Resources);
+    }
+
+    [Fact]
+    public async Task ACardThatCannotBePaidForIsRefused()
+    {
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase);
+        var goalCard = state.CardList[((TakeActionActGoal)state.Act.GoalCondition).CardID];
+        Assert.False(Get<IResourceService>().CanPayCost(state, goalCard.Cost));
+
+        Assert.Equal(Validity.InvalidObvious, Play.Query.CanPlayCard(state, goalCard).Validity);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Play.Game.ExecuteAsync(state, new PlayCardAction(goalCard.ID, null)));
+    }
+
+    // Movement on the board
+
+    [Fact]
+    public async Task AUnitMovesBetweenLocationsOnlyAlongLinksOpenOnBothSides()
+    {
+        // Seed 1, turn 3: a unit at the home location (open east, south, west) and a location to its west open to the east.
+        var state = await Reach(1, s => s.NumTurn == 3 && s.Step == GameStep.PlayerActionPhase);
+        var movement = Get<IMovementService>();
+        var unit = state.CardList.First(c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && c.IsOwnedByPlayer);
+        var west = new BoardPos(unit.BoardPosition.Row, unit.BoardPosition.Column - 1);
+        var westLocation = LocationAt(state, west);
+
+        Assert.Equal(west, Assert.Single(movement.GetPositionsMovableTo(state, unit)));
+
+        var closed = Get<ICardService>().Update(state, westLocation.WithAccessDirection(westLocation.AccessDirection & ~AccessDirectionFlags.East));
+        Assert.Empty(movement.GetPositionsMovableTo(closed, unit));
+    }
+
+    [Fact]
+    public async Task AThreatUnitOnAnEmptyCellEntersALocationOnlyThroughItsAccessLink()
+    {
+        // Seed 1: the first threat unit stands north of the home location, which has no northern link; it is freed of its initial immobility.
+        var state = await Reach(1, s => s.Step == GameStep.PlayerActionPhase && EnemyUnitsOnEmptyCells(s).Any());
+        var movement = Get<IMovementService>();
+        var unit = EnemyUnitsOnEmptyCells(state).First().WithEffects([]);
+        state = Get<ICardService>().Update(state, unit);
+        var south = new BoardPos(unit.BoardPosition.Row + 1, unit.BoardPosition.Column);
+        var location = LocationAt(state, south);
+        Assert.Equal(AccessDirectionFlags.None, location.AccessDirection & AccessDirectionFlags.North);
+
+        Assert.Empty(movement.GetPositionsMovableTo(state, unit));
+
+        var opened = Get<ICardService>().Update(state, location.WithAccessDirection(location.AccessDirection | AccessDirectionFlags.North));
+        Assert.Equal(south, Assert.Single(movement.GetPositionsMovableTo(opened, unit)));
+    }
+
+    // Combat
+
+    [Fact]
+    public async Task TheDamageDistributionMovesWithinItsLimitsAndConfirmingItDamagesTheUnits()
+    {
+        // Seed 37, turn 5: a threat unit attacks two player units at the home location; its damage can be spread.
+        var state = await Reach(37, s => s.Step == GameStep.ThreatCombatDamageDistribution && s.Combat != null);
+        Assert.True(Play.Query.CanModifyDamageDistribution(state, true));
+        var damaged = state.Combat.DamageDistribution.First(d => d.Damage > 0 && state.CardList[d.CardID].IsOwnedByPlayer);
+        var spared = state.Combat.DamageDistribution.First(d => d.Damage == 0 && state.CardList[d.CardID].IsOwnedByPlayer);
+
+        // All the enemy's damage is already assigned: none more can be added.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Play.Game.ExecuteAsync(state, new ModifyDamageDistributionAction(spared.CardID, 1)));
+
+        state = await Play.Game.ExecuteAsync(state, new ModifyDamageDistributionAction(damaged.CardID, -damaged.Damage));
+        Assert.False(state.Combat.CanConclude);
+        state = await Play.Game.ExecuteAsync(state, new ModifyDamageDistributionAction(spared.CardID, damaged.Damage));
+        Assert.True(state.Combat.CanConclude);
+        Assert.Equal(damaged.Damage, state.Combat.DamageDistribution.Single(d => d.CardID == spared.CardID).Damage);
+
+        var combatCards = state.Combat.DamageDistribution.ToList();
+        state = await Play.Game.ExecuteAsync(state, new ConfirmDamageDistributionAction());
+
+        Assert.Equal(damaged.Damage, state.CardList[spared.CardID].Damage);
+        Assert.Equal(0, state.CardList[damaged.CardID].Damage);
+        foreach (var enemy in combatCards.Where(d => !state.CardList[d.CardID].IsOwnedByPlayer && d.Damage >= state.CardList[d.CardID].Strength))
+            Assert.NotEqual(CardZone.Board, state.CardList[enemy.CardID].Zone);
+    }
+
+    // End of turn
+
+    [Fact]
+    public async Task AfterTheTurnEndsTheResourceGenerationAddsWhatTheCardsInPlayGenerate()
+    {
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase);
+        state = await Play.Game.ExecuteAsync(state, new EndTurnAction());
+        state = await Play.PlayUntil(state, s => s.Step == GameStep.ResourceGeneration);
+        var generated = ResourceAmount.Free;
+        foreach (var (card, effect) in Get<IEffectService>().GetCardEffectsInPlay<IResourceGeneratingEffect>(state, false, CardOwnershipQuery.Player))
+            generated += effect.CalculateResourceGeneration(state, card, Provider).Amount;
+        Assert.NotEqual(ResourceAmount.Free, generated);
+
+        var next = await Play.Game.ExecuteAsync(state, new StepAction());
+
+        Assert.Equal(state.Resources + generated, next.Resources);
+    }
+
+    // Threat
+
+    [Fact]
+    public async Task AThreatUnitArrivesOnTheBoardAtItsInitialPosition()
+    {
+        // Seed 7, turn 5: the threat casts an enemy unit.
+        var state = await Reach(7, s => s.Step == GameStep.ThreatCasting && s.CardList[s.CastingCardID].CardType == CardType.Unit);
+        var threat = state.CardList[state.CastingCardID];
+        Assert.Equal(CardZone.CurrNews, threat.Zone);
+
+        var next = await Play.Game.ExecuteAsync(state, new StepAction());
+
+        var arrived = next.CardList[threat.ID];
+        Assert.Equal(CardZone.Board, arrived.Zone);
+        Assert.False(arrived.IsOwnedByPlayer);
+        Assert.Equal(threat.InitialThreatPositions[0], arrived.BoardPosition);
+        Assert.Contains(threat.ID, next.Board[arrived.BoardPosition.Row, arrived.BoardPosition.Column].ResidentCardIDs);
+    }
+
+    // Events
+
+    [Fact]
+    public async Task TheChosenEventOutcomeAppliesItsEffects()
+    {
+        // Seed 7, turn 1: the second outcome gives supplies.
+        var state = await Reach(7, s => s.Step == GameStep.PlayerEventOutcomeSelection && s.Event != null);
+        var outcome = state.Event.Outcomes[1];
+        var gain = outcome.Effects.Cast<ResourceEffect>().Aggregate(ResourceAmount.Free, (sum, e) => sum + new ResourceAmount(e.Resource, e.Amount));
+        Assert.NotEqual(ResourceAmount.Free, gain);
+
+        var next = await Play.Game.ExecuteAsync(state, new ChooseStoryContinuationAction(1));
+
+        Assert.Equal(state.Resources + gain, next.Resources);
+        Assert.Null(next.Event);
+    }
+
+    // Acts
+
+    [Fact]
+    public async Task TheActGoalIsAchievedOnceItsCardIsPlayed()
+    {
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase);
+        var actService = Get<IActService>();
+        var goalCard = state.CardList[((TakeActionActGoal)state.Act.GoalCondition).CardID];
+        state = Get<IResourceService>().AddResource(state, goalCard.Cost);
+        Assert.False(actService.ActGoalAchievedCheck(state).actGoalAchieved);
+
+        state = await Play.Game.ExecuteAsync(state, new PlayCardAction(goalCard.ID, null));
+
+        Assert.True(actService.ActGoalAchievedCheck(state).actGoalAchieved);
+    }
+}
