@@ -8,6 +8,7 @@ using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Resources.Effects;
+using Telmetra.Thronedream.Model.Units.Effects;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Zones.Board;
 using Xunit;
@@ -154,6 +155,24 @@ public class RulesTests
         var next = await Play.Game.ExecuteAsync(state, new StepAction());
 
         Assert.Equal(state.Resources + generated, next.Resources);
+    }
+
+    [Fact]
+    public async Task AtTheEndOfTheTurnABleedingThreatDamagesThePlayerUnitsAtItsLocation()
+    {
+        // Seed 7, turn 2: a threat condition that bleeds units stands at the home location with a player unit.
+        static Card Bleeder(GameState s) => s.CardList.FirstOrDefault(c => c.Zone == CardZone.Board && c.Effects.Any(e => e is AtEOTColocatedUnitsTakeDamageEffect));
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase && Bleeder(s) is { } b
+            && s.CardList.Any(c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && c.IsOwnedByPlayer && c.BoardPosition == b.BoardPosition));
+        var bleeder = Bleeder(state);
+        var amount = bleeder.Effects.OfType<AtEOTColocatedUnitsTakeDamageEffect>().Sum(e => e.Amount);
+        Assert.NotEqual(0, amount);
+        var unit = state.CardList.First(c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && c.IsOwnedByPlayer && c.BoardPosition == bleeder.BoardPosition);
+
+        state = await Play.Game.ExecuteAsync(state, new EndTurnAction());
+        state = await Play.PlayUntil(state, s => s.Step == GameStep.Autosave);
+
+        Assert.Equal(unit.Damage + amount, state.CardList[unit.ID].Damage);
     }
 
     // Threat
