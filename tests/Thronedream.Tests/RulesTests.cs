@@ -194,6 +194,19 @@ public class RulesTests
         Assert.Contains(threat.ID, next.Board[arrived.BoardPosition.Row, arrived.BoardPosition.Column].ResidentCardIDs);
     }
 
+    [Fact]
+    public async Task AGlobalThreatConditionArrivesAmongTheActiveConditions()
+    {
+        // Seed 3, turn 4: the threat casts a global condition.
+        var state = await Reach(3, s => s.Step == GameStep.ThreatCasting && s.CardList[s.CastingCardID].CardType == CardType.GlobalCondition);
+        var threat = state.CardList[state.CastingCardID];
+
+        var next = await Play.Game.ExecuteAsync(state, new StepAction());
+
+        Assert.Equal(CardZone.ActiveConditions, next.CardList[threat.ID].Zone);
+        Assert.Contains(threat.ID, next.ActiveConditions);
+    }
+
     // Events
 
     [Fact]
