@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: its screen, mouse and keyboard, one command a line on standard input.
 //   screen             prints the visible UI elements (type, #name, "text", = value) and the GameObjects with colliders
-//   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text
+//   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text;
+//                      a name may be a path: "hand-control/card-control[1]" is the second visible card-control inside hand-control
 //   hover NAME         moves the mouse over it
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
@@ -111,12 +112,27 @@ public static partial class Player {
     // Finding what a command names: a visible element by name, else a GameObject by name, else a visible element by text.
 
     private static bool Find(string name, out VisualElement element, out GameObject go) {
-        element = Shown().FirstOrDefault(e => e.name == name);
+        element = Named(name);
         go = element == null ? GameObject.Find(name) : null;
         if (element == null && go == null) element = Shown().FirstOrDefault(e => e is TextElement t && t.text == name);
         if (element != null || go != null) return true;
         Console.WriteLine($"error: nothing visible is named '{name}'");
         return false;
+    }
+
+    /// <summary>The visible element a name or path names: "a/b[1]" is the second visible b inside the first visible a.</summary>
+    private static VisualElement Named(string path) {
+        IEnumerable<VisualElement> scope = Shown();
+        VisualElement found = null;
+        foreach (var step in path.Split('/')) {
+            var name = step;
+            int index = 0, open = step.IndexOf('[');
+            if (open > 0 && step.EndsWith(']') && int.TryParse(step[(open + 1)..^1], out index)) name = step[..open];
+            found = scope.Where(e => e.name == name).ElementAtOrDefault(index);
+            if (found == null) return null;
+            scope = found.Descendants().Where(e => e.IsShown);
+        }
+        return found;
     }
 
     private static bool Usage(string usage) {
@@ -138,9 +154,8 @@ public static partial class Player {
         if (!element.enabledInHierarchy) Console.WriteLine($"({name} is disabled)");
         element.Focus();
         SelectListItem(element);
-        element.SimulateClick();
         KeyTarget = element;
-        PressMouse();
+        PressMouse(element);
         return true;
     }
 
@@ -152,10 +167,16 @@ public static partial class Player {
         return true;
     }
 
-    private static void PressMouse() {
+    /// <summary>The button goes down for a frame, then up; an element under the pointer gets MouseDown with the press
+    /// and MouseUp and Click with the release, as the panel sends them.</summary>
+    private static void PressMouse(VisualElement element = null) {
+        var position = (Vector2)Input.mousePosition;
         Input.SetMouseButton(0, true);
+        using (var down = MouseDownEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(down);
         Frame();
         Input.SetMouseButton(0, false);
+        using (var up = MouseUpEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(up);
+        using (var click = ClickEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(click);
         Frame();
     }
 
@@ -202,7 +223,7 @@ public static partial class Player {
         var list = Chain(element).OfType<ListView>().FirstOrDefault();
         if (list == null) return;
         var items = list.Items.ToList();
-        int index = items.FindIndex(item => item == element || element.IsChildOf(item));
+        int index = items.FindIndex(item => item == element || item.Contains(element));
         if (index >= 0) list.SetSelection(index);
     }
 
@@ -214,7 +235,7 @@ public static partial class Player {
         var name = parts[0];
         var value = parts.Length > 1 ? parts[1].Trim() : "";
         if (value.Length >= 2 && value[0] == '"' && value[^1] == '"') value = value[1..^1];
-        var element = Shown().FirstOrDefault(e => e.name == name);
+        var element = Named(name);
         if (element == null) {
             Console.WriteLine($"error: no visible element is named '{name}'");
             return false;

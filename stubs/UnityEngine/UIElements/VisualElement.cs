@@ -483,7 +483,6 @@ public class VisualElement : Focusable, IEventHandler, IEnumerable<VisualElement
     public int IndexOf(VisualElement element) => contentContainer == this ? Kids.IndexOf(element) : contentContainer.IndexOf(element);
     public VisualElement ElementAt(int index) => this[index];
     public bool Contains(VisualElement child) => child != null && (child.parent == this || child.parent != null && Contains(child.parent));
-    public bool IsChildOf(VisualElement ancestor) => ancestor != null && (parent == ancestor || parent != null && parent.IsChildOf(ancestor));
 
     public void BringToFront() {
         if (parent == null) return;
@@ -578,17 +577,6 @@ public class VisualElement : Focusable, IEventHandler, IEnumerable<VisualElement
             if (c.Once) Callbacks.Remove(c);
             e.currentTarget = this;
             c.Run(e);
-        }
-    }
-
-    /// <summary>Simulates a mouse click by the player: MouseDown, MouseUp, then ClickEvent (which Button and Toggle act on).</summary>
-    public void SimulateClick(int button = 0) {
-        var pos = Input.mousePosition;
-        using (var down = MouseDownEvent.GetPooled(pos, button, 1, Vector2.zero)) SendEvent(down);
-        using (var up = MouseUpEvent.GetPooled(pos, button, 1, Vector2.zero)) SendEvent(up);
-        if (button == 0) {
-            using var click = ClickEvent.GetPooled(pos, button, 1, Vector2.zero);
-            SendEvent(click);
         }
     }
 

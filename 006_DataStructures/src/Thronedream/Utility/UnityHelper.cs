@@ -33,6 +33,14 @@ namespace Telmetra.Thronedream.Utility
         }
 
         /// <summary>
+        /// Whether the element (the one picked, null over no UI) lies inside the parent.
+        /// </summary>
+        public static bool IsChildOf(this VisualElement? element, VisualElement parent)
+        {
+            return element != null && parent.Contains(element);
+        }
+
+        /// <summary>
         /// From Unity's screen coordinates (origin bottom-left) to raster coordinates (origin top-left).
         /// </summary>
         public static Vector2 ToPhysicalRasterCoords(this Vector2 unityCoords)
