@@ -1,7 +1,8 @@
 // Stand-in for the Unity player: its screen, mouse and keyboard, one command a line on standard input.
 //   screen             prints the visible UI elements (type, #name, "text", = value) and the GameObjects with colliders
 //   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text;
-//                      a name may be a path: "hand-control/card-control[1]" is the second visible card-control inside hand-control
+//                      a name may be a path: "hand-control/card-control[1]" is the second visible card-control inside hand-control,
+//                      and "FullCollider[1]" the second GameObject of that name that `screen` lists
 //   hover NAME         moves the mouse over it
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
@@ -113,7 +114,7 @@ public static partial class Player {
 
     private static bool Find(string name, out VisualElement element, out GameObject go) {
         element = Named(name);
-        go = element == null ? GameObject.Find(name) : null;
+        go = element == null ? ReachableNamed(name) ?? GameObject.Find(name) : null;
         if (element == null && go == null) element = Shown().FirstOrDefault(e => e is TextElement t && t.text == name);
         if (element != null || go != null) return true;
         Console.WriteLine($"error: nothing visible is named '{name}'");
@@ -125,14 +126,23 @@ public static partial class Player {
         IEnumerable<VisualElement> scope = Shown();
         VisualElement found = null;
         foreach (var step in path.Split('/')) {
-            var name = step;
-            int index = 0, open = step.IndexOf('[');
-            if (open > 0 && step.EndsWith(']') && int.TryParse(step[(open + 1)..^1], out index)) name = step[..open];
+            var (name, index) = Indexed(step);
             found = scope.Where(e => e.name == name).ElementAtOrDefault(index);
             if (found == null) return null;
             scope = found.Descendants().Where(e => e.IsShown);
         }
         return found;
+    }
+
+    /// <summary>"FullCollider[1]": the second GameObject with a collider of that name, in the order `screen` lists them.</summary>
+    private static GameObject ReachableNamed(string step) {
+        var (name, index) = Indexed(step);
+        return Reachable().Where(g => g.name == name).ElementAtOrDefault(index);
+    }
+
+    private static (string Name, int Index) Indexed(string step) {
+        int open = step.IndexOf('[');
+        return open > 0 && step.EndsWith(']') && int.TryParse(step[(open + 1)..^1], out var index) ? (step[..open], index) : (step, 0);
     }
 
     private static bool Usage(string usage) {
