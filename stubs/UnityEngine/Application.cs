@@ -39,6 +39,9 @@ public static class Application {
         Console.WriteLine("OpenURL " + url);
     }
 
+    /// <summary>The player starting again in the same process, as a test's next start.</summary>
+    public static void Restart() => IsQuitting = false;
+
     public static void Quit() => Quit(0);
 
     public static void Quit(int exitCode) {

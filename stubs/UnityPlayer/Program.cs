@@ -39,6 +39,7 @@ public static partial class Player {
     /// <summary>Starts the player on the calling thread, which becomes its main thread: the folders, the scene and
     /// the first frames; false when GameManager is not in the build.</summary>
     public static bool Start() {
+        Application.Restart();
         SetUpFolders();
         Context = new MainThreadContext();
         SynchronizationContext.SetSynchronizationContext(Context);
