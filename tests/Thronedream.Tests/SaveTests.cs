@@ -219,6 +219,11 @@ public class SaveTests(ServerFixture server)
         var store = new PregeneratedGameStore(Folders, Games, Provider.GetRequiredService<IConsoleVariables>());
         var path = Assert.Single(store.GetPregeneratedGameFilePaths());
         Assert.Equal("newgame1.json", Path.GetFileName(path));
+        var shipped = File.ReadAllText(path);
+        // ReloadSavePregenGames resaves it as it is, and its backup is not another pregenerated game.
+        store.LoadAndResavePregeneratedGames().ToBlockingEnumerable().ToList();
+        Assert.Equal(shipped, File.ReadAllText(path));
+        Assert.Equal(path, Assert.Single(store.GetPregeneratedGameFilePaths()));
         store.LoadPregeneratedGame(path).GetAwaiter().GetResult();
         var game = Games.ResetPregeneratedGame(Assert.Single(store.PregeneratedGames), 5, 3, NarrativeLevel.Full);
         Assert.Equal((5, 3, NarrativeLevel.Full, GameStep.IntroGeneration), (game.Seed, game.Difficulty, game.NarrativeLevel, game.Step));

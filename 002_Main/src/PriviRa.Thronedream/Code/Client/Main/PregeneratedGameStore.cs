@@ -32,6 +32,7 @@ internal class PregeneratedGameStore : IPregeneratedGameStore
         // When you need to generate a new batch of pregenerated games, just make sure they start with newgame.
         // Don't forget to clear out the old pregenerated games prior to committing to the PregeneratedGames folder.
         return Directory.GetFiles(Path.Combine(Application.streamingAssetsPath, "PregeneratedGames"), "newgame*.json")
+            .Where(f => !f.EndsWith("_(prev).json"))
             .OrderBy(f => f)
             .ToArray();
     }
