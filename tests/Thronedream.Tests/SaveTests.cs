@@ -201,6 +201,21 @@ public class SaveTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task DeletingTheMostRecentSaveLeavesTheNextOneToContinue()
+    {
+        ClearSaves();
+        await SaveNewGame("Older");
+        await SaveNewGame("Newer");
+        File.SetLastWriteTime(Store.GetSaveFilePath("Older"), DateTime.Now.AddHours(-1));
+        var store = new SavedGameStore(Folders);
+        Assert.Equal(Store.GetSaveFilePath("Newer"), store.CachedMostRecentSaveFilePath);
+
+        store.DeleteSaveFile("Newer");
+
+        Assert.Equal(Store.GetSaveFilePath("Older"), store.CachedMostRecentSaveFilePath);
+    }
+
+    [Fact]
     public void ContinueLoadsTheMostRecentSave()
     {
         ClearSaves();
