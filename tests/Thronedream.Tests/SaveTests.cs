@@ -123,6 +123,22 @@ public class SaveTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task PackagingForSharingCarriesTheImagesToAnotherComputer()
+    {
+        var image = Path.Combine(Folders.ImageCacheFolder, "ruler-shared.png");
+        File.WriteAllBytes(image, [1, 2, 3]);
+        var game = (await Games.StartNewGameAsync(Seed, 0, false, "", NarrativeLevel.Core)).WithPCImageID("ruler-shared.png");
+        await Games.Save(game, Store.GetSaveFilePath("Shared"), true);
+        await Games.Save(game, Store.GetSaveFilePath("Plain"), false);
+        File.Delete(image);
+
+        Assert.Equal(JTokenType.Null, JObject.Parse(File.ReadAllText(Store.GetSaveFilePath("Plain")))["ImageData"].Type);
+        await Games.LoadAsync(Store.GetSaveFilePath("Shared"), false);
+
+        Assert.Equal([1, 2, 3], File.ReadAllBytes(image));
+    }
+
+    [Fact]
     public void AnEmptyOrUnsafeNameIsRefused()
     {
         Assert.NotEqual("a/b", Store.SanitizeFileName("a/b"));
