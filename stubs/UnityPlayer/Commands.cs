@@ -138,9 +138,13 @@ public static partial class Player {
         if (!element.enabledInHierarchy) Console.WriteLine($"({name} is disabled)");
         element.Focus();
         SelectListItem(element);
+        // A button's clicked fires as the mouse is released, after the frame that saw it go down.
+        Input.SetMouseButton(0, true);
+        Frame();
         element.SimulateClick();
         KeyTarget = element;
-        PressMouse();
+        Input.SetMouseButton(0, false);
+        Frame();
         return true;
     }
 
