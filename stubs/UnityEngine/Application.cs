@@ -12,11 +12,13 @@ public enum RuntimePlatform { LinuxPlayer = 13, WindowsPlayer = 2, OSXPlayer = 1
 public static class Application {
     public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
     public static string dataPath { get; set; } = AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-    public static string companyName { get; set; } = "Telmetra";
+    public static string companyName { get; set; } = "Telmetra Games";
     public static string productName { get; set; } = "Thronedream";
     public static string persistentDataPath { get; set; } = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", "Telmetra", "Thronedream");
     public static string version { get; set; } = "1.0.0";
+    /// <summary>The player's log file (none when empty); the player sets it where Unity's Windows player writes Player.log.</summary>
+    public static string consoleLogPath { get; set; } = "";
     public static int targetFrameRate { get; set; } = -1;
     public static bool runInBackground { get; set; }
     public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
@@ -38,6 +40,9 @@ public static class Application {
         LastOpenedUrl = url;
         Console.WriteLine("OpenURL " + url);
     }
+
+    /// <summary>The player starting again in the same process (a test's next run): no longer quitting.</summary>
+    public static void Launch() => IsQuitting = false;
 
     public static void Quit() => Quit(0);
 

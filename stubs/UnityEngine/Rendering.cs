@@ -214,6 +214,8 @@ namespace UnityEngine {
     public static class Graphics {
         /// <summary>Copies the source into the destination, scaled to its size.</summary>
         public static void Blit(Texture source, RenderTexture dest) {
+            // As in Unity, a null source is allowed: nothing is drawn.
+            if (source == null) return;
             for (int y = 0; y < dest.height; y++)
             for (int x = 0; x < dest.width; x++)
                 dest.Pixels[y * dest.width + x] = source.Sample((x + 0.5f) / dest.width, (y + 0.5f) / dest.height);

@@ -40,6 +40,7 @@ public static partial class Player {
     /// the first frames; false when GameManager is not in the build.</summary>
     public static bool Start() {
         SetUpFolders();
+        Application.Launch();
         Context = new MainThreadContext();
         SynchronizationContext.SetSynchronizationContext(Context);
         var gameManager = Type.GetType(GameManagerType);
@@ -73,6 +74,12 @@ public static partial class Player {
             userData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Thronedream");
         }
         Application.persistentDataPath = userData;
+        // Unity's Windows player logs to AppData/LocalLow/<company>/<product>/Player.log, started anew each run.
+        var logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AppData", "LocalLow",
+            Application.companyName, Application.productName);
+        Directory.CreateDirectory(logFolder);
+        Application.consoleLogPath = Path.Combine(logFolder, "Player.log");
+        File.WriteAllText(Application.consoleLogPath, "");
         if (!File.Exists("appsettings.json")) Directory.SetCurrentDirectory(here);
     }
 
