@@ -2,7 +2,8 @@
 //   screen             prints the visible UI elements (type, #name, "text", = value) and the GameObjects with colliders
 //   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text;
 //                      a name may be a path: "hand-control/card-control[1]" is the second visible card-control inside hand-control,
-//                      and "FullCollider[1]" the second GameObject of that name that `screen` lists
+//                      an unnamed element goes by its type ("context-options-control/Button[1]"),
+//                      and "FullCollider[1]" is the second GameObject of that name that `screen` lists
 //   hover NAME         moves the mouse over it
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
@@ -121,13 +122,14 @@ public static partial class Player {
         return false;
     }
 
-    /// <summary>The visible element a name or path names: "a/b[1]" is the second visible b inside the first visible a.</summary>
+    /// <summary>The visible element a name or path names: "a/b[1]" is the second visible b inside the first visible a;
+    /// an element without a name goes by its type, "context-options-control/Button".</summary>
     private static VisualElement Named(string path) {
         IEnumerable<VisualElement> scope = Shown();
         VisualElement found = null;
         foreach (var step in path.Split('/')) {
             var (name, index) = Indexed(step);
-            found = scope.Where(e => e.name == name).ElementAtOrDefault(index);
+            found = scope.Where(e => e.name == name || e.name == "" && e.GetType().Name == name).ElementAtOrDefault(index);
             if (found == null) return null;
             scope = found.Descendants().Where(e => e.IsShown);
         }
