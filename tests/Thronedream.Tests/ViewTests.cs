@@ -164,6 +164,7 @@ public class ViewTests
         AssertHandShows(hand, viewState);
         AssertMetricsShow(metrics, state);
         Assert.Equal($"Turn: {state.NumTurn}", Texts(act, "turn-label").Single());
+        Assert.Contains($"<b>{viewState.ActView.TurnsLeft}</b> Turns Left", Texts(act, "text-label").Single());
 
         // As ControllerService plays an action's state changes: each mapped change shown, then the view updated.
         var unit = state.Hand.Select(id => state.CardList[id]).First(c => c.CardType is CardType.Unit or CardType.Character && play.Query.CanPlayCard(state, c));
