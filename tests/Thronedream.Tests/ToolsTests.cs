@@ -8,6 +8,10 @@ using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Story;
 using Telmetra.Thronedream.Model.Zones;
+using Telmetra.Thronedream.Utility;
+using Telmetra.Thronedream.Utility.ConsoleStats;
+using Telmetra.Thronedream.Utility.ConsoleVariables;
+using Telmetra.Thronedream.View.Controls;
 using Unity.Services.UserReporting;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -266,6 +270,19 @@ public class ToolsTests(ServerFixture server)
             Assert.Equal("", input.value);
 
             Do("key BackQuote");
+            Assert.False(IsShown("console-control"));
+
+            // Without AppSettings:DeveloperMode the key does not open it.
+            var settings = Path.Combine(ModelProvider.UserData, "appsettings-player.json");
+            File.WriteAllText(settings, "{ \"AppSettings\": { \"DeveloperMode\": false } }");
+            var services = Services();
+            var console = new Telmetra.Thronedream.Main.Console.ConsoleService(new JsonFileConfiguration(settings),
+                services.GetRequiredService<ConsoleControl>(), services, services.GetRequiredService<IConsoleVariables>(), services.GetServices<IConsoleStat>());
+            Input.SetKey(KeyCode.BackQuote, true);
+            console.Update();
+            Input.SetKey(KeyCode.BackQuote, false);
+            Input.EndFrame();
+            Do("wait 0.1");
             Assert.False(IsShown("console-control"));
             Assert.Equal(0, Player.ErrorCount);
         });
