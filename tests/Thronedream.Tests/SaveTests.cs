@@ -303,29 +303,33 @@ public class SaveTests(ServerFixture server)
     [Fact]
     public void OptionsAreKeptInPlayerPrefsAndReadBackAtTheNextStart()
     {
+        // A screen twice the minimum resolution, where the UI size can grow to twice its size.
+        (Screen.width, Screen.height) = (3840, 2160);
         try
         {
             Play(() =>
             {
                 Run("click options-button");
+                Run("set ui-size-slider 50");
                 Run("set volume-slider 40");
                 Run("set animate-zoom-toggle false");
                 Run("set allow-character-renaming-toggle false");
                 Run("click back-button");
             });
             var prefs = JObject.Parse(File.ReadAllText(Path.Combine(ModelProvider.UserData, "PlayerPrefs.json")));
-            Assert.Equal((0.4f, 0, 0), ((float)prefs["EffectsVolume"], (int)prefs["AnimationsCanChangeMapZoom"], (int)prefs["RenameCharacterCards"]));
+            Assert.Equal((1.5f, 0.4f, 0, 0), ((float)prefs["UISize"], (float)prefs["EffectsVolume"], (int)prefs["AnimationsCanChangeMapZoom"], (int)prefs["RenameCharacterCards"]));
             var settings = new UserSettings();
-            Assert.Equal((0.4f, false, false), (settings.EffectsVolume, settings.AnimationsCanChangeMapZoom, settings.RenameCharacterCards));
+            Assert.Equal((1.5f, 0.4f, false, false), (settings.UISize, settings.EffectsVolume, settings.AnimationsCanChangeMapZoom, settings.RenameCharacterCards));
 
             Play(() =>
             {
                 Run("click options-button");
-                Assert.Equal((40f, false, false, 1f), (Value<float>("volume-slider"), Value<bool>("animate-zoom-toggle"), Value<bool>("allow-character-renaming-toggle"), Value<float>("ui-size-slider")));
+                Assert.Equal((40f, false, false, 50f), (Value<float>("volume-slider"), Value<bool>("animate-zoom-toggle"), Value<bool>("allow-character-renaming-toggle"), Value<float>("ui-size-slider")));
             });
         }
         finally
         {
+            (Screen.width, Screen.height) = (1920, 1080);
             foreach (var key in new[] { "EffectsVolume", "AnimationsCanChangeMapZoom", "RenameCharacterCards", "UISize" }) PlayerPrefs.DeleteKey(key);
         }
     }
