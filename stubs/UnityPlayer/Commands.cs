@@ -254,6 +254,10 @@ public static partial class Player {
             Console.WriteLine($"error: no visible element is named '{name}'");
             return false;
         }
+        if (!element.enabledInHierarchy) {
+            Console.WriteLine($"error: {name} is disabled");
+            return false;
+        }
         element.Focus();
         KeyTarget = element;
         var invariant = CultureInfo.InvariantCulture;
