@@ -232,6 +232,18 @@ public class SaveTests(ServerFixture server)
     }
 
     [Fact]
+    public async Task ASaveIsListedByTheNameItWasSavedUnder()
+    {
+        ClearSaves();
+        await SaveNewGame("my.json game");
+
+        var (name, _) = Assert.Single(Store.GetSavedGames());
+
+        Assert.Equal("my.json game", name);
+        Assert.True(File.Exists(Store.GetSaveFilePath(name)));
+    }
+
+    [Fact]
     public void ContinueLoadsTheMostRecentSave()
     {
         ClearSaves();

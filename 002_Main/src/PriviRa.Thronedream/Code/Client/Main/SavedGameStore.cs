@@ -45,7 +45,7 @@ internal class SavedGameStore : ISavedGameStore
         return gameFilePaths
             .OrderByDescending(f => File.GetLastWriteTime(f))
             .ToArray()
-            .Select(p => (Path.GetFileName(p).Replace(".json", ""), File.GetLastWriteTime(p).ToString("g")))
+            .Select(p => (Path.GetFileNameWithoutExtension(p), File.GetLastWriteTime(p).ToString("g")))
             .ToList();
     }
 
