@@ -96,7 +96,7 @@ public class SaveTests(ServerFixture server)
     static SaveTests() => PlayerPrefs.SetInt("AllowSeedInput", 1);
 
     [Fact]
-    public void SaveMenuSavesTheGameInMemoryAsksBeforeOverwritingAndKeepsTheBackup()
+    public void SaveMenuSavesTheGameInMemoryAsksBeforeOverwritingKeepsTheBackupAndDeletes()
     {
         ClearSaves();
         Play(() =>
@@ -117,6 +117,13 @@ public class SaveTests(ServerFixture server)
             WaitUntil(() => IsShown("front-menu-control"));
 
             Assert.Equal(["Ysolde", "Ysolde_(prev)"], Store.GetSavedGames().Select(g => g.FilePath).Order());
+            Run("click save-game-button");
+            Run("click delete-button");
+            Assert.Equal("Are you sure you want to delete this save file?", Text("message-label"));
+            Run("click ok-button");
+            Assert.Single(Store.GetSavedGames());
+            Assert.Single(Player.Shown(), e => e.name == "saved-file-row");
+            Run("click cancel-button");
             Run("click continue-game-button");
             WaitUntil(() => IsShown("game-control") && !IsShown("front-menu-control"));
         });
