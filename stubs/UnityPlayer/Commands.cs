@@ -1,10 +1,14 @@
 // Stand-in for the Unity player: its screen, mouse and keyboard, one command a line on standard input.
 //   screen             prints the visible UI elements (type, #name, "text", = value) and the GameObjects with colliders
-//   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text
+//   click NAME         clicks the visible element of that name, else the GameObject of that name, else the element with that text;
+//                      a name may be a path: "hand-control/card-control[1]" is the second visible card-control inside hand-control,
+//                      an unnamed element goes by its type ("context-options-control/Button[1]"),
+//                      and "FullCollider[1]" is the second GameObject of that name that `screen` lists
 //   hover NAME         moves the mouse over it
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
 //   wait SECONDS       runs frames for that long (60 a second)
+//   focus true|false   the window gains or loses the focus
 //   quit               ends
 using System.Globalization;
 using System.Reflection;
@@ -30,8 +34,9 @@ public static partial class Player {
             case "hover": done = Hover(arg) && Settle(); break;
             case "set": done = Set(arg) && Settle(); break;
             case "key": done = Key(arg) && Settle(); break;
+            case "focus": done = Focus(arg) && Settle(); break;
             default:
-                Console.WriteLine($"error: unknown command '{parts[0]}' (screen, click NAME, hover NAME, set NAME VALUE, key KEYCODE, wait SECONDS, quit)");
+                Console.WriteLine($"error: unknown command '{parts[0]}' (screen, click NAME, hover NAME, set NAME VALUE, key KEYCODE, wait SECONDS, focus true|false, quit)");
                 return false;
         }
         FlushErrors();
@@ -111,12 +116,37 @@ public static partial class Player {
     // Finding what a command names: a visible element by name, else a GameObject by name, else a visible element by text.
 
     private static bool Find(string name, out VisualElement element, out GameObject go) {
-        element = Shown().FirstOrDefault(e => e.name == name);
-        go = element == null ? GameObject.Find(name) : null;
+        element = Named(name);
+        go = element == null ? ReachableNamed(name) ?? GameObject.Find(name) : null;
         if (element == null && go == null) element = Shown().FirstOrDefault(e => e is TextElement t && t.text == name);
         if (element != null || go != null) return true;
         Console.WriteLine($"error: nothing visible is named '{name}'");
         return false;
+    }
+
+    /// <summary>The visible element a name or path names: "a/b[1]" is the second visible b inside the first visible a;
+    /// an element without a name goes by its type, "context-options-control/Button".</summary>
+    private static VisualElement Named(string path) {
+        IEnumerable<VisualElement> scope = Shown();
+        VisualElement found = null;
+        foreach (var step in path.Split('/')) {
+            var (name, index) = Indexed(step);
+            found = scope.Where(e => e.name == name || e.name == "" && e.GetType().Name == name).ElementAtOrDefault(index);
+            if (found == null) return null;
+            scope = found.Descendants().Where(e => e.IsShown);
+        }
+        return found;
+    }
+
+    /// <summary>"FullCollider[1]": the second GameObject with a collider of that name, in the order `screen` lists them.</summary>
+    private static GameObject ReachableNamed(string step) {
+        var (name, index) = Indexed(step);
+        return Reachable().Where(g => g.name == name).ElementAtOrDefault(index);
+    }
+
+    private static (string Name, int Index) Indexed(string step) {
+        int open = step.IndexOf('[');
+        return open > 0 && step.EndsWith(']') && int.TryParse(step[(open + 1)..^1], out var index) ? (step[..open], index) : (step, 0);
     }
 
     private static bool Usage(string usage) {
@@ -138,10 +168,8 @@ public static partial class Player {
         if (!element.enabledInHierarchy) Console.WriteLine($"({name} is disabled)");
         element.Focus();
         SelectListItem(element);
-        // UI Toolkit logs an exception thrown by an event callback and goes on.
-        Guard(() => element.SimulateClick());
         KeyTarget = element;
-        PressMouse();
+        PressMouse(element);
         return true;
     }
 
@@ -153,10 +181,17 @@ public static partial class Player {
         return true;
     }
 
-    private static void PressMouse() {
+    /// <summary>The button goes down for a frame, then up; an element under the pointer gets MouseDown with the press
+    /// and MouseUp and Click with the release, as the panel sends them; an exception from a callback is logged and
+    /// the player goes on, as UI Toolkit does.</summary>
+    private static void PressMouse(VisualElement element = null) {
+        var position = (Vector2)Input.mousePosition;
         Input.SetMouseButton(0, true);
+        using (var down = MouseDownEvent.GetPooled(position, 0, 1, Vector2.zero)) Guard(() => element?.SendEvent(down));
         Frame();
         Input.SetMouseButton(0, false);
+        using (var up = MouseUpEvent.GetPooled(position, 0, 1, Vector2.zero)) Guard(() => element?.SendEvent(up));
+        using (var click = ClickEvent.GetPooled(position, 0, 1, Vector2.zero)) Guard(() => element?.SendEvent(click));
         Frame();
     }
 
@@ -203,7 +238,7 @@ public static partial class Player {
         var list = Chain(element).OfType<ListView>().FirstOrDefault();
         if (list == null) return;
         var items = list.Items.ToList();
-        int index = items.FindIndex(item => item == element || element.IsChildOf(item));
+        int index = items.FindIndex(item => item == element || item.Contains(element));
         if (index >= 0) list.SetSelection(index);
     }
 
@@ -215,9 +250,13 @@ public static partial class Player {
         var name = parts[0];
         var value = parts.Length > 1 ? parts[1].Trim() : "";
         if (value.Length >= 2 && value[0] == '"' && value[^1] == '"') value = value[1..^1];
-        var element = Shown().FirstOrDefault(e => e.name == name);
+        var element = Named(name);
         if (element == null) {
             Console.WriteLine($"error: no visible element is named '{name}'");
+            return false;
+        }
+        if (!element.enabledInHierarchy) {
+            Console.WriteLine($"error: {name} is disabled");
             return false;
         }
         element.Focus();
@@ -304,6 +343,15 @@ public static partial class Player {
         if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return (char)('0' + (key - KeyCode.Keypad0));
         if (code < 32 || code >= 127) return '\0';
         return shift && char.IsLetter((char)code) ? char.ToUpperInvariant((char)code) : (char)code;
+    }
+
+    // The window
+
+    private static bool Focus(string arg) {
+        if (!bool.TryParse(arg, out var focused)) return Usage("focus true|false");
+        Application.isFocused = focused;
+        Send("OnApplicationFocus", focused);
+        return true;
     }
 
     // Time

@@ -39,9 +39,9 @@ public static partial class Player {
     /// <summary>Starts the player on the calling thread, which becomes its main thread: the folders, the scene and
     /// the first frames; false when GameManager is not in the build.</summary>
     public static bool Start() {
-        Application.IsQuitting = false;
         ErrorCount = 0;
         SetUpFolders();
+        Application.Launch();
         Context = new MainThreadContext();
         SynchronizationContext.SetSynchronizationContext(Context);
         var gameManager = Type.GetType(GameManagerType);
@@ -75,6 +75,12 @@ public static partial class Player {
             userData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Thronedream");
         }
         Application.persistentDataPath = userData;
+        // Unity's Windows player logs to AppData/LocalLow/<company>/<product>/Player.log, started anew each run.
+        var logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AppData", "LocalLow",
+            Application.companyName, Application.productName);
+        Directory.CreateDirectory(logFolder);
+        Application.consoleLogPath = Path.Combine(logFolder, "Player.log");
+        File.WriteAllText(Application.consoleLogPath, "");
         if (!File.Exists("appsettings.json")) Directory.SetCurrentDirectory(here);
     }
 
