@@ -475,6 +475,38 @@ public class OnlineTests(ServerFixture server)
         Assert.True(credits[^1] < 100000);
     }
 
+    // The end of an enriched game through the controller: a game played through the client to its end-game step is
+    // saved, loaded under the player, and its end-game event generated and shown.
+    [Fact]
+    public async Task TheEndOfAnEnrichedGameIsShownThroughTheController()
+    {
+        await server.SetCredits(100000);
+        var provider = ModelProvider.Build();
+        var folders = provider.GetRequiredService<IUserDataParameters>();
+        await provider.GetRequiredService<IClientAuthenticationService>().SignInAsync();
+        var play = new PlayThrough(provider);
+        var state = await play.Game.StartNewGameAsync(11, 2, true, "a river kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
+        state = await play.PlayUntil(state, s => s.Step is GameStep.WonGameEventGeneration or GameStep.LostGameEventGeneration, 5000);
+        Assert.Equal(GameStep.LostGameEventGeneration, state.Step);
+        await play.Game.Save(state, new Telmetra.Thronedream.Main.SavedGameStore(folders).GetSaveFilePath("The end"), false);
+        await server.SetCredits(100);
+
+        Play(() =>
+        {
+            SignIn(100);
+            Assert.True(Player.Run("click load-game-button"));
+            Assert.StartsWith("The end\n", Text("label"));
+            Assert.True(Player.Run("click load-button"));
+            WaitUntil(() => CurrentState is EndGameEventState && IsShown("event-window-control"));
+
+            Assert.IsType<EndGameEventState>(CurrentState);
+            Assert.Equal(GameStep.GameEnded, Services.GetRequiredService<IControllerService>().GameState.Step);
+            Assert.Contains(Player.Shown().OfType<TextElement>(), e => e.text.Contains("The end of The Ruler of A River Kingdom's reign"));
+            Assert.Equal("Game Over", Text("primary-action-label"));
+            Assert.Equal(0, Player.ErrorCount);
+        });
+    }
+
     static Dictionary<string, int> Operations(IUserDataParameters folders)
     {
         var counts = new Dictionary<string, int>();

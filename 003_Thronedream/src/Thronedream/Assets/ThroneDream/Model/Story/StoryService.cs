@@ -125,6 +125,8 @@ namespace Telmetra.Thronedream.Model.Story
 
             string text = card.CardType switch
             {
+                CardType.Action => card.PrecipitatingEvent,
+                CardType.GlobalCondition => card.PrecipitatingEvent,
                 CardType.LocalCondition => card.PrecipitatingEvent,
                 CardType.Character => card.PrecipitatingEvent,
                 CardType.Location => card.PrecipitatingEvent,
