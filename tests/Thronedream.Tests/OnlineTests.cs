@@ -460,12 +460,12 @@ public class OnlineTests(ServerFixture server)
         var images = Directory.GetFiles(folders.ImageCacheFolder).Length;
         var play = new PlayThrough(provider);
 
-        var state = await play.Game.StartNewGameAsync(11, 2, true, "a river kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
+        var state = await play.Game.StartNewGameAsync(11, 2, true, "a marsh kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
         state = await play.PlayUntil(state, _ => false, 5000);
 
         Assert.Equal(GameStep.GameEnded, state.Step);
-        Assert.Equal("The Ruler of A River Kingdom", state.PCName);
-        Assert.Equal($"The end of {state.PCName}'s reign||So ends the story of {state.PCName} in a river kingdom.", state.Event.Text);
+        Assert.Equal("The Ruler of A Marsh Kingdom", state.PCName);
+        Assert.Equal($"The end of {state.PCName}'s reign||So ends the story of {state.PCName} in a marsh kingdom.", state.Event.Text);
         Assert.True(File.Exists(folders.GetImageFilePath(state.Event.ImageID)));
         var after = Operations(folders);
         foreach (var operation in new[] { "generate-initial-position", "generate-intro", "enrich-initial-position", "generate-act-overview", "generate-act-details",
@@ -485,7 +485,7 @@ public class OnlineTests(ServerFixture server)
         var folders = provider.GetRequiredService<IUserDataParameters>();
         await provider.GetRequiredService<IClientAuthenticationService>().SignInAsync();
         var play = new PlayThrough(provider);
-        var state = await play.Game.StartNewGameAsync(11, 2, true, "a river kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
+        var state = await play.Game.StartNewGameAsync(12, 2, true, "a hill kingdom", Telmetra.Thronedream.Core.NarrativeLevel.Full);
         state = await play.PlayUntil(state, s => s.Step is GameStep.WonGameEventGeneration or GameStep.LostGameEventGeneration, 5000);
         Assert.Equal(GameStep.LostGameEventGeneration, state.Step);
         await play.Game.Save(state, new Telmetra.Thronedream.Main.SavedGameStore(folders).GetSaveFilePath("The end"), false);
@@ -495,13 +495,13 @@ public class OnlineTests(ServerFixture server)
         {
             SignIn(100);
             Assert.True(Player.Run("click load-game-button"));
-            Assert.StartsWith("The end\n", Text("label"));
+            Assert.StartsWith("The end\n", Player.Shown().OfType<TextElement>().First(e => e.name == "label").text);
             Assert.True(Player.Run("click load-button"));
             WaitUntil(() => CurrentState is EndGameEventState && IsShown("event-window-control"));
 
             Assert.IsType<EndGameEventState>(CurrentState);
             Assert.Equal(GameStep.GameEnded, Services.GetRequiredService<IControllerService>().GameState.Step);
-            Assert.Contains(Player.Shown().OfType<TextElement>(), e => e.text.Contains("The end of The Ruler of A River Kingdom's reign"));
+            Assert.Contains(Player.Shown().OfType<TextElement>(), e => e.text.Contains("The end of The Ruler of A Hill Kingdom's reign"));
             Assert.Equal("Game Over", Text("primary-action-label"));
             Assert.Equal(0, Player.ErrorCount);
         });
