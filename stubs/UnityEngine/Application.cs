@@ -39,6 +39,12 @@ public static class Application {
         Console.WriteLine("OpenURL " + url);
     }
 
+    /// <summary>A new start of the player in the same process: not quitting, and none of the last run's quitting handlers.</summary>
+    public static void Restart() {
+        IsQuitting = false;
+        quitting = null;
+    }
+
     public static void Quit() => Quit(0);
 
     public static void Quit(int exitCode) {

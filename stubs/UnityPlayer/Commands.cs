@@ -179,17 +179,21 @@ public static partial class Player {
         return true;
     }
 
-    /// <summary>The button goes down for a frame, then up; an element under the pointer gets MouseDown with the press
-    /// and MouseUp and Click with the release, as the panel sends them.</summary>
+    /// <summary>The button goes down for a frame, then up; an element under the pointer gets MouseDown in the frame
+    /// of the press and MouseUp and Click in the frame of the release, after that frame's Update.</summary>
     private static void PressMouse(VisualElement element = null) {
         var position = (Vector2)Input.mousePosition;
         Input.SetMouseButton(0, true);
-        using (var down = MouseDownEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(down);
-        Frame();
+        Frame(() => {
+            using var down = MouseDownEvent.GetPooled(position, 0, 1, Vector2.zero);
+            element?.SendEvent(down);
+        });
         Input.SetMouseButton(0, false);
-        using (var up = MouseUpEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(up);
-        using (var click = ClickEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(click);
-        Frame();
+        Frame(() => {
+            using (var up = MouseUpEvent.GetPooled(position, 0, 1, Vector2.zero)) element?.SendEvent(up);
+            using var click = ClickEvent.GetPooled(position, 0, 1, Vector2.zero);
+            element?.SendEvent(click);
+        });
     }
 
     /// <summary>The mouse over a GameObject: the raycast stand-in hits its collider, and no UI is under the pointer.</summary>

@@ -39,6 +39,7 @@ public static partial class Player {
     /// <summary>Starts the player on the calling thread, which becomes its main thread: the folders, the scene and
     /// the first frames; false when GameManager is not in the build.</summary>
     public static bool Start() {
+        Application.Restart();
         SetUpFolders();
         Context = new MainThreadContext();
         SynchronizationContext.SetSynchronizationContext(Context);
@@ -87,8 +88,9 @@ public static partial class Player {
     }
 
     /// <summary>One frame: async continuations, Start for new components, Update, coroutines, tweens, scheduled
-    /// items, LateUpdate, end-of-frame coroutines; then the frame's input is cleared.</summary>
-    private static void Frame() {
+    /// items, the UI's input events (after Update, as Unity's panels take them), LateUpdate, end-of-frame coroutines;
+    /// then the frame's input is cleared.</summary>
+    private static void Frame(Action uiEvents = null) {
         Time.Advance(FrameSeconds);
         bool idle = Context.Pump(Report) == 0;
         StartNewComponents();
@@ -96,6 +98,7 @@ public static partial class Player {
         Guard(Coroutines.Tick);
         Guard(() => DOTween.Tick());
         Guard(Scheduler.Tick);
+        if (uiEvents != null) Guard(uiEvents);
         Send("LateUpdate");
         Guard(Coroutines.TickEndOfFrame);
         Input.EndFrame();

@@ -14,7 +14,7 @@ namespace Telmetra.Thronedream.Model.Cards {
         public int Version { get; private set; }
 
         [JsonProperty]
-        public string Name { get; private set; }
+        public string Name { get; private set; } = "";
 
         [JsonProperty]
         public string FlavourText { get; private set; }
