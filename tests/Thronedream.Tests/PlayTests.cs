@@ -23,7 +23,7 @@ public class PlayTests : IDisposable
     {
         server.SetCredits(0).GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("THRONEDREAM_USER_DATA", ModelProvider.UserData);
-        File.WriteAllText(Path.Combine(ModelProvider.UserData, "PlayerPrefs.json"), "{\"AllowSeedInput\": 1}");
+        PlayerPrefs.SetInt("AllowSeedInput", 1);
         Assert.True(Player.Start());
         WaitUntil(() => Shown("login-button"));
         Run("click login-button");
