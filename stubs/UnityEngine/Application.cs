@@ -41,8 +41,11 @@ public static class Application {
         Console.WriteLine("OpenURL " + url);
     }
 
-    /// <summary>The player starting again in the same process (a test's next run): no longer quitting.</summary>
-    public static void Launch() => IsQuitting = false;
+    /// <summary>A new start of the player in the same process: not quitting, and none of the last run's quitting handlers.</summary>
+    public static void Launch() {
+        IsQuitting = false;
+        quitting = null;
+    }
 
     public static void Quit() => Quit(0);
 

@@ -95,8 +95,9 @@ public static partial class Player {
     }
 
     /// <summary>One frame: async continuations, Start for new components, Update, coroutines, tweens, scheduled
-    /// items, LateUpdate, end-of-frame coroutines; then the frame's input is cleared.</summary>
-    private static void Frame() {
+    /// items, the UI's input events (after Update, as Unity's panels take them), LateUpdate, end-of-frame coroutines;
+    /// then the frame's input is cleared.</summary>
+    private static void Frame(Action uiEvents = null) {
         Time.Advance(FrameSeconds);
         bool idle = Context.Pump(Report) == 0;
         StartNewComponents();
@@ -104,6 +105,7 @@ public static partial class Player {
         Guard(Coroutines.Tick);
         Guard(() => DOTween.Tick());
         Guard(Scheduler.Tick);
+        if (uiEvents != null) Guard(uiEvents);
         Send("LateUpdate");
         Guard(Coroutines.TickEndOfFrame);
         Input.EndFrame();
