@@ -124,7 +124,7 @@ public class Content(string baseUrl, JsonNode request)
     JsonObject Card(JsonNode card, int index)
     {
         var type = CardTypes[Math.Clamp((int?)card?["CardType"] ?? 0, 0, CardTypes.Length - 1)];
-        var name = (string)card?["Name"] ?? $"{type} of {Ruler}";
+        var name = (string)card?["Name"] is { Length: > 0 } given ? given : $"{type} of {Ruler}";
         return new JsonObject
         {
             ["Name"] = name, ["FlavourText"] = $"{name}, in the time of {Ruler}.", ["ImageUrl"] = Image("card" + index),
