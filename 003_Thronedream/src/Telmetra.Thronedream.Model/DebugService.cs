@@ -27,7 +27,7 @@ namespace Telmetra.Thronedream.Model
 
         public GameState AddStrengthToAllFriendlyUnits(GameState state, int amount)
         {
-            var units = ZoneService.GetCards(state, CardType.Unit, CardZone.InPlay, CardOwnershipQuery.Player);
+            var units = ZoneService.GetCards(state, CardType.Unit, CardZone.Board, CardOwnershipQuery.Player);
             foreach (var unit in units)
             {
                 state = CardService.Update(state, unit.WithStrength(unit.Strength + amount));

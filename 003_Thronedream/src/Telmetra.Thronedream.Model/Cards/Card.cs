@@ -147,24 +147,24 @@ namespace Telmetra.Thronedream.Model.Cards {
         }
 
         public static Card CreatePlayerUnitCard(int strength) {
-            return new Card(-1, CardSource.Player, CardType.Unit, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty, strength, 1, 0);
+            return new Card(-1, CardSource.Planning, CardType.Unit, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty, strength, 1, 0);
         }
 
         // New characters start halfway to the maximum loyalty (4).
         public static Card CreateCharacterCard() {
-            return new Card(-1, CardSource.Player, CardType.Character, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty, 0, 1, 2);
+            return new Card(-1, CardSource.Planning, CardType.Character, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty, 0, 1, 2);
         }
 
         public static Card CreatePlayerActionCard() {
-            return new Card(-1, CardSource.Player, CardType.Action, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
+            return new Card(-1, CardSource.Planning, CardType.Action, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
         }
 
         public static Card CreatePlayerConditionLocalCard() {
-            return new Card(-1, CardSource.Player, CardType.LocalCondition, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
+            return new Card(-1, CardSource.Planning, CardType.LocalCondition, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
         }
 
         public static Card CreatePlayerConditionGlobalCard() {
-            return new Card(-1, CardSource.Player, CardType.GlobalCondition, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
+            return new Card(-1, CardSource.Planning, CardType.GlobalCondition, true, ResourceAmount.Free, ImmutableArray<IEffect>.Empty);
         }
 
         public bool Matches(CardOwnershipQuery query) {

@@ -87,7 +87,7 @@ namespace Telmetra.Thronedream.Model.Enrichment
 
             var (lowerValue, upperValue) = progressionService.GetCardValueRange(state);
 
-            var playerUnits = zoneService.GetCards(state, CardType.Unit, CardZone.InPlay, CardOwnershipQuery.Player);
+            var playerUnits = zoneService.GetCards(state, CardType.Unit, CardZone.Board, CardOwnershipQuery.Player);
             var avgUnitStrength = playerUnits.Length == 0 ? 0.0 : playerUnits.Average(u => unitService.CalculateEffectiveStrength(u));
 
             var goal = state.Act?.GoalCondition;

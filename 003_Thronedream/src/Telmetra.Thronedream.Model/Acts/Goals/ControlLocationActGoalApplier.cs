@@ -60,7 +60,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         public override ControlLocationActGoalCore SynthesizeCore(GameState state, string actGoalIdentifier)
         {
             // The threat-held location nearest to the player's domain; with none, a new one is placed when the goal is applied.
-            var locations = ZoneService.GetCards(state, CardType.Location, CardZone.InPlay, CardOwnershipQuery.Threat);
+            var locations = ZoneService.GetCards(state, CardType.Location, CardZone.Board, CardOwnershipQuery.Threat);
             if (locations.Length == 0)
             {
                 return new ControlLocationActGoalCore(-1);
@@ -76,7 +76,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
             if (locationCardID == -1)
             {
                 // A threat-held location on the first free cell beside the player's domain, open on every side.
-                var position = ZoneService.GetCards(state, CardType.Location, CardZone.InPlay, CardOwnershipQuery.Player)
+                var position = ZoneService.GetCards(state, CardType.Location, CardZone.Board, CardOwnershipQuery.Player)
                     .SelectMany(l => BoardService.GetAdjacentPositions(state, l.BoardPosition))
                     .First(p => BoardService.GetLocationCard(state, p) == null);
                 var card = new Card(-1, CardSource.Act, CardType.Location, false, ResourceAmount.Free, ImmutableArray<IEffect>.Empty,

@@ -65,7 +65,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         private static int CountNumThreatUnits(IServiceProvider serviceProvider, GameState state)
         {
             IZoneService zoneService = serviceProvider.GetRequiredService<IZoneService>();
-            return zoneService.GetCards(state, CardType.Unit, CardZone.InPlay, CardOwnershipQuery.Threat).Length;
+            return zoneService.GetCards(state, CardType.Unit, CardZone.Board, CardOwnershipQuery.Threat).Length;
         }
     }
 }

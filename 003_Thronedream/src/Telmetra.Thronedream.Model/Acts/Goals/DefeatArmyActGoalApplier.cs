@@ -55,7 +55,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         public override DefeatArmyActGoalCore SynthesizeCore(GameState state, string actGoalIdentifier)
         {
             // The strongest threat unit leads the army; with none in play, every threat unit must be defeated.
-            var units = ZoneService.GetCards(state, CardType.Unit, CardZone.InPlay, CardOwnershipQuery.Threat);
+            var units = ZoneService.GetCards(state, CardType.Unit, CardZone.Board, CardOwnershipQuery.Threat);
             if (units.Length == 0)
             {
                 return new DefeatArmyActGoalCore(-1);

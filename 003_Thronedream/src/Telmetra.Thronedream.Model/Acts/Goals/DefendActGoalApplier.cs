@@ -55,7 +55,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
         public override DefendActGoalCore SynthesizeCore(GameState state, string actGoalIdentifier)
         {
             // The home location, or failing that the first location the player holds.
-            var locations = ZoneService.GetCards(state, CardType.Location, CardZone.InPlay, CardOwnershipQuery.Player);
+            var locations = ZoneService.GetCards(state, CardType.Location, CardZone.Board, CardOwnershipQuery.Player);
             var location = locations.FirstOrDefault(l => LocationService.IsHomeLocation(l)) ?? locations.First();
             return new DefendActGoalCore(location.ID);
         }

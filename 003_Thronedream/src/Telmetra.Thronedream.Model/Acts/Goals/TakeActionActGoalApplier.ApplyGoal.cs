@@ -17,7 +17,7 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
                 ? this.ResourceCostParams[resource].LastActWithWinConstraint
                 : this.ResourceCostParams[resource].ValuesByAct[numAct - 1];
 
-            var card = new Card(-1, CardSource.Player, CardType.Action, true, new ResourceAmount(resource, (int)costParam.Value), ImmutableArray<IEffect>.Empty)
+            var card = new Card(-1, CardSource.Planning, CardType.Action, true, new ResourceAmount(resource, (int)costParam.Value), ImmutableArray<IEffect>.Empty)
                 .WithName(actGoalCore.CardName)
                 .WithFlavourText(actGoalCore.CardFlavorText)
                 .WithImageID(imageData);
