@@ -67,6 +67,7 @@ public static partial class Player {
         var userData = Environment.GetEnvironmentVariable("THRONEDREAM_USER_DATA");
         if (!string.IsNullOrEmpty(userData)) {
             userData = Path.GetFullPath(userData);
+            Environment.SetEnvironmentVariable("THRONEDREAM_USER_DATA", userData);
             // As a home's .local/share, the folder exists: LocalApplicationData is "" for a missing one.
             Directory.CreateDirectory(userData);
             // UserDataParameters keeps its folder under LocalApplicationData, which is XDG_DATA_HOME on Linux.
@@ -82,6 +83,10 @@ public static partial class Player {
         Application.consoleLogPath = Path.Combine(logFolder, "Player.log");
         File.WriteAllText(Application.consoleLogPath, "");
         if (!File.Exists("appsettings.json")) Directory.SetCurrentDirectory(here);
+        // The desktop's opener and Windows PowerShell are the stand-ins of stubs/Desktop, copied beside the player.
+        var desktop = Path.Combine(here, "Desktop") + Path.PathSeparator;
+        var path = Environment.GetEnvironmentVariable("PATH");
+        if (!path.StartsWith(desktop)) Environment.SetEnvironmentVariable("PATH", desktop + path);
     }
 
     private static void LayOutScene(Type gameManager) {

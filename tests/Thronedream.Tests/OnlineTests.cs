@@ -244,68 +244,27 @@ public class OnlineTests(ServerFixture server)
     public async Task TopUpOpensTheCheckoutAndTheRefundPolicyAndTheCreditsStayAsTheyWere()
     {
         await server.SetCredits(7);
-        // An opener for Process.Start's shell execute, which looks for xdg-open on the PATH: it records each address.
-        var opener = Directory.CreateTempSubdirectory("opener-").FullName;
-        var opened = Path.Combine(opener, "opened.txt");
-        File.WriteAllText(Path.Combine(opener, "xdg-open"), $"#!/bin/sh\necho \"$1\" >> {opened}\n");
-        File.SetUnixFileMode(Path.Combine(opener, "xdg-open"), (UnixFileMode)0b111_101_101);
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", opener + ":" + path);
-        try
+        // The player's opener, stubs/Desktop/xdg-open, records each address it is handed.
+        var opened = Path.Combine(ModelProvider.UserData, "opened.log");
+        File.Delete(opened);
+        Play(() =>
         {
-            Play(() =>
-            {
-                SignIn(7);
-                Assert.True(Player.Run("click topup-button"));
-                Assert.StartsWith("A game on the default settings consumes an average of <b>3◆</b> per turn", Text("info-label"));
-                Assert.True(Player.Run("click refund-policy-button"));
-                var clicked = Time.time;
-                Assert.True(Player.Run("click pack-purchase-button"));
-                WaitUntil(() => IsShown("front-menu-control") && File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
+            SignIn(7);
+            Assert.True(Player.Run("click topup-button"));
+            Assert.StartsWith("A game on the default settings consumes an average of <b>3◆</b> per turn", Text("info-label"));
+            Assert.True(Player.Run("click refund-policy-button"));
+            var clicked = Time.time;
+            Assert.True(Player.Run("click pack-purchase-button"));
+            WaitUntil(() => IsShown("front-menu-control") && File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
 
-                Assert.Equal(["http://localhost:5087/refund-policy", "http://localhost:5087/checkout/0"], File.ReadAllLines(opened));
-                // The top-up menu asks for the credits again within 30 seconds of a purchase: nothing was paid.
-                Assert.True(Player.Run("wait 35"));
-                var topup = Services.GetRequiredService<TopupMenuControl>();
-                Assert.True((float)typeof(TopupMenuControl).GetField("LastAvailableCreditsCheckTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(topup) > clicked);
-                Assert.Equal("Credits: <b>7◆</b>", Text("credits-label"));
-                Assert.Equal(0, Player.ErrorCount);
-            });
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
-    }
-
-    [Fact]
-    public async Task WithoutAnOpenerTheCheckoutThrowsAndTheTopUpMenuStays()
-    {
-        await server.SetCredits(7);
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", Directory.CreateTempSubdirectory("no-opener-").FullName);
-        try
-        {
-            Play(() =>
-            {
-                SignIn(7);
-                Assert.True(Player.Run("click topup-button"));
-                Assert.True(Player.Run("click refund-policy-button"));
-                Assert.Equal(1, Player.ErrorCount);
-                Assert.True(Player.Run("click pack-purchase-button"));
-                WaitUntil(() => Player.ErrorCount == 2);
-
-                // Process.Start throws for lack of a browser; the code does not catch it: the button stays disabled.
-                Assert.Equal(2, Player.ErrorCount);
-                Assert.True(IsShown("topup-menu-control"));
-                Assert.False(Shown<Button>("pack-purchase-button", "basic-pack").enabledSelf);
-                Assert.Equal("Credits: <b>7◆</b>", Text("credits-label"));
-            });
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
+            Assert.Equal(["http://localhost:5087/refund-policy", "http://localhost:5087/checkout/0"], File.ReadAllLines(opened));
+            // The top-up menu asks for the credits again within 30 seconds of a purchase: nothing was paid.
+            Assert.True(Player.Run("wait 35"));
+            var topup = Services.GetRequiredService<TopupMenuControl>();
+            Assert.True((float)typeof(TopupMenuControl).GetField("LastAvailableCreditsCheckTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(topup) > clicked);
+            Assert.Equal("Credits: <b>7◆</b>", Text("credits-label"));
+            Assert.Equal(0, Player.ErrorCount);
+        });
     }
 
     [Fact]

@@ -148,6 +148,9 @@ public class ToolsTests(ServerFixture server)
             var html = File.ReadAllText(NewFiles(Path.GetTempPath(), "story_export_*.html", since)[0]);
             Assert.StartsWith("<!DOCTYPE html>", html);
             Assert.Equal(filtered.Count, html.Split("<div class=\"story-row\">").Length - 1);
+            // The player's opener, stubs/Desktop/xdg-open, was handed the file.
+            Assert.Contains(NewFiles(Path.GetTempPath(), "story_export_*.html", since)[0], File.ReadAllLines(Path.Combine(ModelProvider.UserData, "opened.log")));
+            Assert.DoesNotContain("Error: ", File.ReadAllText(Application.consoleLogPath));
             foreach (var label in filtered.SelectMany(r => r.Query<Label>().ToList()).Where(l => l.name != "turn-label" && !string.IsNullOrEmpty(l.text)))
                 Assert.Contains(System.Net.WebUtility.HtmlEncode(label.text), html);
 
@@ -175,10 +178,13 @@ public class ToolsTests(ServerFixture server)
 
             var png = NewFiles(Path.GetTempPath(), "card_*.png", since).Single();
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(png)[..4]);
-            // The script hands the PNG to Windows' clipboard through powershell.exe, which is not here.
+            // The script hands the PNG to the clipboard through powershell.exe, the player's stubs/Desktop stand-in.
             var script = File.ReadAllText(NewFiles(Path.GetTempPath(), "copy_to_clipboard_*.ps1", since).Single());
-            Assert.Contains(png, script);
             Assert.Contains("[System.Windows.Forms.Clipboard]::SetDataObject", script);
+            var clipboard = Path.Combine(ModelProvider.UserData, "clipboard.png");
+            WaitUntil(() => NewFiles(ModelProvider.UserData, "clipboard.png", since).Count == 1 && new FileInfo(clipboard).Length > 0);
+            Assert.Equal(File.ReadAllBytes(png), File.ReadAllBytes(clipboard));
+            Assert.DoesNotContain("Error: ", File.ReadAllText(Application.consoleLogPath));
             Assert.Equal(0, Player.ErrorCount);
         });
     }
