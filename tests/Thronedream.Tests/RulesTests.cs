@@ -139,6 +139,27 @@ public class RulesTests
             Assert.NotEqual(CardZone.Board, state.CardList[enemy.CardID].Zone);
     }
 
+    [Fact]
+    public async Task AUnitOfEachSideInTheBoardsLastCellFight()
+    {
+        // Seed 37, turn 5: the two sides of a combat are moved alone to the last cell before the combat checks.
+        var state = await Reach(37, s => s.Step == GameStep.ThreatCombatDamageDistribution && s.Combat != null);
+        var zones = Get<IZoneChangingService>();
+        int[] fighters = [state.Combat.DamageDistribution.First(d => state.CardList[d.CardID].IsOwnedByPlayer).CardID,
+            state.Combat.DamageDistribution.First(d => !state.CardList[d.CardID].IsOwnedByPlayer).CardID];
+        state = state.WithCombat(null).WithStepIteration(0);
+        foreach (var unit in state.CardList.Where(c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && !fighters.Contains(c.ID)).ToList())
+            state = zones.MoveCardToOutOfPlay(state, unit).State;
+        var last = new BoardPos(state.Board.Rows - 1, state.Board.Columns - 1);
+        foreach (var id in fighters)
+            state = zones.MoveCardToBoardAtPosition(state, state.CardList[id], last).State;
+
+        var next = await Play.Game.ExecuteAsync(state, new StepAction());
+
+        Assert.Equal(GameStep.ThreatCombatDamageDistribution, next.Step);
+        Assert.Equal(fighters.Order(), next.Combat.DamageDistribution.Select(d => d.CardID).Order());
+    }
+
     // End of turn
 
     [Fact]

@@ -39,7 +39,7 @@ internal class CombatService(
 
         var boardPos = new BoardPos((currentIteration / GameParameters.BoardSize.Column), (currentIteration % GameParameters.BoardSize.Column));
 
-        while (boardPos != new BoardPos(GameParameters.BoardSize.Row - 1, GameParameters.BoardSize.Column - 1))
+        while (boardPos != new BoardPos(GameParameters.BoardSize.Row, 0))
         {
             if (state.Combat == null && CombatCheck(state, boardPos))
             {
