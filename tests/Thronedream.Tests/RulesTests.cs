@@ -11,6 +11,7 @@ using Telmetra.Thronedream.Model.Resources.Effects;
 using Telmetra.Thronedream.Model.Units.Effects;
 using Telmetra.Thronedream.Model.Zones;
 using Telmetra.Thronedream.Model.Zones.Board;
+using Telmetra.Thronedream.Utility.ConsoleVariables;
 using Xunit;
 
 namespace Thronedream.Tests;
@@ -258,6 +259,28 @@ public class RulesTests
 
         state = await Play.Game.ExecuteAsync(state, new PlayCardAction(goalCard.ID, null));
 
+        Assert.True(actService.ActGoalAchievedCheck(state).actGoalAchieved);
+    }
+
+    [Fact]
+    public async Task WithNoThreatUnitTheDefeatArmyGoalPlacesOneAndIsMetOnceItIsDefeated()
+    {
+        Get<IConsoleVariables>().Set("Act_NonAI_Goal1", "DEFEAT_ARMY");
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase);
+        var actService = Get<IActService>();
+        var goal = Assert.IsType<DefeatArmyActGoal>(state.Act.GoalCondition);
+        var unit = Assert.Single(state.CardList, c => c.Zone == CardZone.Board && c.CardType == CardType.Unit && !c.IsOwnedByPlayer);
+        Assert.Equal(unit.ID, goal.UnitCardID);
+        Assert.Contains(unit.Effects, e => e is UnitImmobileUntilAttackedEffect);
+        Assert.True(unit.Strength > 0);
+        Assert.Equal("Defeat <b>Army</b>", goal.GetText(Provider, state));
+
+        state = await Play.Game.ExecuteAsync(state, new EndTurnAction());
+        state = await Play.PlayUntil(state, s => s.Step == GameStep.PlayerActionPhase);
+        Assert.Equal(1, state.Act.NumAct);
+        Assert.False(actService.ActGoalAchievedCheck(state).actGoalAchieved);
+
+        state = Get<IZoneChangingService>().MoveCardToOutOfPlay(state, state.CardList[unit.ID]).State;
         Assert.True(actService.ActGoalAchievedCheck(state).actGoalAchieved);
     }
 }

@@ -7,7 +7,7 @@ using System;
 namespace Telmetra.Thronedream.Model.Acts.Goals
 {
     /// <summary>
-    /// Defeat the threat's army: its leading unit, or every threat unit when there is none to single out.
+    /// Defeat the threat's army: its leading unit.
     /// </summary>
     internal class DefeatArmyActGoal : IActGoal, IDefeatUnitActGoal
     {
@@ -24,10 +24,6 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
 
         public string GetText(IServiceProvider serviceProvider, GameState state)
         {
-            if (UnitCardID == -1)
-            {
-                return $"Defeat all enemy Units ({CountNumThreatUnits(serviceProvider, state)} left)";
-            }
             var card = serviceProvider.GetRequiredService<ICardService>().GetCard(state, UnitCardID);
             return "Defeat <b>" + card.Name + "</b>";
         }
@@ -39,11 +35,6 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
 
         public ActProgress GetActProgress(IServiceProvider serviceProvider, GameState state)
         {
-            if (UnitCardID == -1)
-            {
-                int numUnits = CountNumThreatUnits(serviceProvider, state);
-                return numUnits <= 1 ? ActProgress.InDanger : numUnits <= 3 ? ActProgress.InProgress : ActProgress.InBeginning;
-            }
             var card = serviceProvider.GetRequiredService<ICardService>().GetCard(state, UnitCardID);
             if (card.Damage * 2 >= card.Strength)
             {
@@ -54,18 +45,8 @@ namespace Telmetra.Thronedream.Model.Acts.Goals
 
         public bool IsGoalConditionMet(IServiceProvider serviceProvider, GameState state)
         {
-            if (UnitCardID == -1)
-            {
-                return CountNumThreatUnits(serviceProvider, state) == 0;
-            }
             var card = serviceProvider.GetRequiredService<ICardService>().GetCard(state, UnitCardID);
             return card.Zone == CardZone.OutOfPlay;
-        }
-
-        private static int CountNumThreatUnits(IServiceProvider serviceProvider, GameState state)
-        {
-            IZoneService zoneService = serviceProvider.GetRequiredService<IZoneService>();
-            return zoneService.GetCards(state, CardType.Unit, CardZone.Board, CardOwnershipQuery.Threat).Length;
         }
     }
 }
