@@ -25,9 +25,9 @@ public class RulesTests
 
     T Get<T>() => Provider.GetRequiredService<T>();
 
-    async Task<GameState> Reach(int seed, Func<GameState, bool> done)
+    async Task<GameState> Reach(int seed, Func<GameState, bool> done, int difficulty = 2)
     {
-        var state = await Play.Game.StartNewGameAsync(seed, 2, false, null, NarrativeLevel.Full);
+        var state = await Play.Game.StartNewGameAsync(seed, difficulty, false, null, NarrativeLevel.Full);
         state = await Play.PlayUntil(state, done);
         Assert.True(done(state), $"seed {seed} did not reach the situation by turn {state.NumTurn}");
         return state;
@@ -205,6 +205,25 @@ public class RulesTests
 
         Assert.Equal(CardZone.ActiveConditions, next.CardList[threat.ID].Zone);
         Assert.Contains(threat.ID, next.ActiveConditions);
+    }
+
+    [Fact]
+    public async Task AThreatActionDamagingAUnitItHasAlreadyDestroyedLeavesItOutOfPlay()
+    {
+        // Seed 29, Apprentice, turn 16: the threat's action deals 1 damage to all friendly units, destroying one, then damages that unit.
+        var state = await Reach(29, s => s.NumTurn == 16 && s.Step == GameStep.PostThreatCombatChecks, difficulty: 1);
+        state = await Play.Game.ExecuteAsync(state, new StepAction());
+        Assert.Equal(GameStep.ThreatCasting, state.Step);
+        var threat = state.CardList[state.CastingCardID];
+        Assert.IsType<DealDamageToAllFriendlyUnitsEffect>(threat.Effects[0]);
+        var unit = state.CardList[Assert.IsType<DamageSpecificUnitEffect>(threat.Effects[1]).SpecificCardID];
+        Assert.Equal(unit.Strength - 1, unit.Damage);
+
+        var next = await Play.Game.ExecuteAsync(state, new StepAction());
+
+        Assert.Equal(GameStep.ResourceGeneration, next.Step);
+        Assert.Equal(CardZone.OutOfPlay, next.CardList[unit.ID].Zone);
+        Assert.Equal(CardZone.OutOfPlay, next.CardList[threat.ID].Zone);
     }
 
     // Events

@@ -54,7 +54,8 @@ namespace Telmetra.Thronedream.Model.Units.Effects
 			var card1 = cardService.GetCard(state, this.SpecificCardID);
 
 			var unitService = serviceProvider.GetRequiredService<IUnitService>();
-			state = unitService.DamageUnit(state, card1, this.Amount, card).Item1;
+			if (card1.Zone == CardZone.Board)
+				state = unitService.DamageUnit(state, card1, this.Amount, card).Item1;
 			return state;
 		}
 
