@@ -276,17 +276,31 @@ public class SaveTests(ServerFixture server)
         Assert.Equal(path, Assert.Single(store.GetPregeneratedGameFilePaths()));
         store.LoadPregeneratedGame(path).GetAwaiter().GetResult();
         var game = Games.ResetPregeneratedGame(Assert.Single(store.PregeneratedGames), 5, 3, NarrativeLevel.Full);
-        Assert.Equal((5, 3, NarrativeLevel.Full, GameStep.IntroGeneration), (game.Seed, game.Difficulty, game.NarrativeLevel, game.Step));
+        const string ruler = "The Ruler of Northern Fjord Kingdom";
+        Assert.Equal((5, 3, NarrativeLevel.Full, GameStep.IntroGeneration, ruler), (game.Seed, game.Difficulty, game.NarrativeLevel, game.Step, game.PCName));
 
         Play(() =>
         {
             Run("click new-game-button");
-            Assert.Single(Player.Shown(), e => e.name == "pregenerated-game-control");
+            var tile = Assert.Single(Player.Shown(), e => e.name == "pregenerated-game-control");
+            Assert.Equal((ruler, "A ruler whose story begins with: northern fjord kingdom"), (Text("name-label"), Text("description-label")));
+            // The portrait is the game's own 64x64 image, not the 1x1 default character.
+            Assert.Equal(64, tile.Q<VisualElement>("portrait-image").style.backgroundImage.value.texture.width);
             Run("set difficulty-dropdown Adept");
             Run("set narrative-style-dropdown Core");
             Run($"set seed-text-field {Seed}");
+            // Its intro is generated through the server: without credits it ends there.
             Run("click select-button");
-            WaitUntil(() => IsShown("intro-window-control"));
+            WaitUntil(() => IsShown("status-message-control"));
+            Assert.Equal("Out of credits", Text("message-label"));
+
+            BackToMenu();
+            Task.Run(() => server.SetCredits(100)).GetAwaiter().GetResult();
+            Run("click new-game-button");
+            Run("click select-button");
+            WaitUntil(() => IsShown("intro-text-label") && Text("intro-text-label") != "");
+            Assert.StartsWith($"Our story's protagonist is {ruler}.", Text("player-description-label"));
+            Assert.Equal($"{ruler} takes the throne. northern fjord kingdom", Text("intro-text-label"));
         });
     }
 
