@@ -5,6 +5,7 @@ using Telmetra.Thronedream.Model.Actions;
 using Telmetra.Thronedream.Model.Acts;
 using Telmetra.Thronedream.Model.Acts.Goals;
 using Telmetra.Thronedream.Model.Cards;
+using Telmetra.Thronedream.Model.Cards.Effects;
 using Telmetra.Thronedream.Model.Effects;
 using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Resources.Effects;
@@ -246,6 +247,21 @@ public class RulesTests
         Assert.Equal(GameStep.ResourceGeneration, next.Step);
         Assert.Equal(CardZone.OutOfPlay, next.CardList[unit.ID].Zone);
         Assert.Equal(CardZone.OutOfPlay, next.CardList[threat.ID].Zone);
+    }
+
+    [Fact]
+    public async Task ShorteningTheTimerOfACardAlreadyOutOfPlayLeavesTheOutOfPlayCardsAsTheyAre()
+    {
+        // Seed 18, Master, turn 19: an action shortens the timer of a threat condition that is already out of play.
+        static Card Shortener(GameState s) => s.Hand.Select(id => s.CardList[id]).FirstOrDefault(c => c.Effects.OfType<ReduceInNTurnsEffect>().Any(e => s.CardList[e.SpecificCardID].Zone == CardZone.OutOfPlay));
+        var state = await Reach(18, s => s.NumTurn == 19 && s.Step == GameStep.PlayerActionPhase && Shortener(s) is { } c && Play.Query.CanPlayCard(s, c).Validity == Validity.Valid, difficulty: 4);
+        var outOfPlay = state.CardList.Where(c => c.Zone == CardZone.OutOfPlay && c.Effects.Any(e => e is InNTurnsEffect)).ToList();
+        Assert.NotEmpty(outOfPlay);
+
+        var next = await Play.Game.ExecuteAsync(state, new PlayCardAction(Shortener(state).ID, null));
+
+        Assert.All(outOfPlay, c => Assert.Equal(CardZone.OutOfPlay, next.CardList[c.ID].Zone));
+        Assert.All(outOfPlay, c => Assert.Equal(c.Effects.OfType<InNTurnsEffect>().Select(e => e.NumTurns), next.CardList[c.ID].Effects.OfType<InNTurnsEffect>().Select(e => e.NumTurns)));
     }
 
     // Events

@@ -39,6 +39,7 @@ internal class ReduceInNTurnsEffect : EffectBase, ISpecificCardEffect, IOnPlayEf
     {
         var cardService = serviceProvider.GetRequiredService<ICardService>();
         var dependencyCard = cardService.GetCard(state, this.SpecificCardID);
+        if (dependencyCard.Zone == CardZone.OutOfPlay) return state;
 
         var list = state.CardList.Where(c => c.Name == dependencyCard.Name && c.CardType == dependencyCard.CardType && c.IsOwnedByPlayer == dependencyCard.IsOwnedByPlayer && c.Zone == dependencyCard.Zone).ToArray();
         foreach (var item in list)
