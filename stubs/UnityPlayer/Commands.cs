@@ -7,7 +7,7 @@
 //   hover NAME         moves the mouse over it
 //   set NAME VALUE     sets a TextField, Toggle, Slider, SliderInt or DropdownField (choice or index) with its change callbacks
 //   key KEYCODE        presses a key (or a chord such as LeftControl+C) for one frame and sends it to the element last set or clicked
-//   wait SECONDS       runs frames for that long (60 a second)
+//   wait SECONDS       runs frames for that long (60 a second), then more until as long has passed on the clock
 //   focus true|false   the window gains or loses the focus
 //   quit               ends
 using System.Globalization;
@@ -363,7 +363,9 @@ public static partial class Player {
     private static bool Wait(string arg) {
         if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
             return Usage("wait SECONDS");
+        long end = Environment.TickCount64 + (long)(seconds * 1000);
         Frames((int)Math.Round(seconds / FrameSeconds));
+        while (Environment.TickCount64 < end && !Application.IsQuitting) Frame();
         return true;
     }
 }
