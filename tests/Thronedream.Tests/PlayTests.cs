@@ -277,6 +277,20 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void ANewGameLeavesNothingToUndoFromTheLastOne()
+    {
+        NewGame(12345);
+        ToActionPhase();
+        Run("click hand-control/card-control[2]");
+        WaitForState("PlayerActionPhaseState");
+        Assert.True(Controller.CanUndo);
+
+        Run("click back-to-menu-button");
+        NewGame(54321);
+        Assert.False(Controller.CanUndo);
+    }
+
+    [Fact]
     public async Task ATargetCardIsSelectedOnTheBoard()
     {
         await ContinueAt(3, 4, s => s.Step == GameStep.PlayerTargetSelection);

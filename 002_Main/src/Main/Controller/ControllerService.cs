@@ -213,6 +213,7 @@ namespace Telmetra.Thronedream.Main.Controller
                 ViewService.Reset();
                 ViewService.Show();
                 Debug.Log("View Reset");
+                UndoStateList.Clear();
                 GameState = state;
                 ViewState = null;
                 await PushStateAsync(new WaitingState(ServiceProvider));
@@ -237,6 +238,7 @@ namespace Telmetra.Thronedream.Main.Controller
                 Debug.Log("Previous game ended");
                 ViewService.Reset();
                 Debug.Log("View Reset");
+                UndoStateList.Clear();
                 GameState = state;
                 ViewState = null;
                 await PushStateAsync(new WaitingState(ServiceProvider));
