@@ -119,6 +119,10 @@ namespace Telmetra.Thronedream.Main.Shell
                 CurrentControl = control;
                 control.Show(null);
             }
+            else
+            {
+                CurrentControl = null;
+            }
         }
     }
 }
