@@ -137,6 +137,19 @@ public class PlayTests : IDisposable
     }
 
     [Fact]
+    public void ASeedThatIsNotANumberLeavesTheNewGameMenuUsable()
+    {
+        Run("key BackQuote", "set input-field Set UI_ShowEnrichmentToggle 1", "key Return", "key BackQuote", "click new-game-button",
+            "set seed-text-field twelve", "set enrichment-toggle false", "click start-button");
+        Assert.True(Shown("start-button"));
+
+        Run("set seed-text-field 12345", "click start-button");
+        WaitForState("ShowIntroState");
+        Assert.Equal(12345, Game.Seed);
+        Assert.Equal(0, Player.ErrorCount);
+    }
+
+    [Fact]
     public void TheIntroductionContinuesToTheFirstDraft()
     {
         NewGame(12345);

@@ -148,6 +148,10 @@ namespace Telmetra.Thronedream.Main.Shell
             audioHelper.AddClickSound(StartButton);
             StartButton.clicked += () =>
             {
+                if (!int.TryParse(SeedTextField.value, out var seed))
+                {
+                    return;
+                }
                 Root.SetEnabled(false);
                 StartButton.style.display = DisplayStyle.None;
                 CancelButton.style.display = DisplayStyle.None;
@@ -155,7 +159,7 @@ namespace Telmetra.Thronedream.Main.Shell
                 StartGameClicked.Invoke((
                     DifficultyDropdown.index,
                     EnrichmentToggle.value,
-                    int.Parse(SeedTextField.value),
+                    seed,
                     PromptTextField.value,
                     NarrativeStyleDropdown.index));
             };
@@ -230,8 +234,12 @@ namespace Telmetra.Thronedream.Main.Shell
                 var idx = i;
                 control.Selected += () =>
                 {
+                    if (!int.TryParse(SeedTextField.value, out var seed))
+                    {
+                        return;
+                    }
                     Root.SetEnabled(false);
-                    StartPregeneratedGameClicked.Invoke((PregeneratedGameStore.PregeneratedGames[idx], DifficultyDropdown.index, int.Parse(SeedTextField.value), NarrativeStyleDropdown.index));
+                    StartPregeneratedGameClicked.Invoke((PregeneratedGameStore.PregeneratedGames[idx], DifficultyDropdown.index, seed, NarrativeStyleDropdown.index));
                 };
             }
 
