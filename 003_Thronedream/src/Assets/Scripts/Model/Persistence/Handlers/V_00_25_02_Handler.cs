@@ -33,7 +33,7 @@ namespace Telmetra.Thronedream.Model.Persistence.Handlers
                 string newJson;
                 if (oldValue == -1)
                 {
-                    newJson = JsonHelper.AddProperty(oldJson, "OtherCardIDs", new int[1]);
+                    newJson = JsonHelper.AddProperty(oldJson, "OtherCardIDs", new int[0]);
                 }
                 else
                 {
