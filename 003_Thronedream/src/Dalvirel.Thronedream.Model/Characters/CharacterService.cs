@@ -44,7 +44,7 @@ namespace Telmetra.Thronedream.Model.Characters
                 var (_state, _card) = this.CaptureCheck(state, card);
                 state = _state;
                 if ( card != _card )
-                    return (false, state.WithStepIteration(i + 1));
+                    return (false, state.WithStepIteration(i));
             }
 
             state = state.WithStepIteration(0);
