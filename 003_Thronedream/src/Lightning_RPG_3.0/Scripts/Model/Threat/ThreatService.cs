@@ -379,7 +379,7 @@ namespace Telmetra.Thronedream.Model.Threat
       for (var i = 0; i < initialPositions.Count; i++)
       {
         var initialPosition = initialPositions[i];
-        if (availablePositions.Contains(initialPosition))
+        if (availablePositions.Contains(initialPosition) && !confirmedPositions.Take(i).Contains(initialPosition))
         {
           confirmedPositions[i] = initialPosition;
         }
