@@ -82,7 +82,14 @@ namespace Telmetra.Thronedream.Model.Enrichment.Status
             while (!token.IsCancellationRequested)
             {
                 // Check status
-                await CheckStatusAsync(token);
+                try
+                {
+                    await CheckStatusAsync(token);
+                }
+                catch (Exception e) when (!token.IsCancellationRequested)
+                {
+                    Logger.Info("Status check failed: " + e.Message);
+                }
 
                 // Wait before making another request
                 await Task.Delay(StatusCheckIntervalMilliseconds, token);
@@ -99,7 +106,7 @@ namespace Telmetra.Thronedream.Model.Enrichment.Status
 
             var bUnfinishedBusiness = oldIsServerAvailable != (IsServerAvailable = status.IsServerAvailable)
                 | oldIsClientUpdated != (IsClientUpdated = Version.IsGreaterOrEqual(status.MinimumClientVersion, false))
-                | (!status.Messages.IsEmpty && !oldMessages.SequenceEqual(status.Messages))
+                | (!status.Messages.IsEmpty && status.Messages.Except(ReadMessages).Except(oldMessages).Any())
                 | News != (News = status.News);
             if (!status.Messages.IsEmpty)
                 _Messages.AddRange(status.Messages.Except(ReadMessages).Except(_Messages));
