@@ -182,9 +182,9 @@ internal class CombatService(
         {
             var ddc = distribution[i];
             var unit = CardService.GetCard(state, ddc.CardID);
-            if (unit.Zone == CardZone.OtherPlayerDiscard)
+            if (unit.Zone == CardZone.OtherPlayerDiscard && unit.IsOwnedByPlayer)
                 unitsLostByPlayer.Add(ddc.CardID);
-            else if (ddc.Damage > 0)
+            else if (unit.Zone == CardZone.OtherPlayerDiscard)
                 unitsLostByEnemy.Add(ddc.CardID);
 
             if (unit.Zone != CardZone.OtherPlayerDiscard)
@@ -216,7 +216,7 @@ internal class CombatService(
         var lostEnArr = ImmutableArray.ToImmutableArray(unitsLostByEnemy);
         var historicalElement = new CombatHistoricalElement(state.NumTurn, resolutionCard.ID, playerArr, enemyArr, lostPlArr, lostEnArr, result);
 
-        var storyElement = new CombatStoryElement(resolutionCard.ID, playerArr, enemyArr, lostPlArr, result, state.NumTurn);
+        var storyElement = new CombatStoryElement(resolutionCard.ID, playerArr, enemyArr, lostPlArr.AddRange(lostEnArr), result, state.NumTurn);
         state = state.WithHistory(state.History.Add(historicalElement))
                     .WithStory(state.Story.Add(storyElement))
                     .WithCombat(combat);
