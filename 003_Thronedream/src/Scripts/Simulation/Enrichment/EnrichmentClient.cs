@@ -38,7 +38,7 @@ namespace Telmetra.Thronedream.Model.Enrichment
         readonly string API_UpdateSummaryAndPlanURL;
         readonly string API_EnrichEndGameEventURL;
 
-        int AvailableCredits;
+        int AvailableCredits = -1;
         DateTime EstimatedCostsFetchedTime;
 
         public event Action<int> OnAvailableCreditsUpdated;
