@@ -48,7 +48,7 @@ internal class UnitDealsModifiedDamageEffectFactory : IEffectFactory
         var halfStrength = (effectContext.BaseCard.Strength / 2);
         var threeStrength = (effectContext.BaseCard.Strength / 3);
         var minAmount = PositiveAmount ? (isPlayerOwned ? halfStrength : 1) : (isPlayerOwned ? -effectContext.BaseCard.Strength : -halfStrength);
-        var maxAmount = PositiveAmount ? effectContext.BaseCard.Strength : (isPlayerOwned ? threeStrength : -1);
+        var maxAmount = PositiveAmount ? effectContext.BaseCard.Strength : (isPlayerOwned ? -threeStrength : -1);
         if (minAmount > maxAmount)
         {
             return new List<IEffect>();
