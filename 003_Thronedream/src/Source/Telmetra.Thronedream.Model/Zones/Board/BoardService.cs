@@ -85,19 +85,19 @@ namespace Telmetra.Thronedream.Model.Zones.Board
 				return false;
 			}
 
-			if (otherCard.AccessDirection.HasFlag(AccessDirectionFlags.North) && card.AccessDirection.HasFlag(AccessDirectionFlags.South))
+			if (otherPos.Row == pos.Row - 1 && otherPos.Column == pos.Column && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.North) && card.AccessDirection.HasFlag(AccessDirectionFlags.South))
 			{
         return true;
 			}
-			if (otherCard.AccessDirection.HasFlag(AccessDirectionFlags.South) && card.AccessDirection.HasFlag(AccessDirectionFlags.North))
+			if (otherPos.Row == pos.Row + 1 && otherPos.Column == pos.Column && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.South) && card.AccessDirection.HasFlag(AccessDirectionFlags.North))
 			{
 				return true;
 			}
-			if (otherCard.AccessDirection.HasFlag(AccessDirectionFlags.West) && card.AccessDirection.HasFlag(AccessDirectionFlags.East))
+			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column - 1 && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.West) && card.AccessDirection.HasFlag(AccessDirectionFlags.East))
 			{
 				return true;
 			}
-			if (otherCard.AccessDirection.HasFlag(AccessDirectionFlags.East) && card.AccessDirection.HasFlag(AccessDirectionFlags.West))
+			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column + 1 && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.East) && card.AccessDirection.HasFlag(AccessDirectionFlags.West))
 			{
 				return true;
 			}
