@@ -148,7 +148,6 @@ namespace Telmetra.Thronedream.Model.Locations
                         if (card.IsOwnedByPlayer)
                         {
                             anyPlayerCharacter = true;
-                            break;
                         }
                         else
                         {
