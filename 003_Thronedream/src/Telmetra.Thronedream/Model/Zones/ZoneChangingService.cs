@@ -302,7 +302,7 @@ namespace Telmetra.Thronedream.Model.Zones
 
             // Update the game state
             state = state
-                .WithCastingCardID(-1)       // Just in case the card was in casting
+                .WithCastingCardID(state.CastingCardID == card.ID ? -1 : state.CastingCardID)       // Just in case the card was in casting
                 .WithHand(state.Hand.Remove(card.ID))
                 .WithActiveConditions(state.ActiveConditions.Remove(card.ID))
                 .WithCardList(state.CardList.SetItem(card.ID, card))
