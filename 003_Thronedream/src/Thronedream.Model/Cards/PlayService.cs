@@ -123,6 +123,10 @@ namespace Telmetra.Thronedream.Model.Cards
                     var dependencyLocation = this.BoardService.GetLocationCard(state, dependency.BoardPosition);
                     if (dependencyLocation == null || (dependencyLocation.CardSource == CardSource.Enemy && this.LocationPillagedDeterminer.IsLocationPillaged(dependencyLocation)))
                     {
+                        if (dependencyLocation == null)
+                        {
+                            return ValidityExplanation.InvalidObvious;
+                        }
                         if (!dependencyLocation.IsOwnedByPlayer)
                         {
                             return new ValidityExplanation(Validity.InvalidExplained, $"{dependencyLocation.Name} is not under player control");
@@ -447,7 +451,7 @@ namespace Telmetra.Thronedream.Model.Cards
                     }
                     if (hasEnemy && !hasFriendlyCharacter)
                     {
-                        return new ValidityExplanation(Validity.InvalidExplained, $"{locationCard.Name} is occupied and there are no friendly units");
+                        return new ValidityExplanation(Validity.InvalidExplained, $"{(locationCard == null ? "This position" : locationCard.Name)} is occupied and there are no friendly units");
                     }
                 }
 
