@@ -113,6 +113,7 @@ namespace Telmetra.Thronedream.Model.StartTurn
                         UnitInitiallyImmobileEffect updatedEffect = unitInitiallyImmobileEffect.WithOneLessTurn();
 
                         card = this.EffectService.ReplaceEffect(card, unitInitiallyImmobileEffect, updatedEffect);
+                        state = this.CardService.Update(state, card);
 
                         InNTurnsEffectTickedStateChange stateChange = new InNTurnsEffectTickedStateChange(state, card.ID, updatedEffect.NumTurns);
                         state = state.AddStateChange(stateChange);
