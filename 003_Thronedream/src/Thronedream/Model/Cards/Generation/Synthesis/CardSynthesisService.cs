@@ -1088,7 +1088,7 @@ namespace Telmetra.Thronedream.Model.Cards.Generation.Synthesis
                 throw new Exception("PlanningCard_NumCostResourceTypeWeights must have exactly 2 elements");
             }
 
-            var numCostResourceTypes = Math.Min(weights.Count, ProbabilityService.WeightedOutcomeDefaultFirst(GameParameters.PlanningCard_NumCostResourceTypeWeights, random.NextDouble(ref random)) + 1);
+            var numCostResourceTypes = Math.Min(Math.Max(1, weights.Count(w => w > 0)), ProbabilityService.WeightedOutcomeDefaultFirst(GameParameters.PlanningCard_NumCostResourceTypeWeights, random.NextDouble(ref random)) + 1);
 
             var isLess = false;
             var auspiciousnessProbability = ((CostLessRandomNumTurns.Value - numTurn + 1d) / CostLessRandomNumTurns.Value);
