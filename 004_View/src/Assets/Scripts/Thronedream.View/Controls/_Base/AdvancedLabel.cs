@@ -35,6 +35,7 @@ public partial class AdvancedLabel : Label
 
     public AdvancedLabel(string text)
     {
+        this.RegisterCallback<GeometryChangedEvent>(OnGeometryChanged);
         this.text = text;
     }
 
@@ -100,7 +101,7 @@ public partial class AdvancedLabel : Label
 
         var size = MeasureTextSize(text, availableWidth, MeasureMode.Exactly, availableHeight, MeasureMode.Undefined);
 
-        while (size.y > availableHeight)
+        while (size.y > availableHeight && fontSize > 1)
         {
             fontSize--;
             style.fontSize = fontSize;
