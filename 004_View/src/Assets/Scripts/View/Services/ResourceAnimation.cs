@@ -170,7 +170,7 @@ namespace Telmetra.Thronedream.View.Services
                     var fadeTween = DOVirtual.Float(1, 0, ViewParameters.Animation_ResourceBeingGenerated_FadeDuration, value =>
                     {
                         icon.style.opacity = value;
-                    }).SetEase(Ease.InCubic).SetDelay(moveDuration - ViewParameters.Animation_ResourceBeingGenerated_FadeDuration);
+                    }).SetEase(Ease.InCubic).SetDelay((i * spacingDelay) + moveDuration - ViewParameters.Animation_ResourceBeingGenerated_FadeDuration);
 
                     tweenSequence.Join(fadeTween);
                 }
