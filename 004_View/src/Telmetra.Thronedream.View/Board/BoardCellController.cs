@@ -249,6 +249,7 @@ namespace Telmetra.Thronedream.View.Board
 				{
 					MeshRenderer.enabled = false;
 					FullCollider.gameObject.SetActive(cellView.LocationHighlightColor != Color.clear);
+					RightMeshRenderer.enabled = false;
 					LeftCollider.gameObject.SetActive(false);
 					RightCollider.gameObject.SetActive(false);
 					FullTooltip.SetCard(null);
@@ -266,6 +267,7 @@ namespace Telmetra.Thronedream.View.Board
 						LeftCollider.gameObject.SetActive(false);
 						RightCollider.gameObject.SetActive(false);
 						FullTooltip.SetCard(cellView.Location.CardView);
+						RightMeshRenderer.enabled = false;
 						LeftTooltip.SetCard(null);
 						RightTooltip.SetCard(null);
 						if (cellView.Location.CardView.IsExerted)
