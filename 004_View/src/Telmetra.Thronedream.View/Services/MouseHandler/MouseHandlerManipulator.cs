@@ -66,12 +66,14 @@ internal class MouseHandlerManipulator : MouseManipulator, IVisualElementMouseHa
         {
             if (target?.panel is IPanel panel)
             {
-                var p = RuntimePanelUtils.ScreenToPanel(panel, Input.mousePosition);
-                p.y = Screen.height - p.y;
+                var screenPosition = (Vector2)Input.mousePosition;
+                screenPosition.y = Screen.height - screenPosition.y;
+                var p = RuntimePanelUtils.ScreenToPanel(panel, screenPosition);
                 var visualElement = panel.Pick(p);
                 
                 if (visualElement == target || visualElement.IsChildOf(target))
                 {
+                    IsMouseInside = true;
                     if (OnMouseEnter is not null)
                     {
                         using var evt = MouseEnterEvent.GetPooled(
