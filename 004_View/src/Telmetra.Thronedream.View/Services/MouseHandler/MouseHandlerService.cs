@@ -118,6 +118,11 @@ internal class MouseHandlerService : MonoBehaviour, IMouseHandlerService
                     }
                 }
             }
+            else if (CurrentlyHovered != null)
+            {
+                CurrentlyHovered.RaiseMouseExit();
+                CurrentlyHovered = null;
+            }
 
             if (Input.GetMouseButtonDown(0) && CurrentlyHovered != null)
             {
