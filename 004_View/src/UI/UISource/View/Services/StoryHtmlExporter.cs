@@ -69,7 +69,7 @@ namespace Telmetra.Thronedream.View.Services
 
                             // Replace the image src with the canvas data
                             img.src = canvas.toDataURL('image/png');
-                        });
+                        }, { once: true });
                     });
                 });
             </script>";
