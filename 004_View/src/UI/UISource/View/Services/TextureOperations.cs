@@ -30,6 +30,7 @@ namespace Telmetra.Thronedream.View.Services
         public Texture2D GetMasked(Texture2D source, Texture2D mask, int width, int height)
         {
             // Ensure both textures are the right size
+            Texture2D originalSource = source, originalMask = mask;
             if (source.width != width || source.height != height)
             {
                 source = ScaleTexture(source, width, height);
@@ -50,6 +51,8 @@ namespace Telmetra.Thronedream.View.Services
             // Get pixel data
             Color[] sourceColors = source.GetPixels();
             Color[] maskColors = mask.GetPixels();
+            if (source != originalSource) UnityEngine.Object.Destroy(source);
+            if (mask != originalMask) UnityEngine.Object.Destroy(mask);
             Color[] resultColors = new Color[sourceColors.Length];
 
             // Apply mask
