@@ -43,7 +43,7 @@ namespace Telmetra.Thronedream.ViewModel.Assets.Code.Scripts.ViewModel.LocationE
                     continue;
                 
                 anyAffectedUnidentified = true;
-                break;
+                continue;
             }
 
             if (!anyAffectedUnidentified)
