@@ -246,7 +246,7 @@ namespace Telmetra.Thronedream.Model
             { (CardSource.StartingHand, CardType.GlobalCondition), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
 
             // Reward
-            { (CardSource.Reward, CardType.Character), ImmutableArray.ToImmutableArray([_LoyaltyEffectMinValueRatioMultiplier, _ChangeSpecificCardCost_Value_AmountMultiplier]) },
+            { (CardSource.Reward, CardType.Character), ImmutableArray.ToImmutableArray([0.25, 0.75]) },
             { (CardSource.Reward, CardType.Unit), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
             { (CardSource.Reward, CardType.Location), ImmutableArray.ToImmutableArray([0.0, 1.0]) },
             { (CardSource.Reward, CardType.Action), ImmutableArray.ToImmutableArray([0.0, 5.0, 3.0]) },
@@ -302,7 +302,7 @@ namespace Telmetra.Thronedream.Model
         // Threat
         private static readonly ImmutableArray<double> _ThreatValue_Base_ByDifficulty = ImmutableArray.ToImmutableArray([-1.5, -1.75, -2.0, -2.25, -2.5]);
 
-        private static readonly ImmutableArray<double> _ThreatValue_CommonRatioPerTurn_ByDifficulty = ImmutableArray.ToImmutableArray([_MilitaryStrengthValueMultiplier_CommonRatio, 1.055, 1.06, 1.065, 1.07]);
+        private static readonly ImmutableArray<double> _ThreatValue_CommonRatioPerTurn_ByDifficulty = ImmutableArray.ToImmutableArray([1.05, 1.055, 1.06, 1.065, 1.07]);
 
         private const double _ThreatValue_HalfRangeMultiplier = 0.30;
 
