@@ -51,19 +51,19 @@ namespace Telmetra.Thronedream.Model.Units.Effects
 		private GameState OnTrigger(GameState state, Card card, IServiceProvider serviceProvider)
 		{
 			var cardService = serviceProvider.GetRequiredService<ICardService>();
-			var card1 = cardService.GetCard(state, this.SpecificCardID);
+			var specificCard = cardService.GetCard(state, this.SpecificCardID);
 
 			var unitService = serviceProvider.GetRequiredService<IUnitService>();
-			if (card1.Zone == CardZone.Board)
-				state = unitService.DamageUnit(state, card1, this.Amount, card).Item1;
+			if (specificCard.Zone == CardZone.Board)
+				state = unitService.DamageUnit(state, specificCard, this.Amount, card).Item1;
 			return state;
 		}
 
 		public bool HasTargets(GameState state, Card card, IServiceProvider serviceProvider)
 		{
 			var cardService = serviceProvider.GetRequiredService<ICardService>();
-			var card1 = cardService.GetCard(state, this.SpecificCardID);
-			return card1.Zone == CardZone.Arena;
+			var specificCard = cardService.GetCard(state, this.SpecificCardID);
+			return specificCard.Zone == CardZone.Arena;
 		}
 
 		#endregion
@@ -72,10 +72,10 @@ namespace Telmetra.Thronedream.Model.Units.Effects
 		{
 			var cardService = serviceProvider.GetRequiredService<ICardService>();
 			var unitService = serviceProvider.GetRequiredService<IUnitService>();
-			var card1 = cardService.GetCard(state, this.SpecificCardID);
-			if (card1.IsOwnedByPlayer)
+			var specificCard = cardService.GetCard(state, this.SpecificCardID);
+			if (specificCard.IsOwnedByPlayer)
 			{
-				var unitStrength = unitService.CalculateEffectiveStrength(card1);
+				var unitStrength = unitService.CalculateEffectiveStrength(specificCard);
 				if (unitStrength <= this.Amount)
 				{
 					return new List<EventEffectConcept>()
@@ -95,7 +95,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
 			}
 			else
 			{
-				var unitStrength = unitService.CalculateEffectiveStrength(card1);
+				var unitStrength = unitService.CalculateEffectiveStrength(specificCard);
 				if (unitStrength <= this.Amount)
 				{
 					return new List<EventEffectConcept>()
@@ -123,10 +123,10 @@ namespace Telmetra.Thronedream.Model.Units.Effects
 		IReadOnlyList<Card> IRelatedCardsEffect.GetRelatedCards(GameState state, Card card, IServiceProvider serviceProvider)
 		{
 			var cardService = serviceProvider.GetRequiredService<ICardService>();
-			var card1 = cardService.GetCard(state, this.SpecificCardID);
-			if (card1.Zone != CardZone.Pile)
+			var specificCard = cardService.GetCard(state, this.SpecificCardID);
+			if (specificCard.Zone != CardZone.Pile)
 			{
-				return new[] { card1 };
+				return new[] { specificCard };
 			}
 			else
 			{
