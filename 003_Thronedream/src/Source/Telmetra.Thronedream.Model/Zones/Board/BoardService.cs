@@ -73,31 +73,31 @@ namespace Telmetra.Thronedream.Model.Zones.Board
         return true;
       }
 
-      var otherCard = this.GetLocationCard(state, pos);
-			if (otherCard is null)
-			{
-				return false;
-			}
-
-			var card = this.GetLocationCard(state, otherPos);
+      var card = this.GetLocationCard(state, pos);
 			if (card is null)
 			{
 				return false;
 			}
 
-			if (otherPos.Row == pos.Row - 1 && otherPos.Column == pos.Column && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.North) && card.AccessDirection.HasFlag(AccessDirectionFlags.South))
+			var otherCard = this.GetLocationCard(state, otherPos);
+			if (otherCard is null)
+			{
+				return false;
+			}
+
+			if (otherPos.Row == pos.Row - 1 && otherPos.Column == pos.Column && card.AccessDirection.HasFlag(AccessDirectionFlags.North) && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.South))
 			{
         return true;
 			}
-			if (otherPos.Row == pos.Row + 1 && otherPos.Column == pos.Column && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.South) && card.AccessDirection.HasFlag(AccessDirectionFlags.North))
+			if (otherPos.Row == pos.Row + 1 && otherPos.Column == pos.Column && card.AccessDirection.HasFlag(AccessDirectionFlags.South) && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.North))
 			{
 				return true;
 			}
-			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column - 1 && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.West) && card.AccessDirection.HasFlag(AccessDirectionFlags.East))
+			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column - 1 && card.AccessDirection.HasFlag(AccessDirectionFlags.West) && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.East))
 			{
 				return true;
 			}
-			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column + 1 && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.East) && card.AccessDirection.HasFlag(AccessDirectionFlags.West))
+			if (otherPos.Row == pos.Row && otherPos.Column == pos.Column + 1 && card.AccessDirection.HasFlag(AccessDirectionFlags.East) && otherCard.AccessDirection.HasFlag(AccessDirectionFlags.West))
 			{
 				return true;
 			}
