@@ -102,11 +102,10 @@ namespace Telmetra.Thronedream.Model.Enrichment.Status
             var status = JsonService.Deserialize<Status>(json, TypeNameHandling.None);
             var oldIsServerAvailable = IsServerAvailable;
             var oldIsClientUpdated = IsClientUpdated;
-            var oldMessages = _Messages;
 
             var bUnfinishedBusiness = oldIsServerAvailable != (IsServerAvailable = status.IsServerAvailable)
                 | oldIsClientUpdated != (IsClientUpdated = Version.IsGreaterOrEqual(status.MinimumClientVersion, false))
-                | (!status.Messages.IsEmpty && status.Messages.Except(ReadMessages).Except(oldMessages).Any())
+                | (!status.Messages.IsEmpty && status.Messages.Except(ReadMessages).Except(_Messages).Any())
                 | News != (News = status.News);
             if (!status.Messages.IsEmpty)
                 _Messages.AddRange(status.Messages.Except(ReadMessages).Except(_Messages));
