@@ -29,7 +29,7 @@ namespace Telmetra.Thronedream.ViewModel.Assets.Code.Scripts.ViewModel.LocationE
             var characters = ZoneService.GetCards(state, CardType.Character, CardZone.Board,
                 CardOwnershipQuery.Player);
             
-            bool anyAffectedUnidentified = false;
+            bool anyAffected = false;
             int totalLoyalty = 0;
             StringBuilder sb;
 
@@ -42,11 +42,10 @@ namespace Telmetra.Thronedream.ViewModel.Assets.Code.Scripts.ViewModel.LocationE
                 if (!isAnyAffected)
                     continue;
                 
-                anyAffectedUnidentified = true;
-                continue;
+                anyAffected = true;
             }
 
-            if (!anyAffectedUnidentified)
+            if (!anyAffected)
                 return null;
             
             if (totalLoyalty == 0)
