@@ -198,6 +198,25 @@ public class RulesTests
         Assert.Equal(unit.Damage + amount, state.CardList[unit.ID].Damage);
     }
 
+    [Fact]
+    public async Task AtTheEndOfTheTurnAHealingLocationHealsOnlyTheFriendlyUnitsThere()
+    {
+        // Seed 37, turn 5: a threat unit and two player units stand at the home location; each is given a point of damage.
+        var state = await Reach(37, s => s.Step == GameStep.ThreatCombatDamageDistribution && s.Combat != null);
+        var cards = Get<ICardService>();
+        var units = state.Combat.DamageDistribution.Select(d => state.CardList[d.CardID]).ToList();
+        foreach (var unit in units)
+            state = cards.Update(state, unit.WithDamage(1));
+        var location = LocationAt(state, units[0].BoardPosition);
+        var heal = new AtEndOfTurnColocatedUnitsHealEffect(0, 1, false);
+        state = cards.Update(state, location.WithEffects(location.Effects.Add(heal)));
+
+        state = heal.OnEndOfTurn(state, state.CardList[location.ID], Provider).State;
+
+        Assert.Contains(units, u => !u.IsOwnedByPlayer);
+        Assert.All(units, u => Assert.Equal(u.IsOwnedByPlayer ? 0 : 1, state.CardList[u.ID].Damage));
+    }
+
     // Threat
 
     [Fact]

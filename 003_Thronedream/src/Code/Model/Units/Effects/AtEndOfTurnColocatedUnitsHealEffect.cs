@@ -80,7 +80,7 @@ namespace Telmetra.Thronedream.Model.Units.Effects
             for(int i = 0; i < residents.Length; i++)
             {
                 var resident = residents[i];
-                if(resident.CardType == CardType.Unit && resident.Damage > 0)
+                if(resident.CardType == CardType.Unit && resident.IsOwnedByPlayer == card.IsOwnedByPlayer && resident.Damage > 0)
                 {
                     (state, resident) = unitService.HealUnit(state, resident, Amount);
 
