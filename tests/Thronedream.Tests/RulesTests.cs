@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Telmetra.Thronedream.Core;
+using Telmetra.Thronedream.Core.History;
 using Telmetra.Thronedream.Model;
 using Telmetra.Thronedream.Model.Actions;
 using Telmetra.Thronedream.Model.Acts;
@@ -7,6 +8,7 @@ using Telmetra.Thronedream.Model.Acts.Goals;
 using Telmetra.Thronedream.Model.Cards;
 using Telmetra.Thronedream.Model.Cards.Effects;
 using Telmetra.Thronedream.Model.Effects;
+using Telmetra.Thronedream.Model.Enrichment;
 using Telmetra.Thronedream.Model.Resources;
 using Telmetra.Thronedream.Model.Resources.Effects;
 using Telmetra.Thronedream.Model.Units.Effects;
@@ -281,6 +283,25 @@ public class RulesTests
 
         Assert.All(outOfPlay, c => Assert.Equal(CardZone.OutOfPlay, next.CardList[c.ID].Zone));
         Assert.All(outOfPlay, c => Assert.Equal(c.Effects.OfType<InNTurnsEffect>().Select(e => e.NumTurns), next.CardList[c.ID].Effects.OfType<InNTurnsEffect>().Select(e => e.NumTurns)));
+    }
+
+    [Fact]
+    public async Task EndingAThreatConditionForItsPriceShowsItsHistoryTextAtTheCardAndKeepsTheOutcomeInTheHistory()
+    {
+        // Seed 7, turn 2: a threat condition on the board can be ended for a price; its texts are as an enriched game gives them.
+        static Card Bribable(GameState s) => s.CardList.FirstOrDefault(c => c.Zone == CardZone.Board && c.Effects.Any(e => e is PayToRemoveFromPlayEffect));
+        var state = await Reach(7, s => s.Step == GameStep.PlayerActionPhase && Bribable(s) != null);
+        var card = Bribable(state);
+        var bribe = card.Effects.OfType<PayToRemoveFromPlayEffect>().First();
+        state = Get<ICardService>().Update(state, card.WithName("Raiders' Camp").WithEffects(card.Effects.Replace(bribe, (IEffect)bribe.WithAdditionalEnrichment("The raiders take the gold and leave."))));
+        state = Get<IResourceService>().AddResource(state, bribe.Cost).WithStateChanges([]);
+
+        var next = await Play.Game.ExecuteAsync(state, new UseAbilityAction(card.ID, 0, null));
+
+        Assert.Equal(CardZone.OutOfPlay, next.CardList[card.ID].Zone);
+        var shown = Assert.Single(next.StateChanges.OfType<HistoryTextStateChange>());
+        Assert.Equal(("The raiders take the gold and leave.", card.ID), (shown.Text, shown.CardID));
+        Assert.Equal("The raiders take the gold and leave. ['Raiders' Camp' ended]", Assert.IsType<TextHistoricalElement>(next.History[^1]).Text);
     }
 
     // Events

@@ -134,6 +134,7 @@ namespace Telmetra.Thronedream.Model.Enrichment
                 historyText = historyText.Replace(placeholder, replacement);
             }
 
+            state = state.AddStateChange(new HistoryTextStateChange(state, historyText, relatedCardID));
             if (!string.IsNullOrEmpty(internalText))
             {
                 historyText += internalText;
