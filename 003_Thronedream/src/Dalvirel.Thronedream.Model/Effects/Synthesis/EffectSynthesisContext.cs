@@ -62,6 +62,10 @@ namespace Telmetra.Thronedream.Model.Effects.Synthesis
                     case EffectLocation.Event_Negative: return CardOwner.Player;
                     case EffectLocation.Event_PositiveAndNegative: return CardOwner.Player;
 
+                    case EffectLocation.Event_Positive_Pivotal: return CardOwner.Player;
+                    case EffectLocation.Event_Negative_Pivotal: return CardOwner.Player;
+                    case EffectLocation.Event_PositiveAndNegative_Pivotal: return CardOwner.Player;
+
                     default: throw new NotImplementedException();
                 }
             }
